@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class EntityObjectAccessor
+public static class EntityObjectAccessor
 {
 	/// <summary>
 	/// The extra data association.
@@ -20,7 +20,7 @@ public class EntityObjectAccessor
 	/// <param name="info">Info.</param>
 	/// <param name="key">Key.</param>
 	/// <param name="objectInfoConfig">Object info config.</param>
-	public static T GetExtraData<T>(BackendEntityObject info, AlbeRixEntityObjectTypeInfo key, BackendGameObjectInfoConfig objectInfoConfig = null)
+	public static T GetExtraData<T>(this BackendEntityObject info, AlbeRixEntityObjectTypeInfo key, BackendGameObjectInfoConfig objectInfoConfig = null)
 	{
 		// Declare documentation key value
 		BackendGameObjectInfoConfig documentationKeyValue = EXTRADATA_ASSOCIATION[key];

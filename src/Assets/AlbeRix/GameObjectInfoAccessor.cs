@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using CalmeZa.Apis;
 
-public class GameObjectInfoAccessor
+public static class GameObjectInfoAccessor
 {
 	/// <summary>
 	/// The extra data association.
@@ -39,7 +39,7 @@ public class GameObjectInfoAccessor
 	/// <param name="info">Info.</param>
 	/// <param name="key">Key.</param>
 	/// <param name="defaultValue">Default value.</param>
-	public static T GetExtraData<T>(BackendGameObjectInfo info, AlbeRixGameObjectTypeInfo key, T defaultValue)
+	public static T GetExtraData<T>(this BackendGameObjectInfo info, AlbeRixGameObjectTypeInfo key, T defaultValue)
 	{
 		// Get the default value
 		T value = defaultValue;
@@ -57,7 +57,7 @@ public class GameObjectInfoAccessor
 	/// </summary>
 	/// <param name="info">Info.</param>
 	/// <param name="key">Key.</param>
-	public static T GetExtraData<T>(BackendGameObjectInfo info, AlbeRixGameObjectTypeInfo key)
+	public static T GetExtraData<T>(this BackendGameObjectInfo info, AlbeRixGameObjectTypeInfo key)
 	{
 		// Declare documentation key value
 		BackendGameObjectInfoConfig documentationKeyValue = EXTRADATA_ASSOCIATION[key];

@@ -12,6 +12,7 @@ public abstract class BackendProtocolFactory {
 		IBackendProtocol result = null;
 		switch (type)
 		{
+			case BackendProtocolType.HTTP:
 			case BackendProtocolType.Direct:
 				result = new BackendProtocolDirectCreator();
 				break;

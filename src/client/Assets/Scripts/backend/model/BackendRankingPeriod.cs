@@ -10,7 +10,7 @@ using System.Collections.Generic;
 public enum BackendRankingPeriodType
 {
 	TODAY = 1<<0, WEEK = 1<<1, MONTH = 1<<2, 
-	YEAR = 1<<3, SEASON = 1<<4, ALL = 1<<5
+	YEAR = 1<<3, SEASON = 1<<4, ALL = 1<<5, global = 1<<6
 }
 
 public class BackendRankingPeriod

@@ -1,0 +1,7 @@
+namespace CalmeZa.Apis
+{
+	/// <summary>
+	/// Kinds of cached text bundles.
+	/// </summary>
+	public enum TextAssetBundleType { language }
+}
