@@ -55,7 +55,8 @@ namespace UnityEngine
 
         private WWW(string url, HttpContent content)
         {
-            this.url = url;
+            // As in Unity, an address without a scheme is http.
+            this.url = url.Contains("://") ? url : "http://" + url;
             FrameLoop.OperationStarted();
             Task.Run(() => Fetch(content));
         }
