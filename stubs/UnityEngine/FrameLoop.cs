@@ -62,8 +62,9 @@ namespace UnityEngine
         /// <summary>Hands work from another thread to the loop: it runs at the start of the next frame.</summary>
         public static void Post(Action action) { posted.Enqueue(action); }
 
+        private static readonly AutoResetEvent operationEnded = new AutoResetEvent(false);
         internal static void OperationStarted() { Interlocked.Increment(ref pendingOperations); }
-        internal static void OperationEnded() { Interlocked.Decrement(ref pendingOperations); }
+        internal static void OperationEnded() { Interlocked.Decrement(ref pendingOperations); operationEnded.Set(); }
 
         /// <summary>Destroys the scene and forgets every script, timer and coroutine (a new start).</summary>
         public static void Reset()
@@ -80,8 +81,8 @@ namespace UnityEngine
 
         public static void Step()
         {
-            // While replies are on their way, give them real time to arrive, as frames take time in Unity.
-            if (Volatile.Read(ref pendingOperations) > 0) Thread.Sleep(2);
+            // While replies are on their way, a frame lasts as long in real time as in game time (or until one arrives).
+            if (Volatile.Read(ref pendingOperations) > 0) operationEnded.WaitOne((int)(FrameSeconds * 1000));
             while (posted.TryDequeue(out Action action))
             {
                 try { action(); } catch (Exception e) { Debug.LogException(e); }

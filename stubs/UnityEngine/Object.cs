@@ -264,7 +264,7 @@ namespace UnityEngine
             if (destroyed) return;
             bool wasActive = activeInHierarchy;
             foreach (Transform child in transform.Children.ToArray()) child.gameObject.DestroyNow();
-            foreach (Component c in components.ToArray().Reverse()) Lifecycle.DestroyComponent(c, wasActive);
+            foreach (Component c in components.ToArray().Reverse()) if (!(c is Transform)) Lifecycle.DestroyComponent(c, wasActive);
             destroyed = true;
             transform.DetachFromParent();
             Scene.Roots.Remove(this);

@@ -55,9 +55,7 @@ public class ConfigAsset : ScriptableObject {
     private ConfigAssetItem Find(string key) {
         foreach (ConfigAssetItem item in items) {
             if (item.Id == key) {
-                if (item.GetValue() == null) {
-                    item.Value = item.Value;
-                }
+                item.Value = item.Value;
                 return item;
             }
             foreach (ConfigAssetItemGroup groupItem in item.GroupItems) {

@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyteTec.Concurrent;
+using CyteTec.Numbers;
+using CyteTec.XML;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class FoundationTests
+{
+    public FoundationTests() { FrameLoop.Reset(); }
+
+    private static IBackendProtocol NewProtocol(BackendProtocolType type)
+    {
+        IBackendProtocol protocol = BackendProtocolFactory.NewInstance(type);
+        protocol.Init(new Dictionary<string, object> { { "host", "127.0.0.1" }, { "port", 8085 } });
+        return protocol;
+    }
+
+    [Fact]
+    public void SignAddsTimestampKeyAndTheSecretAlgorithmValue()
+    {
+        IBackendProtocol protocol = NewProtocol(BackendProtocolType.Direct);
+        var parameters = new Dictionary<string, string> { { "action", "GetUserInfo" }, { "userId", "7" } };
+
+        Assert.Equal("127.0.0.1:8085", protocol.Sign(parameters));
+
+        long timestamp = long.Parse(parameters["timestamp"]), key = long.Parse(parameters["key"]);
+        Assert.InRange(timestamp, DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 5);
+        Assert.Equal(new SecretAlgorithm().evaluate(timestamp, key), parameters["value"]);
+        Assert.NotEqual(new SecretAlgorithm().evaluate(1400000000L, 3L), new SecretAlgorithm().evaluate(1400000000L, 4L));
+
+        var hello = protocol.GetParametersHello();
+        protocol.Sign(hello);
+        Assert.False(hello.ContainsKey("value"));
+    }
+
+    [Fact]
+    public void InitDataCarriesTheSettingsProtocolAndTheFactoryMakesIt()
+    {
+        var data = new BackendInitData_2_1(new Dictionary<object, object>
+        {
+            { BackendInitDataSetKey.url, ConfigAsset.Instance.GetValue<string>("BackendURL") },
+            { BackendInitDataSetKey.port, ConfigAsset.Instance.GetValue<int>("BackendPort") },
+            { BackendInitDataSetKey.protocolType, Enum.Parse(typeof(BackendProtocolType), ConfigAsset.Instance.GetValue<string>("BackendProtocol")) }
+        });
+
+        Assert.Equal("127.0.0.1", data.Get<string>(BackendInitDataSetKey.url));
+        Assert.Equal(8085, data.Get<int>(BackendInitDataSetKey.port));
+        Assert.Equal(new Version(2, 1), data.Get<Version>(BackendInitDataSetKey.version));
+        BackendProtocolType type = data.Get(BackendInitDataSetKey.protocolType, BackendProtocolType.DNS);
+        Assert.Equal(BackendProtocolType.HTTP, type);
+        Assert.NotNull(BackendProtocolFactory.NewInstance(type));
+        Assert.Throws<ArgumentNullException>(() => new BackendInitData_2_1(new Dictionary<object, object> { { BackendInitDataSetKey.url, 42 } }));
+    }
+
+    [Fact]
+    public void RepliesGiveResultMessageAndError()
+    {
+        var ok = new BackendResponse((Dictionary<string, object>)MiniJSON.JsonDecode("{\"result\":true,\"message\":{\"userId\":12,\"name\":\"ana\"}}"));
+        Assert.True(ok.Result);
+        Assert.Equal(12, (int)ok.Response["userId"]);
+
+        var failed = new BackendResponse((Dictionary<string, object>)MiniJSON.JsonDecode("{\"result\":false,\"message\":{\"code\":404,\"type\":\"USER\",\"message\":\"no user\"}}"));
+        var error = new BackendError();
+        error.Set(failed.Response);
+        Assert.False(failed.Result);
+        Assert.Equal((404, "USER", "no user"), (error.code, error.type, error.message));
+
+        var malformed = new BackendResponse((Dictionary<string, object>)MiniJSON.JsonDecode("{result: tru"));
+        Assert.False(malformed.Result);
+        Assert.Empty(malformed.Response);
+        Assert.True(MiniJSON.GetLastErrorIndex() >= 0);
+    }
+
+    [Fact]
+    public void CatalogueAnswersLookupsAndAccessorsReadExtraData()
+    {
+        var catalogue = new BackendGameObjects();
+        foreach (object item in (List<object>)MiniJSON.JsonDecode(
+            "[{\"id\":5,\"progid\":\"hat_red\",\"type\":\"avatarcomplement\",\"info\":{\"name\":\"Hat\"}," +
+            "\"properties\":[\"model_1\",\"\",\"\",\"\",\"f\",\"\",\"slot_head\",\"hats\",\"hat.png\"],\"integers\":[250,3,-4],\"floats\":[]}," +
+            "{\"id\":9,\"progid\":\"slot_head\",\"type\":\"slot\",\"info\":{},\"properties\":[],\"integers\":[1,0,1],\"floats\":[1.5,20]}]"))
+            catalogue.AddGameObject(new BackendGameObjectInfo((Dictionary<string, object>)item));
+
+        BackendGameObjectInfo hat = catalogue["hat_red"];
+        Assert.Same(hat, catalogue[5]);
+        Assert.Equal(5, catalogue.GetId("hat_red"));
+        Assert.Equal(new[] { 9 }, catalogue.GetIdsByType("slot"));
+        Assert.Equal("Hat", hat["name"]);
+        Assert.Equal(250L, hat.GetExtraData<long>(AlbeRixGameObjectTypeInfo.avatarcomplement_price, 0));
+        Assert.Equal("slot_head", hat.GetExtraData<string>(AlbeRixGameObjectTypeInfo.avatarcomplement_slot));
+        Assert.Equal("hats", GameObjectInfoAccessor.GetExtraData<string>(hat, AlbeRixGameObjectTypeInfo.avatarcomplement_tab, null));
+        Assert.Equal(1.5, catalogue["slot_head"].GetExtraData<double>(AlbeRixGameObjectTypeInfo.slot_scale_range, 0.0));
+
+        BackendExtraData worn = EntityObjectAccessor.BuildAvatarComplement(true, Color.red, 1.25f, 3f);
+        Assert.Equal("FFFF0000", worn.GetProperty(0));
+        Assert.Equal(1L, worn.GetInteger(0));
+        Assert.Equal(3.0, worn.GetFloat(1));
+    }
+
+    [Fact]
+    public void SafeAccessGivesTypedValuesDefaultsAndValidationErrors()
+    {
+        var data = new Dictionary<string, object> { { "port", 9933 }, { "zone", "DominoFun" } };
+        Assert.Equal(9933, SecureDictionaryAccesor.Get<int>(data, "port", -1));
+        Assert.Equal(-1, SecureDictionaryAccesor.Get<int>(data, "missing", -1));
+        Assert.Equal(-1, SecureDictionaryAccesor.Get<int>(data, "zone", -1));
+        Assert.Equal(BackendProtocolType.DNS, SecureEnum.Parse<BackendProtocolType>("DNS", BackendProtocolType.HTTP));
+        Assert.Equal(BackendProtocolType.HTTP, SecureEnum.Parse<BackendProtocolType>("nonsense", BackendProtocolType.HTTP));
+        Assert.Equal(7, SecureCasting.Cast<int>("x", 7));
+
+        var validator = new DictionaryValidator(new Dictionary<object, Type> { { "port", typeof(int) }, { "host", typeof(string) } });
+        var ex = Assert.Throws<ArgumentException>(() => validator.Validate(data));
+        Assert.Contains("host", ex.Message);
+    }
+
+    private class CountingLoop : UTaskActionLoop
+    {
+        public int runs;
+        protected override void Init() { }
+        protected override TaskAction GetAction()
+        {
+            return new TaskAction(p => { runs++; taskQueue.taskQueue.TaskMessageBroadcast(this, TaskQueueEventArgs.Empty); });
+        }
+    }
+
+    [Fact]
+    public void TaskQueueRunsLoopActionsOnTheirPeriod()
+    {
+        var owner = new GameObject("Root");
+        owner.SetActive(false);
+        owner.AddComponent<UTaskQueue>().Id = "Notifications";
+        CountingLoop loop = owner.AddComponent<CountingLoop>();
+        loop.taskQueueId = "Notifications";
+        loop.period = 1000;
+        loop.repetitions = 3;
+        owner.SetActive(true);
+
+        FrameLoop.RunFor(1.5f);
+        Assert.Equal(2, loop.runs);
+        FrameLoop.RunFor(5f);
+        Assert.Equal(3, loop.runs);
+        Assert.False(loop.isOn);
+    }
+
+    [Fact]
+    public void QueuedTasksWaitForTheCurrentOneToFinish()
+    {
+        var queue = new TaskQueue(true);
+        var order = new List<string>();
+        queue.EnqueueTask(new CyteTec.Concurrent.Task(this, new TaskAction(p => order.Add("first"))));
+        queue.EnqueueTask(new CyteTec.Concurrent.Task(this, new TaskAction(p => order.Add("second"))));
+        Assert.Equal(new[] { "first" }, order);
+        queue.TaskMessageBroadcast(this, TaskQueueEventArgs.Empty);
+        Assert.Equal(new[] { "first", "second" }, order);
+    }
+
+    [Fact]
+    public void ConfigReadsTypedSettings()
+    {
+        Assert.Equal("DominoFun", AlbeRixConfig.GameName);
+        Assert.Equal(9933, AlbeRixConfig.SfsPort);
+        Assert.Equal(SFSProtocol.direct, AlbeRixConfig.SfsProtocol);
+        Assert.Equal(Logging.Severity.Warning, AlbeRixConfig.LoggingSeverity);
+        Assert.False(AlbeRixConfig.ForceGameObjects);
+    }
+
+    [Fact]
+    public void XmlParsesNodesAndFindsThemByName()
+    {
+        var xml = new Xml("<credits><group><name>Ana</name><name>Luis</name></group><name>Eva</name></credits>");
+        Assert.Equal(new[] { "Ana", "Luis", "Eva" }, xml.GetNodes("name").Select(n => n.Value));
+    }
+
+    [Fact]
+    public void AnalyticsRequestRefusesMissingMandatoryParameters()
+    {
+        var ex = Assert.Throws<ArgumentException>(() => new GoogleAnalyticsRequestLogScreen().Init(
+            new Dictionary<GoogleAnalyticsParameters, string> { { GoogleAnalyticsParameters.AppName, "Domino" } }));
+        Assert.Contains("ClientID", ex.Message);
+        Assert.DoesNotContain("AppName", ex.Message);
+    }
+
+    [Fact]
+    public void HelpersKeepTheirRules()
+    {
+        var random = new LongRandom();
+        Assert.All(Enumerable.Range(0, 200).Select(i => random.NextLong(10, 20)), v => Assert.InRange(v, 10, 20));
+        Assert.Equal("http://h/p?q=a+b%26c", URLBuilder.BuildURLStatic("http://h/p", new Dictionary<string, string> { { "q", "a b&c" } }, WWW.EscapeURL));
+    }
+}
+
+[Collection("Engine")]
+public class NetStateTests
+{
+    [Fact]
+    public void ListenerFollowsPingsAndChecksMoreOftenWhileOffline()
+    {
+        FrameLoop.Reset();
+        var go = new GameObject("Net");
+        go.SetActive(false);
+        NetStateChecker checker = go.AddComponent<NetStateChecker>();
+        checker.Ip = "203.0.113.9";
+        NetStateListener listener = go.AddComponent<NetStateListener>();
+        listener.checkFrequencySecondsKO = 5f;
+        go.SetActive(true);
+
+        FrameLoop.RunFor(3f);
+        Assert.False(listener.Ok);
+        Assert.Equal(5f, checker.CheckFrequencySeconds);
+
+        checker.Ip = "127.0.0.1";
+        checker.CheckNow = true;
+        Assert.True(FrameLoop.RunUntil(() => listener.Ok, 3f));
+        Assert.Equal(60f, checker.CheckFrequencySeconds);
+    }
+}
