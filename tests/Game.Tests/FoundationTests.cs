@@ -189,6 +189,12 @@ public class FoundationTests
     {
         var random = new LongRandom();
         Assert.All(Enumerable.Range(0, 200).Select(i => random.NextLong(10, 20)), v => Assert.InRange(v, 10, 20));
+        var undone = new List<int>();
+        var undo = new CyteTec.Collections.UndoStack();
+        undo.RegisterUndoAction(new CyteTec.Collections.UndoAction(p => undone.Add(1)));
+        undo.RegisterUndoAction(new CyteTec.Collections.UndoAction(p => undone.Add((int)p[0]), 2));
+        undo.Undo(); undo.Undo(); undo.Undo();
+        Assert.Equal(new[] { 2, 1 }, undone);
         Assert.Equal("http://h/p?q=a+b%26c", URLBuilder.BuildURLStatic("http://h/p", new Dictionary<string, string> { { "q", "a b&c" } }, WWW.EscapeURL));
     }
 }
