@@ -45,7 +45,7 @@ public class SFSInitData
                             var mandatory = mandatoriesIterator.MoveNext() ? mandatoriesIterator.Current : false;
                             var squelchyDefault = defaultsIterator.MoveNext() ? defaultsIterator.Current : null;
 
-                            object value = SecureDictionaryAccesor.GetRaw( data, key, squelchyDefault );
+                            object value = SecureDictionaryAccesor.GetRaw( data, key, mandatory ? null : squelchyDefault );
 
                             if( mandatory && value == null )
                             {

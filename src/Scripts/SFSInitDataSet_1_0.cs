@@ -9,7 +9,9 @@ public class SFSInitDataSet_1_0 : SFSInitDataSet
         SFSInitDataSetKey.port,
         SFSInitDataSetKey.zone,
         SFSInitDataSetKey.room,
-        SFSInitDataSetKey.protocol
+        SFSInitDataSetKey.protocol,
+        SFSInitDataSetKey.extensionName,
+        SFSInitDataSetKey.extensionClassName
     };
 
     private static readonly IEnumerable< Type > Types = new List< Type >
@@ -18,7 +20,9 @@ public class SFSInitDataSet_1_0 : SFSInitDataSet
         typeof( int ),
         typeof( string ),
         typeof( string ),
-        typeof( SFSProtocol )
+        typeof( SFSProtocol ),
+        typeof( string ),
+        typeof( string )
     };
 
     private static readonly IEnumerable< object > Defaults = new List< object >
@@ -28,6 +32,8 @@ public class SFSInitDataSet_1_0 : SFSInitDataSet
         string.Empty,
         string.Empty,
         SFSProtocol.direct,
+        string.Empty,
+        string.Empty,
     };
 
     private static readonly IEnumerable< bool > Mandatories = new List< bool >
@@ -36,6 +42,8 @@ public class SFSInitDataSet_1_0 : SFSInitDataSet
         true,
         true,
 		true,
+		false,
+		false,
 		false,
     };
 

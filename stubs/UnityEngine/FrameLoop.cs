@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the frame loop. One step runs Start once per new script,
 // Update, Invoke/InvokeRepeating, coroutines, LateUpdate, end-of-frame coroutines and pending destroys,
-// then advances Time. Work that arrives on other threads is posted and run inside the next frame.
+// then advances Time. FixedUpdate runs once a frame, before Update. Work that arrives on other threads is posted and run inside the next frame.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -94,6 +94,7 @@ namespace UnityEngine
                 mb.started = true;
                 Lifecycle.Invoke(mb, "Start", null, false);
             }
+            foreach (MonoBehaviour mb in scripts.ToArray()) if (mb.started && Runs(mb)) Lifecycle.Invoke(mb, "FixedUpdate", null, false);
             foreach (MonoBehaviour mb in scripts.ToArray()) if (mb.started && Runs(mb)) Lifecycle.Invoke(mb, "Update", null, false);
             RunInvokes();
             foreach (Coroutine co in coroutines.ToArray()) if (!co.done && Ready(co, false)) Advance(co);

@@ -1,0 +1,4 @@
+/// <summary>
+/// Keys of the SmartFox connection data (SFSInitData).
+/// </summary>
+public enum SFSInitDataSetKey { url, port, zone, room, protocol, extensionName, extensionClassName }
