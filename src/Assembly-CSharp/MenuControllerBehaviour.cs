@@ -170,7 +170,7 @@ public class MenuControllerBehaviour : MonoBehaviour
             foreach (string visibleMenuName in enumMenuNames)
             {
                 MenuShown visibleMenu = GetMenuShown(visibleMenuName);
-                if (MenuShownAs.Screen != visibleMenu.From || !configMenus.ShouldKeepAlive(visibleMenu))
+                if (MenuShownAs.Screen != visibleMenu.As || !configMenus.ShouldKeepAlive(visibleMenu))
                 {
                     menusToDestroy.Add(visibleMenu);
                 }

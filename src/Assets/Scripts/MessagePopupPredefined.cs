@@ -169,9 +169,9 @@ public abstract class MessagePopupPredefined
 
 public class MessagePopupTask
 {
-    public MessagePopupTask(Action<MessagePopupActions, Dictionary<string, object>> action = null, Dictionary<string, object> parameters = null)
+    public MessagePopupTask(Action<MessagePopupActions, Dictionary<string, object>> workToBeDone = null, Dictionary<string, object> parameters = null)
     {
-        this.Action = action;
+        this.Action = workToBeDone;
 
         this.Parameters = (parameters != null) ? parameters : new Dictionary<string, object>();
     }

@@ -37,7 +37,7 @@ public class SelteZoButtonShop : MonoBehaviour {
 	public void OnGameInfoStateUpdated(GameInfoBehaviour instance, GameInfoBehaviour.GameInfoState stateBefore)
 	{
 		// Connection error
-		if(instance.State < GameInfoBehaviour.GameInfoState.Connecting) {
+		if(instance.State < GameInfoBehaviour.GameInfoState.LoadingRemote) {
 			instance.onGameInfoStateUpdated -= OnGameInfoStateUpdated;
 			PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
             MessagePopupPredefined.ShowNeedConnection();
