@@ -207,7 +207,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	}
 
 	private bool HasBackendConnection()  {
-		if (PerpetuousObjectBehaviour.Instance.Backend.State <= Backend.BackendState.CONNECTING_BACKEND) {
+		if (PerpetuousObjectBehaviour.Instance.Backend.State < Backend.BackendState.CONNECTED) {
 			MessagePopupPredefined.ShowConnectionTrial((action) => {});
 			
 			return false;

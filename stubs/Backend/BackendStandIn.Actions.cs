@@ -632,10 +632,10 @@ namespace StandIns
 			return tx;
 		}
 
-		/// <summary>status: 0 pending, 1 paid, below 0 failed.</summary>
+		/// <summary>status: 0 pending, 1 paid, below 0 failed; amount and price are floats (TransactionChecker unboxes them so).</summary>
 		private static D TransactionReply(Tx tx)
 		{
-			return new D { { "id", tx.Id }, { "status", tx.Status }, { "amount", tx.Amount }, { "price", tx.Price } };
+			return new D { { "id", tx.Id }, { "status", tx.Status }, { "amount", (double)tx.Amount }, { "price", tx.Price } };
 		}
 
 		private D ConsultTransactions(P p)

@@ -33,7 +33,21 @@ namespace StandIns
 		/// <summary>Called with "action → result" for every request, when set (e.g. Console.WriteLine).</summary>
 		public Action<string> Log;
 
-		private static readonly JsonSerializerOptions JSON = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+		private static readonly JsonSerializerOptions JSON = new JsonSerializerOptions {
+			Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, Converters = { new DecimalPointConverter() }
+		};
+
+		/// <summary>Writes a double with a decimal point (1000.0): the client's JSON decoder makes it a float, as callers unbox it.</summary>
+		private class DecimalPointConverter : System.Text.Json.Serialization.JsonConverter<double>
+		{
+			public override double Read(ref Utf8JsonReader reader, Type type, JsonSerializerOptions options) { return reader.GetDouble(); }
+			public override void Write(Utf8JsonWriter writer, double value, JsonSerializerOptions options)
+			{
+				string text = value.ToString("R", CultureInfo.InvariantCulture);
+				writer.WriteRawValue(text.IndexOfAny(new[] { '.', 'E', 'e' }) < 0 ? text + ".0" : text);
+			}
+		}
+
 		private readonly object gate = new object();
 		private HttpListener listener;
 		private readonly Random random = new Random();
@@ -384,7 +398,7 @@ namespace StandIns
 		private static string Text(Dictionary<string, object> map, string key)
 		{
 			object value;
-			return map.TryGetValue(key, out value) && value != null ? value.ToString() : null;
+			return map.TryGetValue(key, out value) && value != null ? Convert.ToString(value, CultureInfo.InvariantCulture) : null;
 		}
 		#endregion
 

@@ -286,7 +286,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
     }
 
     private bool shouldLoadRemote;
-    private bool loadRemoteOk;
+    private bool loadRemoteOk = true;
 
     public bool IsLogged
     {
@@ -413,8 +413,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
         if (refresh)
         {
             LoadLocal();
-            RefreshRemote();
         }
+        RefreshRemote();
     }
 
     public void DoLogOut()

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using CyteTec.Text;
+using com.valravo.CyteTec.Payment;
 
 public class BackendMethods {
 	public delegate void OnBackendError (BackendResponse response);

@@ -248,7 +248,7 @@ public class NotificationDealer
                 NotificationsPopupBehaviour.AddNotification(message, notificationId,
                     action1, action2, onNotifyAction, (Notifications item) => {
                         this.mNotifications.Insert(0, item);
-                        onNotifyAction.parameters.Add("item", item);
+                        if (onNotifyAction != null) onNotifyAction.parameters.Add("item", item);
                         if (NotificationsPopupBehaviour.Instance != null)
                         {
                             NotificationsPopupBehaviour.Instance.ShowNotifications(this.mNotifications);

@@ -18,6 +18,11 @@ public class ConfigAsset : ScriptableObject {
     [SerializeField]
     private List<ConfigAssetItem> items = new List<ConfigAssetItem>();
 
+    [SerializeField]
+    private string versionName = string.Empty;
+
+    public string VersionName { get { return versionName; } }
+
     public static ConfigAsset Instance {
         get {
             if (instance == null) {

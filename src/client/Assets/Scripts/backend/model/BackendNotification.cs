@@ -8,7 +8,8 @@ using System.Collections;
 public enum BackendNotificationType
 {
 	redirect = 1,
-    openMessage = 2
+    openMessage = 2,
+    friendship, teamrequest, teaminvitation, teamjoin, message, entity_object, achievement
 }
 
 public class BackendNotification 
