@@ -18,7 +18,7 @@ public class Piece : MonoBehaviour {
 		INHAND,
 		INGAME,
 		INBOX,
-		PRESSED
+		PRESSED, DRAGGING
 	}
 	
 	public delegate void OnPieceChangeStated( Piece p );
@@ -35,7 +35,7 @@ public class Piece : MonoBehaviour {
 	public enum pieceType_t
 	{
 		SIMPLE, 
-		DOUBLE
+		DOUBLE, SPLIT = SIMPLE, NORMAL = SIMPLE
 	}
 
 	// states variables

@@ -277,7 +277,7 @@ public class WayBehaviour : MonoBehaviour
             nextPosition.Avance(1);
             isFirstPiece = false;
         }
-        else if ( piece.Orientation == Piece.orientation_t.VERTICAL )
+        else if ( piece.Orientation == Piece.pieceOrientation_t.VERTICAL )
         {
             if ( nextPosition.Direction == NextPosition.direction_t.RIGHT )
             {

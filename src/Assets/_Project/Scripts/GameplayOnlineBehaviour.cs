@@ -8,7 +8,6 @@ using Sfs2X.Requests;
 using Sfs2X.Exceptions;
 using Sfs2X.Entities.Variables;
 using Sfs2X.Entities.Data;
-using Logging = CyteTec.Logging.Logging;
 
 public class GameplayOnlineBehaviour : MonoBehaviour {
 	public enum t_userStates	{ OFFLINE, ONLINE };
