@@ -74,7 +74,9 @@ public static partial class Host
 
     private static void Show(Transform t, int depth, StringBuilder sb)
     {
-        if (!t.gameObject.activeSelf) return;
+        // Inactive objects, and menus the menu controller keeps alive but hides behind the camera, are not seen.
+        if (!t.gameObject.activeSelf || PerpetuousObjectBehaviour.Instance != null
+            && t.localPosition.z >= PerpetuousObjectBehaviour.Instance.ConfigMenus.ZHidden) return;
         sb.Append(' ', depth * 2).Append(t.name);
         UIInput input = t.GetComponent<UIInput>();
         UILabel label = t.GetComponent<UILabel>();

@@ -28,7 +28,7 @@ public static partial class Host
     /// <summary>
     /// The start scene: the root object with the task queue, the notification checker and
     /// PerpetuousObjectBehaviour (its progress HUD, wait popup and main atlas set), the screens and popups
-    /// roots that GamePrivateConfig names, and the HUD. Activating it runs the scripts' Awake, as a scene load does.
+    /// roots that GamePrivateConfig names, and the HUD (after the root, whose services it uses). Activating it runs the scripts' Awake, as a scene load does.
     /// </summary>
     public static PerpetuousObjectBehaviour BuildScene()
     {
@@ -47,6 +47,7 @@ public static partial class Host
         perpetuous.WaitPopup = SceneObject("Scene/WaitPopup", popups).GetComponent<WaitingPopUpBehaviour>();
         perpetuous.MainAtlas = root.AddComponent<UIAtlas>();
         root.SetActive(true);
+        SceneObject("Scene/HUD", null);
         return perpetuous;
     }
 
@@ -66,7 +67,7 @@ public static partial class Host
     {
         var go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(path));
         go.name = go.name.Replace("(Clone)", "");
-        go.transform.parent = parent;
+        if (parent != null) go.transform.parent = parent;
         return go;
     }
 

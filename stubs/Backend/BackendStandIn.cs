@@ -348,6 +348,7 @@ namespace StandIns
 			{
 				var gameObject = (Dictionary<string, object>)element;
 				int id = (int)gameObject["id"];
+				if (!gameObject.ContainsKey("info")) gameObject["info"] = new Dictionary<string, object>();
 				catalogue.Add(gameObject);
 				objectById[id] = gameObject;
 				idByProgId[(string)gameObject["progid"]] = id;

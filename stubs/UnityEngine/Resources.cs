@@ -7,6 +7,7 @@
 // A field value is a JSON value of the field's type: numbers, strings, enum names, arrays for vectors,
 // colours, lists and arrays, objects for serializable classes; {"ref": "Child/Path"} (optionally with
 // "component": "Type") points into the same prefab; {"asset": "Resources/path"} is another asset.
+// A child written {"include": "Resources/path"} is that prefab's tree (its refs point into itself).
 // "<path>.asset" is a ScriptableObject: { "type": "ConfigAsset", "fields": { ... } }.
 // .txt .json .xml .bytes .csv are TextAssets; .png .jpg are Texture2D; .wav .ogg .mp3 are AudioClips.
 using System;
@@ -103,6 +104,16 @@ namespace UnityEngine
 
             private GameObject Build(JsonElement e, Transform parent, string defaultName)
             {
+                if (e.TryGetProperty("include", out JsonElement include))
+                {
+                    string file = FindFile(include.GetString()) ?? throw new InvalidOperationException("No prefab " + include.GetString());
+                    using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+                    {
+                        GameObject part = new PrefabReader().Read(doc.RootElement, Path.GetFileNameWithoutExtension(file));
+                        part.transform.SetParent(parent, false);
+                        return part;
+                    }
+                }
                 var go = new GameObject(e.TryGetProperty("name", out JsonElement n) ? n.GetString() : defaultName, true);
                 if (prefabRoot == null) prefabRoot = go;
                 if (parent != null) go.transform.SetParent(parent, false);
