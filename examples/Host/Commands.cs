@@ -1,6 +1,7 @@
 // The host's part of a Unity player: reads one user action a line and passes it to the scene.
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -23,11 +24,12 @@ public static partial class Host
         }
     }
 
-    /// <summary>Runs one action: click PATH, type PATH TEXT, key escape, wait SECONDS or show; gives what it prints.</summary>
+    /// <summary>Runs one action: click PATH, type PATH TEXT (a PATH without spaces), key escape, wait SECONDS or show; gives what it prints.</summary>
     public static string Execute(string line)
     {
         string[] parts = line.Split(new[] { ' ' }, 3);
         string verb = parts[0], path = parts.Length > 1 ? parts[1] : "";
+        if (verb == "click") path = line.Substring(verb.Length).Trim(); // a click's path may hold spaces ("Action Button")
         switch (verb)
         {
             case "show":
@@ -42,7 +44,7 @@ public static partial class Host
                 return "";
             case "click":
             case "type":
-                GameObject target = GameObject.Find(path);
+                GameObject target = Find(path);
                 if (target == null) return "not found: " + path + "\n";
                 if (verb == "click")
                 {
@@ -63,21 +65,38 @@ public static partial class Host
         }
     }
 
+    /// <summary>The active object at PATH, as GameObject.Find gives it; a part "Name#2" is the second shown child of that name.</summary>
+    public static GameObject Find(string path)
+    {
+        if (!path.Contains("#")) return GameObject.Find(path);
+        Transform found = null;
+        var level = Scene.Roots.Select(r => r.transform);
+        foreach (string part in path.Trim('/').Split('/'))
+        {
+            int hash = part.LastIndexOf('#'), n;
+            if (hash <= 0 || !int.TryParse(part.Substring(hash + 1), out n)) { n = 1; hash = part.Length; }
+            found = level.Where(t => t.gameObject.activeSelf && t.name == part.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
+            if (found == null) return null;
+            level = found.Cast<Transform>();
+        }
+        return found.gameObject;
+    }
+
     /// <summary>The active tree: names, label and input texts, checkbox states.</summary>
     public static string Show()
     {
         var sb = new StringBuilder();
         foreach (GameObject root in Scene.Roots.ToArray())
-            Show(root.transform, 0, sb);
+            Show(root.transform, "", 0, sb);
         return sb.ToString();
     }
 
-    private static void Show(Transform t, int depth, StringBuilder sb)
+    private static void Show(Transform t, string suffix, int depth, StringBuilder sb)
     {
         // Inactive objects, and menus the menu controller keeps alive but hides behind the camera, are not seen.
         if (!t.gameObject.activeSelf || PerpetuousObjectBehaviour.Instance != null
             && t.localPosition.z >= PerpetuousObjectBehaviour.Instance.ConfigMenus.ZHidden) return;
-        sb.Append(' ', depth * 2).Append(t.name);
+        sb.Append(' ', depth * 2).Append(t.name).Append(suffix);
         UIInput input = t.GetComponent<UIInput>();
         UILabel label = t.GetComponent<UILabel>();
         UICheckbox checkbox = t.GetComponent<UICheckbox>();
@@ -85,6 +104,14 @@ public static partial class Host
         else if (label != null) sb.Append(" \"").Append(label.text).Append('"');
         if (checkbox != null) sb.Append(checkbox.isChecked ? " [x]" : " [ ]");
         sb.Append('\n');
-        foreach (Transform child in t) Show(child, depth + 1, sb);
+        // A child named as an earlier shown sibling is shown (and clicked) as "Name#2", "Name#3", ...
+        var seen = new System.Collections.Generic.Dictionary<string, int>();
+        foreach (Transform child in t)
+        {
+            if (!child.gameObject.activeSelf) continue;
+            int n;
+            seen[child.name] = n = seen.TryGetValue(child.name, out n) ? n + 1 : 1;
+            Show(child, n > 1 ? "#" + n : "", depth + 1, sb);
+        }
     }
 }

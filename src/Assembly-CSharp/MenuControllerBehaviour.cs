@@ -184,11 +184,12 @@ public class MenuControllerBehaviour : MonoBehaviour
             }
 
             //go to path
-            for (int i = 0, l = names.Length; i < l; i++)
+            for (int i = names.Length - 1; 0 <= i; i--)
             {
                 string menuName = names[i];
                 MenuShown menuShownTo = new MenuShown(menuName, shownAs);
                 newMenuStack.Add(menuShownTo);
+                if (i < names.Length - 1) PutMenuShown(menuName, menuShownTo);
             }
         }
         else

@@ -360,6 +360,7 @@ namespace StandIns
 				user.Password = Text(seed, "password");
 				user.Email = Text(seed, "email") ?? "";
 				user.Gender = Text(seed, "gender") ?? user.Gender;
+				user.Language = Text(seed, "language") ?? user.Language;
 				user.Country = Text(seed, "country") ?? user.Country;
 				user.Avatar = Text(seed, "avatar") ?? user.Avatar;
 				user.Bot = seed.ContainsKey("bot") && (bool)seed["bot"];

@@ -3,3 +3,6 @@
 namespace BWF { }
 namespace Beetle.Notifications { }
 namespace Beetle.Util.Localization { }
+namespace Beetle.MenuController { }
+namespace Beetle.Util.Serialization { }
+namespace Framework { }
