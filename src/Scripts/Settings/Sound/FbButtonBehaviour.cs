@@ -56,6 +56,8 @@ public class FbButtonBehaviour : MonoBehaviour {
 					
 					PerpetuousObjectBehaviour.Instance.progressHUD.progressBar.onProgressBarUpdated += OnProgressBarUpdated;
 					PerpetuousObjectBehaviour.Instance.progressHUD.Show(listProgress);
+					PerpetuousObjectBehaviour.Instance.Account.DoReboot();
+					PerpetuousObjectBehaviour.Instance.Account.RefreshRemote();
 				}
 				// Usermail is repeated
 				else if(status == 1) {

@@ -1,0 +1,329 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The account jobs (issue 7), from the start as a user at the host.</summary>
+public class AccountTests : GameTest
+{
+    private const string S = "PerpetuousObject/Screens/";
+    private const string POPUP = S + "MessagePopup(Clone)/Popup/FrontPanel/";
+
+    public override void Dispose()
+    {
+        FB.Logout();
+        base.Dispose();
+    }
+
+    private static PerpetuousObjectBehaviour Start()
+    {
+        PerpetuousObjectBehaviour game = StartGame();
+        FrameLoop.RunFor(0.2f);
+        return game;
+    }
+
+    /// <summary>First run: the language confirmed as it is, on to MenuPrelogin.</summary>
+    private static PerpetuousObjectBehaviour ToPrelogin()
+    {
+        PerpetuousObjectBehaviour game = Start();
+        Click(S + "LanguageSelectionMenu(Clone)/FrontPanel/ConfirmButton");
+        Assert.Equal("MenuPrelogin", Screen());
+        return game;
+    }
+
+    private static void Type(string path, string text) { Assert.Equal("", Host.Execute("type " + S + path + " " + text)); }
+
+    private static string Text(string path) { return GameObject.Find(path).GetComponent<UILabel>().text; }
+
+    private static bool Shown(string path) { return GameObject.Find(path) != null; }
+
+    private static void WaitFor(string screen) { Assert.True(FrameLoop.RunUntil(() => Screen() == screen, 15f), "no " + screen + " but " + Screen()); }
+
+    private static Dictionary<string, object> Backend(params string[] keysAndValues)
+    {
+        var request = new Dictionary<string, string>();
+        for (int i = 0; i < keysAndValues.Length; i += 2) request[keysAndValues[i]] = keysAndValues[i + 1];
+        return (Dictionary<string, object>)MiniJSON.JsonDecode(Host.Backend.Handle(request));
+    }
+
+    private static Dictionary<string, object> UserInfo(int userId)
+    {
+        return (Dictionary<string, object>)Backend("action", "GetUserInfo", "userId", userId.ToString(), "gameName", AlbeRixConfig.GameName)["message"];
+    }
+
+    private static PerpetuousObjectBehaviour LogIn(string user, string password)
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/bLogin");
+        Type("MenuLogin(Clone)/Username", user);
+        Type("MenuLogin(Clone)/Password", password);
+        Click(S + "MenuLogin(Clone)/bLogin");
+        return game;
+    }
+
+    private static PerpetuousObjectBehaviour PlayAsGuest()
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/Gender/CheckFemale");
+        Click(S + "MenuPrelogin(Clone)/bPlay");
+        WaitFor("MainMenu");
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
+        return game;
+    }
+
+    /// <summary>An exception logged while the action runs (a screen of another issue not shipped yet).</summary>
+    private static string LoggedException(System.Action action)
+    {
+        string logged = null;
+        Application.RegisterLogCallback((text, trace, type) => { if (type == LogType.Exception) logged = logged ?? text; });
+        try { action(); } finally { Application.RegisterLogCallback(null); }
+        return logged;
+    }
+
+    [Fact]
+    public void ChooseLanguage_FirstRun_TextsSwitchAndPreloginFollows()
+    {
+        Start();
+        Click(S + "LanguageSelectionMenu(Clone)/FrontPanel/LanguagePanel/Grid/LanguageButton(Clone)#2");
+        Assert.Equal("Inglés", Host.Find(S + "LanguageSelectionMenu(Clone)/FrontPanel/LanguagePanel/Grid/LanguageButton(Clone)#2/LabelCurrent").GetComponent<UILabel>().text);
+        Click(S + "LanguageSelectionMenu(Clone)/FrontPanel/ConfirmButton");
+        Assert.Equal("MenuPrelogin", Screen());
+        Assert.Equal("en", LanguageManager.instance.CurrentLanguage);
+        Assert.Equal("Log in", Text(S + "MenuPrelogin(Clone)/bLogin/Label"));
+    }
+
+    [Fact]
+    public void ChooseLanguage_LoggedIn_KeptInBackendAndGoesBack()
+    {
+        int id = CreateUser("Pepe", "pepe123");
+        KeepLoggedIn(id);
+        PerpetuousObjectBehaviour game = StartGame();
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
+        Menus.GoToPopup("LanguageSelectionMenu");
+        FrameLoop.RunFor(0.2f);
+        Click(S + "LanguageSelectionMenu(Clone)/FrontPanel/LanguagePanel/Grid/LanguageButton(Clone)#2");
+        Click(S + "LanguageSelectionMenu(Clone)/FrontPanel/ConfirmButton");
+        Assert.Equal("MainMenu", Screen());
+        Assert.Equal("Play", Text(S + "MainMenu(Clone)/PlayButton/Label"));
+        Assert.Equal("en", UserInfo(id)["language"]);
+    }
+
+    [Fact]
+    public void PlayAsGuest_CreatesAnonymousUserAndShowsMainMenu()
+    {
+        PerpetuousObjectBehaviour game = PlayAsGuest();
+        Assert.True(game.Backend.IsAnonymous());
+        Dictionary<string, object> user = UserInfo(game.Account.UserId);
+        Assert.StartsWith("GuestUser", (string)user["username"]);
+        Assert.Equal("f", user["gender"]);
+    }
+
+    [Fact]
+    public void PlayAsGuest_BackendDown_ShowsNeedConnection()
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Host.Backend.Stop();
+        Click(S + "MenuPrelogin(Clone)/bPlay");
+        WaitFor("MessagePopup");
+        Assert.Equal("Necesitas conexión a Internet para continuar.\n", Text(POPUP + "Warning Label"));
+        Assert.False(game.Account.IsLogged);
+    }
+
+    [Fact]
+    public void CreateAccount_TypedFields_CreatesUserAndShowsMainMenu()
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/bCreateAccount");
+        Click(S + "MenuCreateAccount(Clone)/AreaInternal/bLegal");
+        Assert.Equal("LegalMenu", Screen());
+        Host.Execute("key escape");
+        Assert.Equal("MenuCreateAccount", Screen());
+        Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Nuria77");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Email", "nuria@example.com");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Password", "clave99");
+        Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
+        WaitFor("MainMenu");
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
+        Assert.Equal("Nuria77", game.Account.GetValue("username"));
+        Assert.True(game.Backend.IsRegisterBy(RegisterType.inn));
+        Assert.Equal(game.Account.UserId, (int)((Dictionary<string, object>)Backend("action", "DoLogin", "register", "inn",
+            "user_or_mail", "nuria@example.com", "password", "clave99")["message"])["userId"]);
+    }
+
+    [Fact]
+    public void CreateAccount_BadOrTakenFields_ShowErrorsAndCreateNothing()
+    {
+        const string AREA = S + "MenuCreateAccount(Clone)/AreaInternal/";
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/bCreateAccount");
+        Click(AREA + "bCreate");
+        Assert.Equal("Usuario no válido: de 4 a 12 letras o números", Text(AREA + "Username/dataIncorrect/lPassword"));
+        Assert.Equal("Email no válido", Text(AREA + "Email/dataIncorrect/lPassword"));
+        Assert.Equal("Mínimo 4 caracteres (letras o números)", Text(AREA + "Password/dataIncorrect/lPassword"));
+
+        Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Joder12");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Email", "ok@example.com");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Password", "abc");
+        Click(AREA + "bCreate");
+        Assert.True(Shown(AREA + "Username/dataIncorrect") && Shown(AREA + "Password/dataIncorrect"));
+        Assert.False(Shown(AREA + "Email/dataIncorrect"));
+
+        CreateUser("Taken1", "taken1");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Username", "taken1");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Password", "abcd");
+        Click(AREA + "bCreate");
+        FrameLoop.RunFor(1f);
+        Assert.Equal("Ese usuario ya existe", Text(AREA + "Username/dataIncorrect/lPassword"));
+        Assert.Equal("MenuCreateAccount", Screen());
+        Assert.False(game.Account.IsLogged);
+    }
+
+    [Fact]
+    public void CreateAccount_AsGuestFromSettings_ConvertsTheGuest()
+    {
+        PerpetuousObjectBehaviour game = PlayAsGuest();
+        int guest = game.Account.UserId;
+        var register = (GameObject)Object.Instantiate(Resources.Load("Settings/RegisterButton"));
+        FrameLoop.Step();
+        Assert.True(register.transform.Find("SpriteRegister").gameObject.activeSelf);
+        register.SendMessage("OnClick", null);
+        FrameLoop.RunFor(0.5f);
+        Assert.Equal("MenuCreateAccount", Screen());
+        Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Marta88");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Email", "marta@example.com");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Password", "marta88");
+        Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
+        WaitFor("MainMenu");
+        Assert.True(FrameLoop.RunUntil(() => game.Backend.IsRegisterBy(RegisterType.inn), 10f));
+        Assert.Equal(guest, game.Account.UserId);
+        Assert.Equal("Marta88", UserInfo(guest)["username"]);
+    }
+
+    [Fact]
+    public void LogIn_UserAndPassword_LoadsAccountAndKeepsLastUser_WrongPasswordFails()
+    {
+        PerpetuousObjectBehaviour game = LogIn("Ana", "wrong");
+        FrameLoop.RunFor(1f);
+        Assert.Equal("Usuario o contraseña incorrectos", Text(S + "MenuLogin(Clone)/Username/dataIncorrect/Label"));
+        Assert.False(game.Account.IsLogged);
+
+        Type("MenuLogin(Clone)/Password", "ana1234");
+        Click(S + "MenuLogin(Clone)/bLogin");
+        WaitFor("MainMenu");
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
+        Assert.Equal("Ana", game.Account.GetValue("username"));
+        Assert.Equal("Ana", PlayerPrefs.GetString("last_user"));
+    }
+
+    [Fact]
+    public void ResetPassword_KnownUserGetsSuccessPopup_UnknownUserAnError()
+    {
+        ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/bLogin");
+        Type("MenuLogin(Clone)/Username", "Nobody");
+        Click(S + "MenuLogin(Clone)/bResetPassword");
+        FrameLoop.RunFor(1f);
+        Assert.True(Shown(S + "MenuLogin(Clone)/Username/dataIncorrect"));
+        Assert.Equal("MenuLogin", Screen());
+
+        Type("MenuLogin(Clone)/Username", "ana@example.com");
+        Click(S + "MenuLogin(Clone)/bResetPassword");
+        WaitFor("MessagePopup");
+        Assert.Equal("Te hemos enviado un email para cambiar tu contraseña\n", Text(POPUP + "Warning Label"));
+        Click(POPUP + "Action Button");
+        Assert.Equal("MenuLogin", Screen());
+    }
+
+    [Fact]
+    public void LogOut_Registered_ConfirmGoesToPrelogin_GuestIsWarnedFirst()
+    {
+        PerpetuousObjectBehaviour game = LogIn("Ana", "ana1234");
+        WaitFor("MainMenu");
+        game.LogOut();
+        Assert.Equal("¿Seguro que quieres cerrar la sesión?\n", Text(POPUP + "Warning Label"));
+        Click(POPUP + "Action Button");
+        WaitFor("MenuPrelogin");
+        Assert.False(game.Account.IsLogged);
+
+        Click(S + "MenuPrelogin(Clone)/bPlay");
+        WaitFor("MainMenu");
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
+        game.LogOut();
+        Assert.Equal("Si sales sin registrarte perderás tu progreso.\n", Text(POPUP + "Warning Label"));
+        Click(POPUP + "Action Button");
+        Assert.Equal("MenuCreateAccount", Screen());
+        Assert.True(game.Account.IsLogged);
+    }
+
+    [Fact]
+    public void RegisterFromSettings_RegisteredNotVip_AsksForTheVipPopup()
+    {
+        LogIn("Ana", "ana1234");
+        WaitFor("MainMenu");
+        FrameLoop.RunFor(1f);
+        var register = (GameObject)Object.Instantiate(Resources.Load("Settings/RegisterButton"));
+        FrameLoop.Step();
+        Assert.True(register.transform.Find("SpriteVIP").gameObject.activeSelf);
+        Assert.False(register.transform.Find("SpriteRegister").gameObject.activeSelf);
+        Assert.Contains("VipPopup", LoggedException(() => register.SendMessage("OnClick", null)));
+    }
+
+    [Fact]
+    public void Facebook_NobodySignedIn_LoginCancelledAndScreenStays()
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/bLogin");
+        Click(S + "MenuLogin(Clone)/bFacebook");
+        Assert.Equal("Intentando reconectar...\n", Text(POPUP + "Warning Label"));
+        Click(POPUP + "Cancel Button");
+        Assert.Equal("MenuLogin", Screen());
+        Click(S + "MenuLogin(Clone)/bCreateAccount");
+        Click(S + "MenuCreateAccount(Clone)/bFacebook");
+        Assert.Equal("Intentando reconectar...\n", Text(POPUP + "Warning Label"));
+        Click(POPUP + "Cancel Button");
+        Assert.Equal("MenuCreateAccount", Screen());
+        Assert.False(game.Account.IsLogged);
+    }
+
+    [Fact]
+    public void Facebook_GivenUser_CreatesAccountThenLogsIn()
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        FB.GiveNextLogin("1000123", "Lola Flores", "lola@example.com");
+        Click(S + "MenuPrelogin(Clone)/bCreateAccount");
+        Click(S + "MenuCreateAccount(Clone)/bFacebook");
+        WaitFor("MainMenu");
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
+        Assert.True(game.Backend.IsRegisterBy(RegisterType.fb));
+        Assert.Equal("LolaFlores", game.Account.GetValue("username"));
+        int id = game.Account.UserId;
+
+        game.LogOut();
+        Click(POPUP + "Action Button");
+        WaitFor("MenuPrelogin");
+        Click(S + "MenuPrelogin(Clone)/bLogin");
+        Click(S + "MenuLogin(Clone)/bFacebook");
+        WaitFor("MainMenu");
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
+        Assert.Equal(id, game.Account.UserId);
+    }
+
+    [Fact]
+    public void FacebookFromSettings_LinksRegisteredUser()
+    {
+        PerpetuousObjectBehaviour game = LogIn("Ana", "ana1234");
+        WaitFor("MainMenu");
+        FrameLoop.RunFor(1f);
+        FB.GiveNextLogin("2000456", "Ana", "ana@example.com");
+        new GameObject("Facebook").AddComponent<FbButtonBehaviour>().SendMessage("OnClick");
+        WaitFor("MessagePopup");
+        Assert.Equal("¡Tu cuenta está enlazada con Facebook!\n", Text(POPUP + "Warning Label"));
+        Assert.Equal("2000456", UserInfo(game.Account.UserId)["fbId"]);
+    }
+
+    [Fact]
+    public void MainMenu_Play_GoesToGamePlay()
+    {
+        PlayAsGuest();
+        Assert.Contains("GamePlay", LoggedException(() => Click(S + "MainMenu(Clone)/PlayButton")));
+    }
+}
