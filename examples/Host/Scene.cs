@@ -74,6 +74,9 @@ public static partial class Host
     public static void Main(string[] args)
     {
         StartStandIns();
+        // The avatar upload host stands on this machine: the backend stand-in answers upload_file.php
+        if (Environment.GetEnvironmentVariable("UNITY_HOST_MAP") == null)
+            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "www.gameserver.example=127.0.0.1:" + Backend.Port);
         try
         {
             BuildScene();

@@ -291,6 +291,8 @@ namespace StandIns
 		private D EntityObjects(P p)
 		{
 			User user = UserOf(p, "entityId", "userId");
+			int body; // every user owns the avatar body of their gender, which the avatar shop dresses
+			if (idByProgId.TryGetValue("avatarbody_" + user.Gender, out body) && AmountOf(user, body) <= 0) Change(user, body, 1, true);
 			List<string> filter = Csv(Get(p, "objects")).Where(s => s.Length > 0).ToList();
 			var objects = user.Objects.Keys.OrderBy(id => id)
 				.Where(id => filter.Count == 0 || filter.Contains(id.ToString()) || filter.Contains(ProgIdOf(id)))

@@ -353,6 +353,17 @@ namespace StandIns
 				objectById[id] = gameObject;
 				idByProgId[(string)gameObject["progid"]] = id;
 			}
+			// As rows of the backend's table, every object carries as many properties, integers and floats as the longest
+			foreach (var column in new Dictionary<string, object> { { "properties", "" }, { "integers", 0 }, { "floats", 0.0 } })
+			{
+				int columns = catalogue.Max(o => List(o, column.Key).Count);
+				foreach (var gameObject in catalogue)
+				{
+					List<object> values = List(gameObject, column.Key);
+					while (values.Count < columns) values.Add(column.Value);
+					gameObject[column.Key] = values;
+				}
+			}
 			foreach (object element in List(data, "users"))
 			{
 				var seed = (Dictionary<string, object>)element;

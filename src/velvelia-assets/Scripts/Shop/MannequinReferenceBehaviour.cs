@@ -282,6 +282,7 @@ public class MannequinReferenceBehaviour : MonoBehaviour
                 }
                 slotBehaviour.Show(result, complement, Ratio);
                 slotBehaviour.ShowModel(modelInfo);
+                if (null != onSlotsUpdated) { onSlotsUpdated(this); }
             }
         });
 

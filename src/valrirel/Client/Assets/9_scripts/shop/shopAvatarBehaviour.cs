@@ -130,7 +130,7 @@ public class shopAvatarBehaviour : MonoBehaviour {
                         }
                         StartCoroutine(PurchaseNewComplementsProcessOk(inProgress, steps, newComplementsId, totals, onDone));
                     } else {
-                        Logging.LogError(response.Error.ToString(), null);
+                        Logging.LogError(response.Error.ToString(), (Exception)null);
                         onDone(ok);
                     }
                 });

@@ -247,7 +247,7 @@ public class GameInfoBehaviour : MonoBehaviour
 		State = GameInfoState.LoadingRemoteList;
 		using (IEnumerator<int> iterator = ids.GetEnumerator ()) {
 			if (!iterator.MoveNext ()) {
-				state = GameInfoState.Loaded;
+				State = GameInfoState.Loaded;
 				if (null != onDone)
 					onDone (true);
 			} else {
