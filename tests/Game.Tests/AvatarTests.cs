@@ -75,7 +75,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void ShopButtonOpensTheShopOnceGameInfoIsLoaded()
     {
-        OpenShop(CreateUser("ana", "secret"));
+        OpenShop(CreateUser("avatarfan", "secret"));
         Assert.Equal("ShopAvatarMenu", Screen());
         Assert.Equal("Tienda de avatar", Text("Title"));
     }
@@ -83,7 +83,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void ShopButtonWithTheBackendUnreachableShowsNeedConnection()
     {
-        int user = CreateUser("ana", "secret");
+        int user = CreateUser("avatarfan", "secret");
         KeepLoggedIn(user);
         Host.Backend.Stop();
         Host.BuildScene();
@@ -96,7 +96,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void MannequinWearsBodyDefaultsAndTheSavedItems()
     {
-        int user = CreateUser("ana", "secret");
+        int user = CreateUser("avatarfan", "secret");
         Own(user, 82, true, "FFFF0000", "1.2", "5");   // punk hair, red, scaled and moved
         Own(user, 84, false);                           // a shirt in the wardrobe, taken off
         OpenShop(user);
@@ -113,7 +113,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void TabsListCatalogueWardrobeAndCartInPages()
     {
-        int user = CreateUser("ana", "secret");
+        int user = CreateUser("avatarfan", "secret");
         Own(user, 82, true);
         Own(user, 84, false);
         OpenShop(user);
@@ -135,7 +135,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void TappingATileTogglesItAndTheTotalCountsWornItemsNotOwned()
     {
-        int user = CreateUser("ana", "secret");
+        int user = CreateUser("avatarfan", "secret");
         Own(user, 82, false);
         OpenShop(user);
         Click(SHOP + "Tabs/TabHats");
@@ -158,7 +158,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void SlotToolsPickTheSlotAndMoveAndScaleItWithinItsRanges()
     {
-        OpenShop(CreateUser("ana", "secret"));
+        OpenShop(CreateUser("avatarfan", "secret"));
         Assert.Equal("Pelo", Text("Configurator/SlotName"));            // the body has nothing to edit
         Click(SHOP + "Configurator/SlotPrevious");
         Assert.Equal("Sombrero", Text("Configurator/SlotName"));
@@ -178,7 +178,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void ColourToolPreviewsOnHoverAndTintsOnClick()
     {
-        int user = CreateUser("ana", "secret");
+        int user = CreateUser("avatarfan", "secret");
         Own(user, 82, true);
         OpenShop(user);
         Click(SHOP + "Configurator/ToolColour");                              // hair
@@ -198,7 +198,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void BuyingTakesTheCreditsRecordsOwnershipAndSavesTheAvatar()
     {
-        int user = CreateUser("ana", "secret");
+        int user = CreateUser("avatarfan", "secret");
         OpenShop(user);
         Click(SHOP + "Grid/Panel/Table/AvatarItem_82");                      // punk hair 150
         Click(SHOP + "Grid/PageNext");
@@ -220,7 +220,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void BuyingWhenTheUploadHostIsUnreachableKeepsThePurchaseButNotTheAvatar()
     {
-        int user = CreateUser("ana", "secret");
+        int user = CreateUser("avatarfan", "secret");
         OpenShop(user);
         Environment.SetEnvironmentVariable("UNITY_HOST_MAP", null);
         Click(SHOP + "Grid/Panel/Table/AvatarItem_82");
@@ -232,7 +232,7 @@ public class AvatarTests : GameTest
     [Fact]
     public void BuyingWithTooFewCreditsShowsNotEnoughCoinsAndBuysNothing()
     {
-        int user = CreateUser("ana", "secret");
+        int user = CreateUser("avatarfan", "secret");
         OpenShop(user);
         Click(SHOP + "Tabs/TabHats");
         Click(SHOP + "Grid/Panel/Table/AvatarItem_88");                      // crown 2000, credits 1000
