@@ -136,7 +136,7 @@ public class AssetBundleManager : MonoBehaviour
                         dictAssetBundleRefs[bundleProgId].State = AssetBundleRef.assetBundleState_t.LOADED;
                     } else
                     {
-                        Logging.LogError("WWW download:" + www.error, null);
+                        Logging.LogError("WWW download:" + www.error, (Exception)null);
                         dictAssetBundleRefs[bundleProgId].State = AssetBundleRef.assetBundleState_t.ERROR;
                     }
                 }

@@ -59,7 +59,7 @@ namespace UnityEngine
             return Directory.GetFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == name).OrderBy(f => f.EndsWith(".prefab") ? 0 : 1).FirstOrDefault();
         }
 
-        private static Object LoadFile(string file, string name)
+        internal static Object LoadFile(string file, string name)
         {
             switch (Path.GetExtension(file).ToLowerInvariant())
             {

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): WWW and WWWForm over real HTTP (HttpClient), Ping and
-// AssetBundle. Outside hosts can't be reached here: the setting UNITY_HOST_MAP
+// Stand-in for the Unity engine (UnityEngine): WWW and WWWForm over real HTTP (HttpClient) and
+// Ping (AssetBundle is in MediaMisc.cs). Outside hosts can't be reached here: the setting UNITY_HOST_MAP
 // ("host=127.0.0.1:port,other=127.0.0.1:port") points a named host at this machine; any other host that
 // is not on this machine fails as it would offline.
 using System;
@@ -47,7 +47,7 @@ namespace UnityEngine
                 return textureValue;
             }
         }
-        public AssetBundle assetBundle { get { return error == null ? new AssetBundle() : null; } }
+        public AssetBundle assetBundle { get { return error == null ? AssetBundle.FromBytes(data) : null; } }
 
         public WWW(string url) : this(url, (HttpContent)null) { }
         public WWW(string url, WWWForm form) : this(url, Content(form)) { }
@@ -160,15 +160,5 @@ namespace UnityEngine
             });
         }
         public void DestroyPing() { }
-    }
-
-    /// <summary>An asset bundle: none are built here, so it holds no assets.</summary>
-    public class AssetBundle : Object
-    {
-        public Object mainAsset { get { return null; } }
-        public Object Load(string name) { return null; }
-        public Object Load(string name, Type type) { return null; }
-        public bool Contains(string name) { return false; }
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 }

@@ -123,7 +123,7 @@ public class SelteZoUIBehaviour : MonoBehaviour
 			throw new ArgumentNullException("seltezoTable");
 		}
 
-		UIGridPositioned grid = SecureDictionaryAccesor.Get(torotableToGrid, seltezoTable);
+		UIGridPositioned grid = SecureDictionaryAccesor.Get<UIGridPositioned>(torotableToGrid, seltezoTable);
 		if(null == grid) {
 			throw new ArgumentNullException(string.Format("Unknown SelteZo Table at: {0}", 
 				GameObjectUtil.GetBrachPath(seltezoTable.gameObject)));

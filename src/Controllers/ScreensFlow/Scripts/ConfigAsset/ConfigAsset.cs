@@ -6,6 +6,8 @@ public enum ConfigAssetItemType { String, Decimal, Integer, Check, Radio, Group 
 
 public enum ConfigAssetItemTypeInGroup { String, Decimal, Integer, Check, Radio }
 
+public enum ConfigAssetVersion { release, beta, alpha }
+
 /// <summary>
 /// The game settings: the ConfigAsset asset under Resources, a list of typed items by id.
 /// </summary>
@@ -22,6 +24,21 @@ public class ConfigAsset : ScriptableObject {
     private string versionName = string.Empty;
 
     public string VersionName { get { return versionName; } }
+
+    [SerializeField]
+    private int versionNumber;
+
+    [SerializeField]
+    private ConfigAssetVersion version = ConfigAssetVersion.release;
+
+    [SerializeField]
+    private string versionRevision = string.Empty;
+
+    public int VersionNumber { get { return versionNumber; } }
+
+    public ConfigAssetVersion Version { get { return version; } }
+
+    public string VersionRevision { get { return versionRevision; } }
 
     public static ConfigAsset Instance {
         get {
