@@ -109,7 +109,7 @@ public class MediaTests : GameTest
     {
         LoggedIn();
         var toggle = Find(Gear).GetComponent<SelteZoButtonSettingsBehaviour>();
-        Assert.Equal(new[] { "Music", "Fx", "Credits", "Register", "Facebook", "Logout" },
+        Assert.Equal(new[] { "Music", "Fx", "Credits", "Facebook", "Logout" },
             Find(Options.TrimEnd('/')).transform.Cast<Transform>().Select(t => t.name).ToArray());
         Click(Gear);
         FrameLoop.RunFor(1f);
