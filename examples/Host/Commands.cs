@@ -26,7 +26,7 @@ public static partial class Host
     /// <summary>Runs one action: click PATH, type PATH TEXT, key escape, wait SECONDS or show; gives what it prints.</summary>
     public static string Execute(string line)
     {
-        string[] parts = line.Split(new[] { ' ' }, 3);
+        string[] parts = line.Split(new[] { ' ' }, line.StartsWith("click ") ? 2 : 3); // a clicked path may hold spaces
         string verb = parts[0], path = parts.Length > 1 ? parts[1] : "";
         switch (verb)
         {

@@ -233,11 +233,23 @@ namespace UnityEngine
                 if (parts.Length > 1 || name.StartsWith("/"))
                 {
                     if (root.name != parts[0]) continue;
-                    Transform t = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts, 1, parts.Length - 1));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                    GameObject found = FindActivePath(root.transform, parts, 1);
+                    if (found != null) return found;
                     continue;
                 }
                 GameObject hit = FindDeep(root, name);
+                if (hit != null) return hit;
+            }
+            return null;
+        }
+        /// <summary>Along the path, every active child of each name is tried (an inactive one of the same name is passed over).</summary>
+        private static GameObject FindActivePath(Transform t, string[] parts, int i)
+        {
+            if (i == parts.Length) return t.gameObject;
+            foreach (Transform c in t.Children.ToArray())
+            {
+                if (c.destroyed || c.gameObject == null || !c.gameObject.activeSelf || c.gameObject.name != parts[i]) continue;
+                GameObject hit = FindActivePath(c, parts, i + 1);
                 if (hit != null) return hit;
             }
             return null;
