@@ -26,7 +26,7 @@ public static partial class Host
     }
 
     /// <summary>
-    /// The start scene: the root object with the task queue, the notification checker and
+    /// The start scene: the root object with the task queue, the notification and transaction checkers and
     /// PerpetuousObjectBehaviour (its progress HUD, wait popup and main atlas set), the screens and popups
     /// roots that GamePrivateConfig names, and the HUD (after the root, whose services it uses). Activating it runs the scripts' Awake, as a scene load does.
     /// </summary>
@@ -42,6 +42,7 @@ public static partial class Host
         NotificationChecker checker = root.AddComponent<NotificationChecker>();
         checker.taskQueueId = "NotificationsQueue";
         checker.period = 30000;
+        root.AddComponent<TransactionChecker>();
         PerpetuousObjectBehaviour perpetuous = root.AddComponent<PerpetuousObjectBehaviour>();
         perpetuous.progressHUD = SceneObject("Scene/ProgressHUD", popups).GetComponent<ProgressHUD>();
         perpetuous.WaitPopup = SceneObject("Scene/WaitPopup", popups).GetComponent<WaitingPopUpBehaviour>();

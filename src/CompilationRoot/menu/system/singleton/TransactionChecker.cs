@@ -19,6 +19,7 @@ public class TransactionChecker : MonoBehaviour
 	public int periodMilliseconds = 1000;
 
 	private TaskQueue checkerQueue;
+	private HashSet<string> consulted = new HashSet<string>();
 
 	//** CALLBACKS **//
 	public void onLogIn(System.Object sender, EventArgs args) {
@@ -41,10 +42,11 @@ public class TransactionChecker : MonoBehaviour
 
 	void Start () {
 		checkerQueue = PerpetuousObjectBehaviour.Instance.NotificationsQueue.taskQueue;
+		PerpetuousObjectBehaviour.Instance.SFSClient.SfsClient.onLogin += onLogIn;
 	}
 
 	public void AddTransaction(string transactionId, int status = 0) {
-		
+		if(!consulted.Add(transactionId)) return; // ya se esta consultando
 		new TransactionConsultant(checkerQueue, new Dictionary<string, object>(){
 			{"transactionId", transactionId},
 			{"userId", PerpetuousObjectBehaviour.Instance.Account.UserId}

@@ -131,7 +131,6 @@ public class CoinsShopBehaviour : MonoBehaviour
 				skuList = skus;
 				loadInfoCoins (skus);
 			} else {
-				GameObject popupGO = PerpetuousObjectBehaviour.Instance.MenuController.GoToPopup ("MessagePopup");
 				MessagePopupPredefined.ShowConnectionTrial (
 					(MessagePopupActions action) => {
 						if (action != MessagePopupActions.retry)
@@ -218,7 +217,7 @@ public class CoinsShopBehaviour : MonoBehaviour
 		var anonymous = Backend.instance.IsAnonymous ();
 		if (anonymous) 
 			MessagePopupPredefined.ShowJoin (
-				register: false );
+				isRequired: false );
 		else {
 			WaitingPopUpBehaviour.instance.Show (null);
 			IDictionary options = new Dictionary<object, object> {{"gameName", AlbeRixConfig.GameName}};
