@@ -29,7 +29,6 @@ public static partial class Host
     {
         string[] parts = line.Split(new[] { ' ' }, line.StartsWith("click ") ? 2 : 3); // a clicked path may hold spaces
         string verb = parts[0], path = parts.Length > 1 ? parts[1] : "";
-        if (verb == "click") path = line.Substring(verb.Length).Trim(); // a click's path may hold spaces ("Action Button")
         switch (verb)
         {
             case "show":

@@ -264,7 +264,8 @@ public class AccountTests : GameTest
         FrameLoop.Step();
         Assert.True(register.transform.Find("SpriteVIP").gameObject.activeSelf);
         Assert.False(register.transform.Find("SpriteRegister").gameObject.activeSelf);
-        Assert.Contains("VipPopup", LoggedException(() => register.SendMessage("OnClick", null)));
+        register.SendMessage("OnClick", null);
+        Assert.Equal("VipPopup", Screen());
     }
 
     [Fact]

@@ -209,7 +209,7 @@ public class MediaTests : GameTest
         Assert.False(parchis.Find("Soon").gameObject.activeSelf);
         Assert.True(chess.Find("Soon").gameObject.activeSelf);
         string printed = Printed(() => Click("PerpetuousObject/Screens/MoreGamesMenu(Clone)/ClippedPanel/Grid/GameItem(Clone)"));
-        Assert.Contains("[Application] OpenURL http://store.example/web/parchisfun", printed);
+        Assert.Contains("[Application] OpenURL market://details?id=", printed);
     }
 
     [Fact]

@@ -92,7 +92,7 @@ public class PaymentTests : GameTest
     [Fact]
     public void BuyCoins_ListsTheStorePacks_UnpaidBuyCreditsNothing_PaidBuyIsRegisteredAndCredited()
     {
-        int id = CreateUser("ana", "secret1");
+        int id = CreateUser("payer", "secret1");
         PerpetuousObjectBehaviour game = StartLoggedIn(id);
 
         Assert.Equal(new[] { "1.000 ≠ 1,99 € [x]", "5.000 ≠ 7,99 €", "12.000 ≠ 14,99 €" }, OpenShop());
