@@ -12,8 +12,13 @@ public class SocialTests : GameTest
     const string CHAT = "HUD/Chat Root/ChatController/";
     const string PUBLIC = CHAT + "PublicChat/";
     const string CONVERSATION = CHAT + "PrivateChat/Conversation/";
+    const string ROWS = PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/";
+    const string PRIVATE_ROWS = CONVERSATION + "ChatGridPanel/ChatTable/";
+    const string BUDDIES = CHAT + "PrivateChat/Buddies/";
+    const string BUDDY = BUDDIES + "BuddiesGridPanel/Table/BuddyItem(Clone)/";
     const string USERS = "HUD/OnlineUsers/UsersClippedPanel/UsersGrid/";
-    const string MORE_INFO = "MoreInfoPanel/Root/MoreInfo/";
+    const string MORE_INFO = "HUD/OnlineUsers/MoreInfoPanel/Root/MoreInfo/";
+    const string SCREENS = "PerpetuousObject/Screens/";
 
     private int me;
 
@@ -52,7 +57,7 @@ public class SocialTests : GameTest
         object id = Backend("action", "InteractionRequest", "interactionType", "friendship", "userId", a.ToString(), "user2Id", b.ToString())["interactionId"];
         Backend("action", "InteractionUpdate", "interactionId", id.ToString(), "interactionResponse", "accepted");
     }
-    private static string Popup() { return Find("PerpetuousObject/Screens/MessagePopup(Clone)/Popup/FrontPanel/Warning Label")?.GetComponent<UILabel>().text; }
+    private static string Popup() { return Find(SCREENS + "MessagePopup(Clone)/Popup/FrontPanel/Warning Label")?.GetComponent<UILabel>().text; }
 
     [Fact]
     public void PublicChatSendsMaskedTextAndShowsTheirRowsWithNameAndLevel()
@@ -62,24 +67,24 @@ public class SocialTests : GameTest
         SmartFox bob = Host.OtherClient("Bob");
         bob.AddEventListener(SFSEvent.PUBLIC_MESSAGE, e => heard.Add((string)e.Params["message"]));
         Do("say Bob hola a todos");
-        Until(() => Shown(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00000_ChatItem"), "their row");
-        Assert.Equal(("Bob", "Nivel " + (int)FenroRel.GetLevel(0), "hola a todos"), (Text(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00000_ChatItem/Name"),
-            Text(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00000_ChatItem/Level"), Text(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00000_ChatItem/Message")));
+        Until(() => Shown(ROWS + "00000_ChatItem"), "their row");
+        Assert.Equal(("Bob", "Nivel " + (int)FenroRel.GetLevel(0), "hola a todos"), (Text(ROWS + "00000_ChatItem/Name"),
+            Text(ROWS + "00000_ChatItem/Level"), Text(ROWS + "00000_ChatItem/Message")));
 
         Assert.False(Shown(PUBLIC + "UpperPanel"));
         Tap(PUBLIC + "WriteButton");
         Type(PUBLIC + "UpperPanel/chatInput", "vaya mierda de partida");
         Tap(PUBLIC + "UpperPanel/SendButton");
-        Until(() => Shown(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00001_ChatItem"), "own row");
-        Assert.Equal("vaya ***** de partida", Text(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00001_ChatItem/Message"));
+        Until(() => Shown(ROWS + "00001_ChatItem"), "own row");
+        Assert.Equal("vaya ***** de partida", Text(ROWS + "00001_ChatItem/Message"));
         Assert.Equal("", Find(PUBLIC + "UpperPanel/chatInput").GetComponent<UIInput>().text);
         bob.ProcessEvents();
         Assert.Equal(new[] { "hola a todos", "vaya ***** de partida" }, heard);
 
         // Bob leaves: his row shows him gone
         Do("bye Bob");
-        Until(() => !Shown(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00000_ChatItem/Connected"), "Bob shown as gone");
-        Assert.True(Shown(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00000_ChatItem/Disconnected"));
+        Until(() => !Shown(ROWS + "00000_ChatItem/Connected"), "Bob shown as gone");
+        Assert.True(Shown(ROWS + "00000_ChatItem/Disconnected"));
     }
 
     [Fact]
@@ -95,7 +100,7 @@ public class SocialTests : GameTest
         Assert.Equal("Bob:dos", Text(CHAT + "LastMessage/textLastMessage"));
         Tap(CHAT + "Tabs/TabPublic");
         Assert.Equal(0, chat.NumNotRead);
-        Assert.True(Shown(PUBLIC + "PanelAnchor/ChatGridPanel/ChatTable/00001_ChatItem"));
+        Assert.True(Shown(ROWS + "00001_ChatItem"));
     }
 
     [Fact]
@@ -128,29 +133,29 @@ public class SocialTests : GameTest
         Host.OtherClient("Bob").AddEventListener(SFSEvent.PRIVATE_MESSAGE, e => heard.Add((string)e.Params["message"]));
         Until(() => Shown(USERS + "User_" + bob), "Bob online");
         Tap(USERS + "User_" + bob);
-        Tap("HUD/OnlineUsers/" + MORE_INFO + "PrivateMessageButton");
+        Tap(MORE_INFO + "PrivateMessageButton");
         Assert.True(Find(CHAT + "Tabs/TabPrivate").GetComponent<UICheckbox>().isChecked);
         Assert.Equal("Bob", Text(CONVERSATION + "UpperPanel/Title"));
 
         Type(CONVERSATION + "UpperPanel/chatInput", "hola Bob");
         Tap(CONVERSATION + "UpperPanel/SendButton");
-        Until(() => Shown(CONVERSATION + "ChatGridPanel/ChatTable/00000_ChatItem"), "own private row");
-        Assert.Equal("hola Bob", Text(CONVERSATION + "ChatGridPanel/ChatTable/00000_ChatItem/Message"));
+        Until(() => Shown(PRIVATE_ROWS + "00000_ChatItem"), "own private row");
+        Assert.Equal("hola Bob", Text(PRIVATE_ROWS + "00000_ChatItem/Message"));
         Host.OtherClient("Bob").ProcessEvents();
         Assert.Equal(new[] { "hola Bob" }, heard);
         Do("tell Bob hola Ana");
-        Until(() => Shown(CONVERSATION + "ChatGridPanel/ChatTable/00001_ChatItem/Name"), "their private row");
-        Assert.Equal(("Bob", "hola Ana"), (Text(CONVERSATION + "ChatGridPanel/ChatTable/00001_ChatItem/Name"), Text(CONVERSATION + "ChatGridPanel/ChatTable/00001_ChatItem/Message")));
+        Until(() => Shown(PRIVATE_ROWS + "00001_ChatItem/Name"), "their private row");
+        Assert.Equal(("Bob", "hola Ana"), (Text(PRIVATE_ROWS + "00001_ChatItem/Name"), Text(PRIVATE_ROWS + "00001_ChatItem/Message")));
 
         Tap(CONVERSATION + "UpperPanel/BackButton");
         Host.OtherUser("Bea");
         Host.OtherUser("Carl");
-        Type(CHAT + "PrivateChat/Buddies/UpperPanel/SearchInput", "B");
-        Tap(CHAT + "PrivateChat/Buddies/UpperPanel/SearchButton");
-        Until(() => Find(CHAT + "PrivateChat/Buddies/UsersGridPanel/Table")?.transform.childCount == 2, "two users found");
-        Assert.Equal(new[] { "Bea", "Bob" }, Find(CHAT + "PrivateChat/Buddies/UsersGridPanel/Table").GetComponentsInChildren<UserItem>()
+        Type(BUDDIES + "UpperPanel/SearchInput", "B");
+        Tap(BUDDIES + "UpperPanel/SearchButton");
+        Until(() => Find(BUDDIES + "UsersGridPanel/Table")?.transform.childCount == 2, "two users found");
+        Assert.Equal(new[] { "Bea", "Bob" }, Find(BUDDIES + "UsersGridPanel/Table").GetComponentsInChildren<UserItem>()
             .Select(u => u.transform.Find("Name").GetComponent<UILabel>().text).OrderBy(n => n));
-        Assert.False(Shown(CHAT + "PrivateChat/Buddies/BuddiesGridPanel"));
+        Assert.False(Shown(BUDDIES + "BuddiesGridPanel"));
     }
 
     [Fact]
@@ -160,12 +165,12 @@ public class SocialTests : GameTest
         Do("user Bob");
         Do("tell Bob psst");
         Tap(CHAT + "Tabs/TabPrivate");
-        Until(() => Shown(CHAT + "PrivateChat/Buddies/BuddiesGridPanel/Table/BuddyItem(Clone)/NotRead"), "unread buddy");
-        Assert.Equal(("1", "psst", "Bob"), (Text(CHAT + "PrivateChat/Buddies/BuddiesGridPanel/Table/BuddyItem(Clone)/NotRead/Label"),
-            Text(CHAT + "PrivateChat/Buddies/BuddiesGridPanel/Table/BuddyItem(Clone)/Text"), Text(CHAT + "PrivateChat/Buddies/BuddiesGridPanel/Table/BuddyItem(Clone)/Title")));
-        Assert.False(Shown(CHAT + "PrivateChat/Buddies/NoPrivateMessages"));
-        Tap(CHAT + "PrivateChat/Buddies/BuddiesGridPanel/Table/BuddyItem(Clone)/ChatButton");
-        Assert.Equal("psst", Text(CONVERSATION + "ChatGridPanel/ChatTable/00000_ChatItem/Message"));
+        Until(() => Shown(BUDDY + "NotRead"), "unread buddy");
+        Assert.Equal(("1", "psst", "Bob"), (Text(BUDDY + "NotRead/Label"),
+            Text(BUDDY + "Text"), Text(BUDDY + "Title")));
+        Assert.False(Shown(BUDDIES + "NoPrivateMessages"));
+        Tap(BUDDY + "ChatButton");
+        Assert.Equal("psst", Text(PRIVATE_ROWS + "00000_ChatItem/Message"));
         Assert.False(Shown(CHAT + "PrivateChat/Buddies"));
     }
 
@@ -183,10 +188,10 @@ public class SocialTests : GameTest
         int carl = Host.OtherUser("Carl");
         Until(() => Shown(USERS + "User_" + carl), "Carl listed");
         Tap(USERS + "User_" + carl);
-        Assert.Equal("Carl", Text("HUD/OnlineUsers/" + MORE_INFO + "Name"));
-        Assert.True(Shown("HUD/OnlineUsers/" + MORE_INFO + "AddFriendButton"));
+        Assert.Equal("Carl", Text(MORE_INFO + "Name"));
+        Assert.True(Shown(MORE_INFO + "AddFriendButton"));
         Tap("HUD/OnlineUsers/MoreInfoPanel/Root/Blocker");
-        Assert.False(Shown("HUD/OnlineUsers/MoreInfoPanel/Root"));
+        Assert.False(Shown(MORE_INFO));
 
         Tap("HUD/OnlineUsers/BackgroundPanel/DeployButton");
         Assert.True(Shown("HUD/OnlineUsers/BackgroundPanel/DeployButton/SpriteOff"));
@@ -201,16 +206,16 @@ public class SocialTests : GameTest
         int bob = Host.OtherUser("Bob");
         Until(() => Shown(USERS + "User_" + bob), "Bob listed");
         Tap(USERS + "User_" + bob);
-        Tap("HUD/OnlineUsers/" + MORE_INFO + "AddFriendButton");
+        Tap(MORE_INFO + "AddFriendButton");
         Until(() => Popup() != null, "request-sent popup");
         Assert.StartsWith("Solicitud de amistad enviada", Popup());
         var notes = (List<object>)Backend("action", "NotificationsGet", "userId", bob.ToString())["notifications"];
         Assert.Contains("\"state\":\"requested\"", (string)((Dictionary<string, object>)notes.Single())["config"]);
 
         Tap(USERS + "User_" + bob);
-        Tap("HUD/OnlineUsers/" + MORE_INFO + "ProfileButton");
+        Tap(MORE_INFO + "ProfileButton");
         Until(() => Screen() == "FriendProfile", "friend profile");
-        Until(() => Text("PerpetuousObject/Screens/FriendProfile(Clone)/FriendProfileRoot/Name/Label") == "Bob", "Bob's profile");
+        Until(() => Text(SCREENS + "FriendProfile(Clone)/FriendProfileRoot/Name/Label") == "Bob", "Bob's profile");
     }
 
     [Fact]
@@ -223,7 +228,7 @@ public class SocialTests : GameTest
         int bob = Host.OtherUser("Bob");
         Until(() => Shown(USERS + "User_" + bob), "Bob listed");
         Tap(USERS + "User_" + bob);
-        Tap("HUD/OnlineUsers/" + MORE_INFO + "AddFriendButton");
+        Tap(MORE_INFO + "AddFriendButton");
         Until(() => Popup() != null, "join popup");
         Assert.StartsWith("Necesitas registrarte", Popup());
         Assert.Empty((List<object>)Backend("action", "NotificationsGet", "userId", bob.ToString())["notifications"]);
@@ -236,8 +241,8 @@ public class SocialTests : GameTest
         Host.SmartFox.LogIn(AlbeRixConfig.SfsZone, "2", "Lobby", new Dictionary<string, object> { { "userId", 2 }, { "username", "Lucia" } });
         Until(() => Shown(USERS + "User_2"), "Lucia listed");
         Tap(USERS + "User_2");
-        Tap("HUD/OnlineUsers/" + MORE_INFO + "ProfileButton");
-        const string P = "PerpetuousObject/Screens/FriendProfile(Clone)/FriendProfileRoot/";
+        Tap(MORE_INFO + "ProfileButton");
+        const string P = SCREENS + "FriendProfile(Clone)/FriendProfileRoot/";
         Until(() => Screen() == "FriendProfile" && Text(P + "Name/Label") == "Lucia", "Lucia's profile");
         Assert.Equal(("Nivel " + (int)FenroRel.GetLevel(4200), "5.000 ≠", "1", "1"),
             (Text(P + "Profile/Level/Label"), Text(P + "Coins/Label"), Text(P + "Achievements/Logros"), Text(P + "Ranking/Pos")));
@@ -251,7 +256,7 @@ public class SocialTests : GameTest
         MakeFriends(me, bob);
         Tap("HUD/SocialButtons/FriendsButton");
         Assert.Equal("FriendManagerPopup", Screen());
-        const string M = "PerpetuousObject/Screens/FriendManagerPopup(Clone)/Popup/";
+        const string M = SCREENS + "FriendManagerPopup(Clone)/Popup/";
         Until(() => Shown(M + "FriendsClippedPanel/FriendsGrid/FriendStatusItem(Clone)"), "friend row");
         Assert.Equal("Bob", Text(M + "FriendsClippedPanel/FriendsGrid/FriendStatusItem(Clone)/Avatar/Name"));
         Assert.True(Shown(M + "FriendsClippedPanel/FriendsGrid/FriendStatusItem(Clone)/Avatar/ConnectedPanel/Status/Offline"));
@@ -261,7 +266,7 @@ public class SocialTests : GameTest
         Until(() => Popup() != null, "error popup");
         Assert.StartsWith("El correo no es válido", Popup());
 
-        Tap("PerpetuousObject/Screens/MessagePopup(Clone)/Popup/FrontPanel/Action Button");
+        Tap(SCREENS + "MessagePopup(Clone)/Popup/FrontPanel/Action Button");
         Type(M + "FrontPanel/MailInput", "amigo@example.com");
         Tap(M + "FrontPanel/MailSendButton");
         Until(() => Popup() != null && Popup().StartsWith("Recomendación enviada"), "sent popup");
@@ -278,14 +283,14 @@ public class SocialTests : GameTest
         MakeFriends(me, bob);
         Until(() => Shown(USERS + "User_" + bob), "Bob online");
         Tap("HUD/SocialButtons/FriendsButton");
-        const string ROW = "PerpetuousObject/Screens/FriendManagerPopup(Clone)/Popup/FriendsClippedPanel/FriendsGrid/FriendStatusItem(Clone)/";
+        const string ROW = SCREENS + "FriendManagerPopup(Clone)/Popup/FriendsClippedPanel/FriendsGrid/FriendStatusItem(Clone)/";
         Until(() => Shown(ROW + "Avatar/ConnectedPanel/Status/Online"), "Bob's row, online");
 
         Tap(ROW + "MessageButton");
         Assert.Equal("Bob", Text(CONVERSATION + "UpperPanel/Title"));
         Tap(ROW + "VisitButton");
         Until(() => Screen() == "FriendProfile", "profile");
-        Assert.Equal("Bob", Text("PerpetuousObject/Screens/FriendProfile(Clone)/FriendProfileRoot/Name/Label"));
+        Assert.Equal("Bob", Text(SCREENS + "FriendProfile(Clone)/FriendProfileRoot/Name/Label"));
 
         Tap("HUD/SocialButtons/FriendsButton");
         Until(() => Shown(ROW + "DeleteButton"), "Bob's row again");
@@ -307,7 +312,7 @@ public class SocialTests : GameTest
 
         Tap("HUD/SocialButtons/NotificationsButton");
         Assert.Equal("NotificationsPopup", Screen());
-        const string ROW = "PerpetuousObject/Screens/NotificationsPopup(Clone)/Grid/000_Notification/";
+        const string ROW = SCREENS + "NotificationsPopup(Clone)/Grid/000_Notification/";
         Assert.Equal(("¿Quieres ser amigo de Bob?", "Bob"), (Text(ROW + "Message"), Text(ROW + "User/Name")));
         Tap(ROW + "Buttons/Accept");
         Until(() => FriendsOf(me).Count == 1 && game.Account.IsFriend(bob), "friends");
@@ -326,7 +331,7 @@ public class SocialTests : GameTest
         Backend("action", "InteractionRequest", "interactionType", "friendship", "userId", bob.ToString(), "user2Id", me.ToString());
         Until(() => game.NotificationChecker.NotificationDealer.NotificationList.Count == 1, "request dealt");
         Tap("HUD/SocialButtons/NotificationsButton");
-        Tap("PerpetuousObject/Screens/NotificationsPopup(Clone)/Grid/000_Notification/Buttons/Cancel");
+        Tap(SCREENS + "NotificationsPopup(Clone)/Grid/000_Notification/Buttons/Cancel");
         FrameLoop.RunFor(2f);
         Assert.Empty(FriendsOf(me));
         Assert.False(game.Account.IsFriend(bob));
