@@ -246,6 +246,7 @@ namespace UnityEngine
         private static GameObject FindActivePath(Transform t, string[] parts, int i)
         {
             if (i == parts.Length) return t.gameObject;
+            if (parts[i].Length == 0) return FindActivePath(t, parts, i + 1);
             foreach (Transform c in t.Children.ToArray())
             {
                 if (c.destroyed || c.gameObject == null || !c.gameObject.activeSelf || c.gameObject.name != parts[i]) continue;

@@ -22,10 +22,10 @@ public class SocialTests : GameTest
 
     private int me;
 
-    /// <summary>Ana logged in a former session; the game starts and joins the lobby's chat.</summary>
+    /// <summary>Alba logged in a former session; the game starts and joins the lobby's chat.</summary>
     private PerpetuousObjectBehaviour Begin()
     {
-        me = CreateUser("Ana", "secret12");
+        me = CreateUser("Alba", "secret12");
         KeepLoggedIn(me);
         PerpetuousObjectBehaviour game = StartGame();
         Assert.True(FrameLoop.RunUntil(() => game.SFSClient.SfsClient.State == SFS.SFSState.JOINED, 30f), "not in the chat");
@@ -106,7 +106,7 @@ public class SocialTests : GameTest
     [Fact]
     public void ChatOverlayShowsConnectingThenRetryAndRetrySwapsThem()
     {
-        me = CreateUser("Ana", "secret12");
+        me = CreateUser("Alba", "secret12");
         KeepLoggedIn(me);
         Host.SmartFox.Stop();
         StartGame();
@@ -143,9 +143,9 @@ public class SocialTests : GameTest
         Assert.Equal("hola Bob", Text(PRIVATE_ROWS + "00000_ChatItem/Message"));
         Host.OtherClient("Bob").ProcessEvents();
         Assert.Equal(new[] { "hola Bob" }, heard);
-        Do("tell Bob hola Ana");
+        Do("tell Bob hola Alba");
         Until(() => Shown(PRIVATE_ROWS + "00001_ChatItem/Name"), "their private row");
-        Assert.Equal(("Bob", "hola Ana"), (Text(PRIVATE_ROWS + "00001_ChatItem/Name"), Text(PRIVATE_ROWS + "00001_ChatItem/Message")));
+        Assert.Equal(("Bob", "hola Alba"), (Text(PRIVATE_ROWS + "00001_ChatItem/Name"), Text(PRIVATE_ROWS + "00001_ChatItem/Message")));
 
         Tap(CONVERSATION + "UpperPanel/BackButton");
         Host.OtherUser("Bea");
@@ -212,6 +212,7 @@ public class SocialTests : GameTest
         var notes = (List<object>)Backend("action", "NotificationsGet", "userId", bob.ToString())["notifications"];
         Assert.Contains("\"state\":\"requested\"", (string)((Dictionary<string, object>)notes.Single())["config"]);
 
+        Until(() => Shown(USERS + "User_" + bob), "Bob listed again");
         Tap(USERS + "User_" + bob);
         Tap(MORE_INFO + "ProfileButton");
         Until(() => Screen() == "FriendProfile", "friend profile");
@@ -344,7 +345,7 @@ public class SocialTests : GameTest
     {
         PerpetuousObjectBehaviour game = Begin();
         const string MP = "HUD/SocialButtons/MiniProfile/";
-        Until(() => Text(MP + "Username") == "Ana", "name shown");
+        Until(() => Text(MP + "Username") == "Alba", "name shown");
         int points = game.Account.Points;
         Assert.Equal(("1.000 ≠", FenroRel.GetLevel(points).ToString("0")), (Text(MP + "Coins/Label"), Text(MP + "XP/Label")));
         Assert.Equal(FenroRel.GetProgress(points), Find(MP + "XP/ProgressBar").GetComponent<UISlider>().sliderValue, 3);
