@@ -33,6 +33,9 @@ namespace StandIns
 		/// <summary>Called with "action → result" for every request, when set (e.g. Console.WriteLine).</summary>
 		public Action<string> Log;
 
+		/// <summary>Called with each request's parameters as they came over HTTP (signature included), when set.</summary>
+		public Action<IDictionary<string, string>> Received;
+
 		private static readonly JsonSerializerOptions JSON = new JsonSerializerOptions {
 			Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, Converters = { new DecimalPointConverter() }
 		};
@@ -246,6 +249,7 @@ namespace StandIns
 					{
 						foreach (var pair in ParseQuery(Encoding.UTF8.GetString(input))) parameters[pair.Key] = pair.Value;
 					}
+					if (Received != null) Received(parameters);
 					body = Encoding.UTF8.GetBytes(Handle(parameters));
 				}
 			}

@@ -420,6 +420,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
     public void DoLogOut()
     {
         shouldLoadRemote = false;
+        StopAllCoroutines();
 
         lock (userProfile)
         {
@@ -494,8 +495,9 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
         shouldLoadRemote = true;
         loadRemoteOk = true;
         ProgressRemote.Reset();
-        if(State == AccountState.LoadedLocal)
+        if(State == AccountState.LoadedLocal || State == AccountState.LoadingRemoteFailed)
         {
+            State = AccountState.LoadingRemote;
             DoRefreshRemote();
         }
     }
@@ -775,6 +777,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
 
     private void FeedUserInfo(bool ok, Dictionary<string, object> data, InProgressObjects inProgress, float progressSteps, Action onFinish = null)
     {
+        if (AccountState.LoggedOut == State) return;
         loadRemoteOk = loadRemoteOk && ok;
         if (loadRemoteOk)
         {
@@ -817,6 +820,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
 
     private void FeedUserObjects(bool ok, List<BackendEntityObject> objects, InProgressObjects inProgress, float progressSteps, Action onFinish= null)
     {
+        if (AccountState.LoggedOut == State) return;
         loadRemoteOk = loadRemoteOk && ok;
         if (loadRemoteOk)
         {

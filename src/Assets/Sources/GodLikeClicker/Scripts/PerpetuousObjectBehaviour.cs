@@ -262,6 +262,7 @@ public class PerpetuousObjectBehaviour : MonoBehaviour
         }
         else if (Account.IsLogged)
         {
+            Account.onAccountStateUpdated -= OnAccountStateUpdatedRemote;
             Account.onAccountStateUpdated += OnAccountStateUpdatedRemote;
             Account.DoLoading(Account.UserId);
         }
@@ -269,6 +270,7 @@ public class PerpetuousObjectBehaviour : MonoBehaviour
 
     void RefreshGameInfo()
     {
+        GameInfo.onGameInfoStateUpdated -= OnGameInfoStateUpdated;
         GameInfo.onGameInfoStateUpdated += OnGameInfoStateUpdated;
         GameInfo.RefreshGameRemote();
     }

@@ -397,7 +397,7 @@ public class GameInfoBehaviour : MonoBehaviour
 	{
 		ProgressRemote.Reset ();
 		
-		if (State == GameInfoState.LoadedLocal || State == GameInfoState.LoadedRemote || State == GameInfoState.Loaded)
+		if (State == GameInfoState.LoadedLocal || State == GameInfoState.LoadedRemote || State == GameInfoState.Loaded || State == GameInfoState.LoadingRemoteFailed)
 			DoRefreshRemote ();
 		else if (!shouldLoadRemote) {
 			shouldLoadRemote = true;
@@ -423,6 +423,7 @@ public class GameInfoBehaviour : MonoBehaviour
 	/// </summary>
 	private void DoRefreshRemote ()
 	{
+		loadRemoteOk = true;
 		ProgressRemote.Reset ();
 		ProgressRemote.AddAnonymous (PROGRESS_MAX_REFRESH_REMOTE);
 		
