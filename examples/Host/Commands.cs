@@ -42,19 +42,23 @@ public static partial class Host
                 return "";
             case "click":
             case "type":
-                GameObject target = GameObject.Find(path);
-                if (target == null) return "not found: " + path + "\n";
+                // The game's names hold spaces ("Clipped Panel"): the path is the longest run of words naming an object
+                string rest = line.Substring(verb.Length).Trim(), text = "";
+                GameObject target = null;
+                for (int end = rest.Length; end > 0 && target == null; end = rest.LastIndexOf(' ', end - 1))
+                    if ((target = GameObject.Find(rest.Substring(0, end))) != null) text = rest.Substring(end).Trim();
+                if (target == null) return "not found: " + rest + "\n";
                 if (verb == "click")
                 {
                     Collider collider = target.GetComponent<Collider>();
-                    if (collider != null && !collider.enabled) return "disabled: " + path + "\n";
+                    if (collider != null && !collider.enabled) return "disabled: " + rest + "\n";
                     target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
                 }
                 else
                 {
                     UIInput field = target.GetComponent<UIInput>();
-                    if (field == null) return "not an input: " + path + "\n";
-                    field.text = parts.Length > 2 ? parts[2] : "";
+                    if (field == null) return "not an input: " + rest + "\n";
+                    field.text = text;
                 }
                 FrameLoop.RunFor(SECONDS_AFTER_ACTION);
                 return "";

@@ -164,7 +164,7 @@ public class RankingUserBehaviour: MonoBehaviour {
 			transform.FindChild("Points").GetComponent<UILabel>().text 			= Points.ToString("N0",Localization.instance.CurrentCultureInfo) + " "+puntos;
 			transform.FindChild("Position/Label").GetComponent<UILabel>().text 	= Position > 0 ? Position.ToString() : "?";
 			Dictionary<string, object> count	= (Dictionary<string, object>)userInfo.GetValue("count");
-			transform.FindChild("Avatar/Level/Label").GetComponent<UILabel>().text		= FenroRel.GetLevel(PerpetuousObjectBehaviour.Instance.Account.Points).ToString();
+			transform.FindChild("Avatar/Level/Label").GetComponent<UILabel>().text		= ((int)FenroRel.GetLevel(points)).ToString();
 			transform.FindChild("Achivements/Label").GetComponent<UILabel>().text	= count["achievement"].ToString();
 			SetStatus(PerpetuousObjectBehaviour.Instance.GetComponent<SFS>().IfUserInCurrentRoom(userInfo.userId));
 			//finished

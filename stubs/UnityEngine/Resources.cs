@@ -208,7 +208,9 @@ namespace UnityEngine
                     foreach (JsonElement item in e.EnumerateArray()) list.Add(Convert(item, type.GetGenericArguments()[0]));
                     return list;
                 }
-                object obj = Activator.CreateInstance(type, true);
+                // Unity fills serializable classes that have no parameterless constructor too
+                object obj = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 SetFields(obj, e);
                 return obj;
             }

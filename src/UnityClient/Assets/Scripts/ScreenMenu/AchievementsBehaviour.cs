@@ -206,7 +206,7 @@ public class AchievementsBehaviour : MonoBehaviour
 					friendInfo.LoadInfoAndObjects(friendId,
 						AlbeRixConfig.GameName,
 						AlbeRixConfig.ProgIdPoints,
-						NvIFacebook.instance.AppId,
+						NvIFacebook.NvIFacebook.instance.AppId,
 						"achievement",
 						(friendInfoOk) => {
 												if(friendInfoOk)
