@@ -36,7 +36,21 @@ public class AccountTests : GameTest
 
     private static bool Shown(string path) { return GameObject.Find(path) != null; }
 
-    private static void WaitFor(string screen) { Assert.True(FrameLoop.RunUntil(() => Screen() == screen, 15f), "no " + screen + " but " + Screen()); }
+    /// <summary>Runs until the screen shows; the daily prize popup of a first login of the day is closed on the way, as a player does.</summary>
+    private static void WaitFor(string screen)
+    {
+        Assert.True(FrameLoop.RunUntil(() =>
+        {
+            CloseDailyPrize(screen);
+            return Screen() == screen;
+        }, 15f), "no " + screen + " but " + Screen());
+        FrameLoop.RunUntil(() => { CloseDailyPrize(screen); return false; }, 1f);
+    }
+
+    private static void CloseDailyPrize(string unless)
+    {
+        if (unless != "PopupSlotMachine" && Screen() == "PopupSlotMachine") Click(S + "PopupSlotMachine(Clone)/Popup/Close");
+    }
 
     private static Dictionary<string, object> Backend(params string[] keysAndValues)
     {
@@ -94,7 +108,7 @@ public class AccountTests : GameTest
     [Fact]
     public void ChooseLanguage_LoggedIn_KeptInBackendAndGoesBack()
     {
-        int id = CreateUser("Pepe", "pepe123");
+        int id = CreateUser("Paco", "paco123");
         KeepLoggedIn(id);
         PerpetuousObjectBehaviour game = StartGame();
         Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));

@@ -61,12 +61,12 @@ public class CoreTests : GameTest
         Connected();
         var seen = new List<IDictionary<string, string>>();
         Host.Backend.Received = p => { lock (seen) seen.Add(p); };
-        var created = Await(done => BackendMethods.CreateUserInn("ana", "ana@example.com", 0, "ES", "secret", onDone: done));
+        var created = Await(done => BackendMethods.CreateUserInn("coreuser", "coreuser@example.com", 0, "ES", "secret", onDone: done));
         Assert.True(created.ok);
         int userId = (int)created.response.Response["userId"];
 
         var info = Await(done => BackendMethods.GetUserInfo(userId, AlbeRixConfig.GameName, "0", done));
-        Assert.Equal("ana", info.response.Response["username"]);
+        Assert.Equal("coreuser", info.response.Response["username"]);
         List<BackendEntityObject> objects = null;
         bool objectsOk = false;
         BackendMethods3.GetEntityObjects(userId, (ok, response, list) => { objectsOk = ok; objects = list; });

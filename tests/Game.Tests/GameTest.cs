@@ -61,12 +61,15 @@ public abstract class GameTest : IDisposable
         return (int)message["userId"];
     }
 
-    /// <summary>A former session that logged the user in: what it kept in PlayerPrefs stays for the next start.</summary>
+    /// <summary>A former session that logged the user in (its first login of the day noted): what it kept in PlayerPrefs stays for the next start.</summary>
     protected static void KeepLoggedIn(int userId)
     {
+        bool statsAsked = false;
+        Host.Backend.Received = p => statsAsked |= p.ContainsKey("action") && p["action"] == "GetUserStats";
         PerpetuousObjectBehaviour game = Host.BuildScene();
         game.LogIn(userId);
-        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 30f), "not logged in");
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded && statsAsked, 30f), "not logged in");
+        Host.Backend.Received = null;
         FrameLoop.RunFor(1f);
         FrameLoop.Reset();
         PlayerPrefs.Reload();

@@ -32,11 +32,11 @@ public class StartTests : GameTest
     [Fact]
     public void Start_WithKeptUser_LoadsAccountAndShowsMainMenu()
     {
-        KeepLoggedIn(CreateUser("Pepe", "pepe123"));
+        KeepLoggedIn(CreateUser("Paco", "paco123"));
         PerpetuousObjectBehaviour game = StartGame();
         Assert.Equal("MainMenu", Screen());
         Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
-        Assert.Equal("Pepe", game.Account.GetValue("username"));
+        Assert.Equal("Paco", game.Account.GetValue("username"));
     }
 
     [Fact]
