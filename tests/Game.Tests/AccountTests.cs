@@ -149,6 +149,7 @@ public class AccountTests : GameTest
         Click(S + "MenuPrelogin(Clone)/bCreateAccount");
         Click(S + "MenuCreateAccount(Clone)/AreaInternal/bLegal");
         Assert.Equal("LegalMenu", Screen());
+        Assert.StartsWith("CONDICIONES DE USO", Text(S + "LegalMenu(Clone)/PanelLegal/ClippingLegal/Label"));
         Host.Execute("key escape");
         Assert.Equal("MenuCreateAccount", Screen());
         Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Nuria77");
@@ -252,7 +253,7 @@ public class AccountTests : GameTest
     {
         PerpetuousObjectBehaviour game = LogIn("Ana", "ana1234");
         WaitFor("MainMenu");
-        game.LogOut();
+        Click("HUD/SelteZoRoot/SelteZo/General/0_Settings/ClippedPanel/Root/Options/Logout");
         Assert.Equal("¿Seguro que quieres cerrar la sesión?\n", Text(POPUP + "Warning Label"));
         Click(POPUP + "Action Button");
         WaitFor("MenuPrelogin");

@@ -6,3 +6,6 @@ namespace Beetle.MenuController { }
 namespace Beetle.Sound { }
 namespace Beetle.Util.Serialization { }
 namespace Framework { }
+namespace Beetle.Network { }
+namespace Beetle.Network.Request { }
+namespace Beetle.UnityAnalytics { }
