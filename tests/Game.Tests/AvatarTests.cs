@@ -62,14 +62,14 @@ public class AvatarTests : GameTest
     static string[] Tiles() { return GameObject.Find(SHOP + "Grid/Panel/Table").transform.Cast<Transform>().Select(t => t.name).ToArray(); }
     static string Text(string path) { return GameObject.Find(SHOP + path).GetComponent<UILabel>().text; }
 
-    /// <summary>Clicks; then the popup shows (or, while its prefab is not in the build, was asked for).</summary>
+    /// <summary>Clicks; then the popup shows.</summary>
     void AssertClickShows(string path, string name)
     {
         log.Clear();
         Assert.NotEqual(name, Screen());
         Click(path);
         FrameLoop.RunFor(3f);
-        Assert.True(Screen() == name || log.Any(l => l.Contains("Resource not found: " + name)), name + " not shown");
+        Assert.Equal(name, Screen());
     }
 
     [Fact]

@@ -261,14 +261,11 @@ public class PaymentTests : GameTest
     [Fact]
     public void Vip_ForAGuestTheVipButtonGoesToCreateAccount()
     {
-        var logged = new List<string>();
-        Application.RegisterLogCallback((text, stack, type) => logged.Add(text));
         PerpetuousObjectBehaviour game = StartLoggedIn(Guest("Guest"));
         Assert.False(game.Account.IsVIP);
         new GameObject("VipButton").AddComponent<RegisterVipButtonBehaviour>();
         Click("VipButton");
         Assert.NotEqual("VipPopup", Screen());
-        // MenuCreateAccount's prefab comes with the account screens: shown, or asked for and not (yet) found
-        Assert.True(Screen() == "MenuCreateAccount" || logged.Any(l => l.Contains("Resource not found: MenuCreateAccount")));
+        Assert.Equal("MenuCreateAccount", Screen());
     }
 }

@@ -10,9 +10,7 @@ public class RankingTests : GameTest
     private const string PROFILE = SCREENS + "ProfileMenu(Clone)/Inner/";
     private const string RANKING = SCREENS + "RankingMenu(Clone)/";
     private const string BUTTONS = RANKING + "Ranking Panel/Center Anchor/";
-    private readonly List<string> log = new List<string>();
 
-    public RankingTests() { Application.RegisterLogCallback((text, stack, type) => { lock (log) log.Add(text); }); }
 
     public override void Dispose() { Application.RegisterLogCallback(null); base.Dispose(); }
 
@@ -66,10 +64,10 @@ public class RankingTests : GameTest
         Assert.Equal("RankingMenu", Screen());
     }
 
-    /// <summary>The screen or popup asked for: shown, or asked for while its prefab is another area's and not here.</summary>
+    /// <summary>The screen or popup asked for is shown.</summary>
     private bool Asked(string name)
     {
-        lock (log) return Screen() == name || log.Any(l => l.Contains("Resource not found: " + name));
+        return Screen() == name;
     }
 
     private static GameObject Find(string path) { return GameObject.Find(path); }
