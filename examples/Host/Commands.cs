@@ -59,7 +59,7 @@ public static partial class Host
                 FrameLoop.RunFor(SECONDS_AFTER_ACTION);
                 return "";
             default:
-                return "unknown action: " + line + "\n";
+                return ExecuteGameplay(verb, line.Substring(verb.Length).Trim()) ?? "unknown action: " + line + "\n";
         }
     }
 

@@ -15,6 +15,7 @@ public static partial class Host
     {
         Backend = BackendStandIn.Start(ConfigAsset.Instance.GetValue<int>("BackendPort"));
         SmartFox = SmartFoxServerStandIn.Start(AlbeRixConfig.SfsPort, AlbeRixConfig.SfsZone);
+        CreateGameRooms();
     }
 
     public static void StopStandIns()

@@ -85,7 +85,7 @@ public class FilterGridBehaviour : MonoBehaviour
 
 	public void OnGameInfoStateUpdated(GameInfoBehaviour instance, GameInfoBehaviour.GameInfoState stateBefore)
 	{
-		if (instance.state == GameInfoBehaviour.GameInfoState.Loaded)
+		if (instance.state == GameInfoBehaviour.GameInfoState.Loaded || instance.state == GameInfoBehaviour.GameInfoState.LoadedRemote)
 		{
 			PerpetuousObjectBehaviour.Instance.GameInfo.onGameInfoStateUpdated -= OnGameInfoStateUpdated;
 

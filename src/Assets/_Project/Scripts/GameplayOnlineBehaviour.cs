@@ -381,6 +381,7 @@ public class GameplayOnlineBehaviour : MonoBehaviour {
 
     public void ShowMessage(string message)
 	{
+		helpMessage.GetComponent<HelpMessageBehaviour>().ShowMessage(message);
 	}
 
 	public void HideAllMenus(GameObject but = null){

@@ -380,7 +380,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 			bool SimulateCanIMove = true;
 			if(BoxdeckPiecesLength > 0){
 				while(SimulateCanIMove){
-					if(BoxdeckPiecesLength>0){
+					if(simulatedStealPieces.Count < BoxdeckPiecesLength){
 						Piece piece = ForceSteal();
 						if(!simulatedStealPieces.Contains(piece.Id)){
 							Logging.LogWarning("Ficha robada "+piece.Value1+":"+piece.Value2, null);
