@@ -64,7 +64,9 @@ public static partial class Host
                 FrameLoop.RunFor(SECONDS_AFTER_ACTION);
                 return "";
             default:
-                return ExecuteSocial(verb, line.Substring(verb.Length).Trim()) ?? "unknown action: " + line + "\n";
+                string rest = line.Substring(verb.Length).Trim();
+                return ExecuteSocial(verb, rest) ?? ExecuteGameplay(verb, rest) ?? "unknown action: " + line + "
+";
         }
     }
 
