@@ -64,9 +64,8 @@ public static partial class Host
                 FrameLoop.RunFor(SECONDS_AFTER_ACTION);
                 return "";
             default:
-                string rest = line.Substring(verb.Length).Trim();
-                return ExecuteSocial(verb, rest) ?? ExecuteGameplay(verb, rest) ?? "unknown action: " + line + "
-";
+                string arguments = line.Substring(verb.Length).Trim();
+                return ExecuteSocial(verb, arguments) ?? ExecuteGameplay(verb, arguments) ?? "unknown action: " + line + "\n";
         }
     }
 

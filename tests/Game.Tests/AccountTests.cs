@@ -84,15 +84,6 @@ public class AccountTests : GameTest
         return game;
     }
 
-    /// <summary>An exception logged while the action runs (a screen of another issue not shipped yet).</summary>
-    private static string LoggedException(System.Action action)
-    {
-        string logged = null;
-        Application.RegisterLogCallback((text, trace, type) => { if (type == LogType.Exception) logged = logged ?? text; });
-        try { action(); } finally { Application.RegisterLogCallback(null); }
-        return logged;
-    }
-
     [Fact]
     public void ChooseLanguage_FirstRun_TextsSwitchAndPreloginFollows()
     {
@@ -340,6 +331,7 @@ public class AccountTests : GameTest
     public void MainMenu_Play_GoesToGamePlay()
     {
         PlayAsGuest();
-        Assert.Contains("GamePlay", LoggedException(() => Click(S + "MainMenu(Clone)/PlayButton")));
+        Click(S + "MainMenu(Clone)/PlayButton");
+        Assert.Equal("GamePlay", Screen());
     }
 }

@@ -46,13 +46,11 @@ public class GameplayTests : GameTest
     /// <summary>Logged in (a kept login), in the SmartFox lobby, with the room list the main menu holds.</summary>
     private void EnterLobby()
     {
-        me = CreateUser("ana", "secret");
+        me = CreateUser("nico", "secret");
         KeepLoggedIn(me);
         Host.SmartFox.ExtensionHandler = (user, cmd, data, room) => requests.Add((cmd, data));
-        Host.BuildScene();
-        // The HUD's buddy list (social area) is not complete in this branch: its failing handler would stop the others of a room join.
-        lobby = (GameObject)Object.Instantiate(Resources.Load("MainMenu/RoomsGrid"));
-        PerpetuousObjectBehaviour game = PerpetuousObjectBehaviour.Instance;
+        PerpetuousObjectBehaviour game = StartGame();
+        Assert.True(FrameLoop.RunUntil(() => (lobby = GameObject.Find("PerpetuousObject/Screens/MainMenu(Clone)/Rooms")) != null, 10f), "no MainMenu");
         Assert.True(FrameLoop.RunUntil(() => Sfs.State == SFS.SFSState.JOINED && Sfs.room.Name == "Lobby" && Rooms().Count == 5
             && game.Account.State == AccountBehaviour.AccountState.Loaded && game.GameInfo.State >= GameInfoBehaviour.GameInfoState.LoadedRemote, 30f), "no room list");
         FrameLoop.RunFor(1f);
@@ -67,12 +65,12 @@ public class GameplayTests : GameTest
         Server("boxWaitingInfoById", "{\"idBoxWaiting\": 0, \"isBot\": false, \"id\": " + Sfs.mySelf.Id + "}");
     }
 
-    /// <summary>A match against Lucia (a bot) under way: players, start, and a round; by default ana holds 6:6, 0:0, 0:1, 1:1, 1:2, 2:2, 0:2 and opens.</summary>
+    /// <summary>A match against Lucia (a bot) under way: players, start, and a round; by default nico holds 6:6, 0:0, 0:1, 1:1, 1:2, 2:2, 0:2 and opens.</summary>
     private void StartRound(string mine = "27, 0, 1, 7, 8, 13, 2", string lucias = "26, 25, 24, 23, 22, 21, 20", int first = 27, int opener = 0)
     {
         EnterGame();
         opener = opener == 0 ? me : opener;
-        Server("playersList", "{\"playersList\": [" + me + ", 2], \"gamersUsername\": [\"ana\", \"Lucia\"], \"gamersAvatar\": [\"\", \"\"], \"gamersCountries\": [\"ES\", \"GB\"]}");
+        Server("playersList", "{\"playersList\": [" + me + ", 2], \"gamersUsername\": [\"nico\", \"Lucia\"], \"gamersAvatar\": [\"\", \"\"], \"gamersCountries\": [\"ES\", \"GB\"]}");
         Server("startGame", "{}");
         Assert.True(FrameLoop.RunUntil(() => Shown(GAMEPLAY + "DealingPopup"), 10f), "no dealing");
         Server("startRound", "{\"" + me + "\": [" + mine + "], \"2\": [" + lucias + "], \"firstPiece\": " + first + ", \"value1\": " + (first == 0 ? 0 : 6)
@@ -150,7 +148,7 @@ public class GameplayTests : GameTest
         Assert.True(FrameLoop.RunUntil(() => Sent("checkBoxWaiting").Count == 8, 5f), "seats not checked when a user enters");
         Server("boxWaitingInfoById", "{\"idBoxWaiting\": 1, \"isBot\": false, \"id\": " + other.MySelf.Id + "}");
         List<WaitMenuUserBehaviour> seats = GameObject.Find(GAMEPLAY + "WaitMenu").GetComponentsInChildren<WaitMenuUserBehaviour>().ToList();
-        Assert.Equal(new[] { "ana", "Pepe", "????????????", "????????????" }, seats.Select(u => u.Name ?? "????????????"));
+        Assert.Equal(new[] { "nico", "Pepe", "????????????", "????????????" }, seats.Select(u => u.Name ?? "????????????"));
 
         Assert.True(Tap(seats[2]));
         Assert.True(FrameLoop.RunUntil(() => Sent("sendBot").Count == 1, 10f), "no bot sent");
@@ -165,7 +163,7 @@ public class GameplayTests : GameTest
 
         Click(GAMEPLAY + "WaitMenu/ForegroundPanel/StartButton");
         Assert.Single(Sent("startGameRequest"));
-        Server("playersList", "{\"playersList\": [" + me + ", 77], \"gamersUsername\": [\"ana\", \"Pepe\"], \"gamersAvatar\": [\"\", \"\"], \"gamersCountries\": [\"ES\", \"ES\"]}");
+        Server("playersList", "{\"playersList\": [" + me + ", 77], \"gamersUsername\": [\"nico\", \"Pepe\"], \"gamersAvatar\": [\"\", \"\"], \"gamersCountries\": [\"ES\", \"ES\"]}");
         Server("startGame", "{}");
         Assert.True(FrameLoop.RunUntil(() => Shown(GAMEPLAY + "DealingPopup") && !Shown(GAMEPLAY + "WaitMenu"), 10f), "match not started");
         Assert.Equal(900, PerpetuousObjectBehaviour.Instance.Account.Credits);
@@ -235,7 +233,7 @@ public class GameplayTests : GameTest
     {
         StartRound();
         const string USER = GAMEPLAY + "PlayMenu/Players/UserPlayer/", LUCIA_SEAT = GAMEPLAY + "PlayMenu/Players/TopOpponentPlayer(Clone)/";
-        Assert.Equal(new[] { "ana", "0", "Lucia", "0" }, new[] { Text(USER + "Name"), Text(USER + "MiniProfileGame/Level/Level_number/Level_low"),
+        Assert.Equal(new[] { "nico", "0", "Lucia", "0" }, new[] { Text(USER + "Name"), Text(USER + "MiniProfileGame/Level/Level_number/Level_low"),
             Text(LUCIA_SEAT + "Name"), Text(LUCIA_SEAT + "MiniProfileGame/Level/Level_number/Level_low") });
         Assert.Equal((7, 7, "14"), (Hand("UserPlayer").Count, Hand("TopOpponentPlayer(Clone)").Count, Text(GAMEPLAY + "PlayMenu/BoxDeck/Cover/Counter/Label")));
         Assert.Equal("15", Text(USER + "MiniProfileGame/Timer/Label"));
@@ -281,7 +279,7 @@ public class GameplayTests : GameTest
         Assert.True(FrameLoop.RunUntil(() => Shown(GAMEPLAY + "EndRound"), 5f), "no end of round");
         const string INFO = GAMEPLAY + "EndRound/Foreground/Score/InfoPlayers/InfoPlayer";
         Assert.Equal("RONDA 01", Text(GAMEPLAY + "EndRound/Foreground/Round"));
-        Assert.Equal(new[] { "ana", "12", "12", "Lucia", "0", "0" }, new[] { Text(INFO + "0/Name"), Text(INFO + "0/RoundPoints"), Text(INFO + "0/TotalPoints"),
+        Assert.Equal(new[] { "nico", "12", "12", "Lucia", "0", "0" }, new[] { Text(INFO + "0/Name"), Text(INFO + "0/RoundPoints"), Text(INFO + "0/TotalPoints"),
             Text(INFO + "1/Name"), Text(INFO + "1/RoundPoints"), Text(INFO + "1/TotalPoints") });
         Assert.False(Shown(INFO + "2"));
 
@@ -299,7 +297,7 @@ public class GameplayTests : GameTest
         Click(GAMEPLAY + "EndRound/Foreground/CloseButton");
         const string PANEL = GAMEPLAY + "EndGame/ForegroundPanel/";
         Assert.True(Shown(PANEL + "Score/InfoPlayers/InfoPlayer0/marker"));
-        Assert.Equal(new[] { "1", "¡Felicidades! Has ganado la partida.", "ana", "105", "Lucia", "20" }, new[] { Text(PANEL + "Position"), Text(PANEL + "Result"),
+        Assert.Equal(new[] { "1", "¡Felicidades! Has ganado la partida.", "nico", "105", "Lucia", "20" }, new[] { Text(PANEL + "Position"), Text(PANEL + "Result"),
             Text(PANEL + "Score/InfoPlayers/InfoPlayer0/Name"), Text(PANEL + "Score/InfoPlayers/InfoPlayer0/TotalPoints"),
             Text(PANEL + "Score/InfoPlayers/InfoPlayer1/Name"), Text(PANEL + "Score/InfoPlayers/InfoPlayer1/TotalPoints") });
         // GetRewards: the winner's jackpot (one player in the room x the price 100) and the number-one achievement
