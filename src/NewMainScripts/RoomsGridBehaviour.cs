@@ -40,6 +40,7 @@ public class RoomsGridBehaviour : MonoBehaviour
         {
             SfsClient.onEnteredRoom += OnEnteredRoom;
 			sfsClient.onConnectionLost += OnConnectionLost;
+            if (SfsClient.room != null && SfsClient.room.Name == "Lobby") RefreshRooms();
         }
     }
 

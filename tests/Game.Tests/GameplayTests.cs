@@ -99,6 +99,10 @@ public class GameplayTests : GameTest
         Assert.All(classic.players, p => Assert.Equal("Libre", p.name.text));
         Assert.Equal(new[] { "ROBOT", "Lucia", "Marcos", "Carmen" }, office.players.Select(p => p.name.text));
 
+        // A room list made while the player is already in the lobby (a main menu shown after the join) fills too
+        lobby = (GameObject)Object.Instantiate(Resources.Load("MainMenu/RoomsGrid"));
+        Assert.True(FrameLoop.RunUntil(() => Rooms().Count == 5, 5f));
+
         Host.SmartFox.Kick(Host.SmartFox.GetUserByName(AlbeRixConfig.SfsZone, me.ToString()));
         FrameLoop.RunFor(0.2f);
         Assert.Empty(Rooms());
