@@ -16,7 +16,6 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; }
     }
 
     public class Texture2D : Texture
@@ -62,8 +61,6 @@ namespace UnityEngine
         public Color[] GetPixels() { return Array.ConvertAll(pixels, p => (Color)p); }
         public void SetPixels(Color[] colors) { pixels = Array.ConvertAll(colors, c => (Color32)c); }
         public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-        public void SetPixels32(Color32[] colors) { pixels = (Color32[])colors.Clone(); }
-        public bool Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; return true; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
     }
@@ -92,10 +89,8 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera main { get { return FindObjectOfType<Camera>(); } }
-        public float orthographicSize { get; set; } = 1f;
         public bool orthographic { get; set; } = true;
         public int cullingMask { get; set; } = -1;
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
         public Vector3 WorldToScreenPoint(Vector3 p) { return p; }
         public Vector3 ScreenToWorldPoint(Vector3 p) { return p; }
         public Ray ScreenPointToRay(Vector3 p) { return new Ray(p, Vector3.forward); }
@@ -106,7 +101,6 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public bool isPlaying { get; private set; }
         public bool Play() { isPlaying = clip != null; return isPlaying; }
         public bool Play(string animation) { isPlaying = true; return true; }
@@ -137,6 +131,5 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public Material material { get; set; } = new Material();
-        public Material sharedMaterial { get { return material; } set { material = value; } }
     }
 }

@@ -16,9 +16,7 @@ namespace UnityEngine
         internal bool destroyed;
 
         public virtual string name { get; set; }
-        public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return instanceId; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
@@ -74,7 +72,6 @@ namespace UnityEngine
         }
     }
 
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 
     /// <summary>The loaded scene: the root objects of the hierarchy.</summary>
@@ -341,13 +338,11 @@ namespace UnityEngine
                     Lifecycle.Invoke(this, value ? "OnEnable" : "OnDisable", null, false);
             }
         }
-        public bool isActiveAndEnabled { get { return enabledValue && gameObject != null && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return FrameLoop.StartCoroutine(this, routine, null); }
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -358,7 +353,6 @@ namespace UnityEngine
             var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
             return FrameLoop.StartCoroutine(this, routine, methodName);
         }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
         public void StopCoroutine(string methodName) { FrameLoop.StopCoroutines(this, methodName); }
         public void StopCoroutine(IEnumerator routine) { FrameLoop.StopCoroutine(this, routine); }
         public void StopCoroutine(Coroutine routine) { FrameLoop.StopCoroutine(this, routine); }
@@ -369,7 +363,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) { FrameLoop.CancelInvoke(this, methodName); }
         public bool IsInvoking() { return FrameLoop.IsInvoking(this, null); }
         public bool IsInvoking(string methodName) { return FrameLoop.IsInvoking(this, methodName); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object

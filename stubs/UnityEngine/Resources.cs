@@ -49,7 +49,6 @@ namespace UnityEngine
             return type.IsInstanceOfType(asset) ? asset : null;
         }
         public static void UnloadUnusedAssets() { }
-        public static void UnloadAsset(Object asset) { }
 
         private static string FindFile(string path)
         {

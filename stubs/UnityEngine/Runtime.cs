@@ -19,7 +19,6 @@ namespace UnityEngine
         internal static LogCallback logCallback;
 
         public static bool isWebPlayer { get { return false; } }
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string loadedLevelName { get; private set; } = "";
@@ -36,7 +35,6 @@ namespace UnityEngine
             }
         }
         public static string streamingAssetsPath { get { return Path.Combine(Resources.Root, "StreamingAssets"); } }
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
 
         public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
         public static void Quit() { Console.WriteLine("[Application] Quit"); FrameLoop.QuitRequested = true; }
@@ -55,7 +53,6 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public static class Debug
@@ -69,7 +66,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogException(Exception e) { Write(LogType.Exception, e); }
         public static void LogException(Exception e, Object context) { Write(LogType.Exception, e); }
-        public static void Break() { }
 
         private static void Write(LogType type, object message)
         {
@@ -87,21 +83,14 @@ namespace UnityEngine
         private static int downFrame = -1;
         public static void Press(KeyCode key) { if (downFrame != Time.frameCount) down.Clear(); downFrame = Time.frameCount; down.Add(key); }
         public static bool GetKeyDown(KeyCode key) { return downFrame == Time.frameCount && down.Contains(key); }
-        public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static Vector3 mousePosition { get; set; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static int touchCount { get { return 0; } }
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1024;
         public static int height { get; set; } = 768;
-        public static float dpi { get { return 96f; } }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool fullScreen { get; set; }
-        public static int sleepTimeout { get; set; }
     }
 
     public static class SystemInfo
@@ -110,9 +99,7 @@ namespace UnityEngine
         public static string deviceName { get { return Environment.MachineName; } }
         public static string deviceModel { get { return "PC"; } }
         public static DeviceType deviceType { get { return DeviceType.Desktop; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
         public static int graphicsShaderLevel { get { return 30; } }
-        public static int systemMemorySize { get { return 4096; } }
     }
 
     public static class Caching
@@ -145,7 +132,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
         public static void SetString(string key, string value) { Values[key] = JsonSerializer.SerializeToElement(value); }
         public static void SetInt(string key, int value) { Values[key] = JsonSerializer.SerializeToElement(value); }
         public static void SetFloat(string key, float value) { Values[key] = JsonSerializer.SerializeToElement(value); }

@@ -48,13 +48,8 @@ namespace UnityEngine
         public int childCount { get { return Children.Count; } }
         public int GetChildCount() { return Children.Count; }
         public Transform GetChild(int index) { return Children[index]; }
-        public int GetSiblingIndex() { return parentValue == null ? 0 : parentValue.Children.IndexOf(this); }
         public void SetSiblingIndex(int index) { if (parentValue == null) return; parentValue.Children.Remove(this); parentValue.Children.Insert(Math.Min(index, parentValue.Children.Count), this); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public IEnumerator GetEnumerator() { return Children.ToList().GetEnumerator(); }
-        public bool IsChildOf(Transform other) { for (Transform t = this; t != null; t = t.parentValue) if (t == other) return true; return false; }
-        public void DetachChildren() { foreach (Transform c in Children.ToArray()) c.parent = null; }
 
         /// <summary>Finds a descendant by a path of child names "a/b/c".</summary>
         public Transform Find(string name)
@@ -121,7 +116,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotation * q;
             else rotation = q * rotation;
         }
-        public void LookAt(Transform target) { }
     }
 
     /// <summary>Object.Instantiate: a deep copy of a GameObject tree; fields that point into the tree point into the copy.</summary>

@@ -35,7 +35,6 @@ namespace UnityEngine
         public string error { get; private set; }
         public bool isDone { get { return done; } }
         public float progress { get { return done ? 1f : 0f; } }
-        public float uploadProgress { get { return done ? 1f : 0f; } }
         public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
         public byte[] bytes { get { return data; } }
         public string text { get { return Encoding.UTF8.GetString(data); } }
@@ -106,7 +105,6 @@ namespace UnityEngine
         }
 
         public static string EscapeURL(string s) { return s == null ? null : WebUtility.UrlEncode(s); }
-        public static string UnEscapeURL(string s) { return s == null ? null : WebUtility.UrlDecode(s); }
         public void Dispose() { }
     }
 
@@ -159,6 +157,5 @@ namespace UnityEngine
                 finally { isDone = true; FrameLoop.OperationEnded(); }
             });
         }
-        public void DestroyPing() { }
     }
 }
