@@ -31,7 +31,6 @@ public class MiniJSON
 
     public static int GetLastErrorIndex() { return lastErrorIndex; }
 
-    public static bool LastDecodeSuccessful() { return lastErrorIndex == -1; }
 
     public static string JsonEncode(object json)
     {

@@ -97,9 +97,7 @@ namespace Sfs2X.Util
     // The "reason" of a CONNECTION_LOST event.
     public static class ClientDisconnectionReason
     {
-        public const string IDLE = "idle";
         public const string KICK = "kick";
-        public const string BAN = "ban";
         public const string MANUAL = "manual";
         public const string UNKNOWN = "unknown";
     }

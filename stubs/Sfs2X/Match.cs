@@ -13,7 +13,6 @@ namespace Sfs2X.Entities.Match
     public sealed class BoolMatch : IMatcher
     {
         public static readonly BoolMatch EQUALS = new BoolMatch("==");
-        public static readonly BoolMatch NOT_EQUALS = new BoolMatch("!=");
         private BoolMatch(string symbol) { Symbol = symbol; }
         public string Symbol { get; private set; }
     }
@@ -21,44 +20,21 @@ namespace Sfs2X.Entities.Match
     public sealed class NumberMatch : IMatcher
     {
         public static readonly NumberMatch EQUALS = new NumberMatch("==");
-        public static readonly NumberMatch NOT_EQUALS = new NumberMatch("!=");
-        public static readonly NumberMatch GREATER_THAN = new NumberMatch(">");
-        public static readonly NumberMatch GREATER_THAN_OR_EQUAL_TO = new NumberMatch(">=");
-        public static readonly NumberMatch LESS_THAN = new NumberMatch("<");
-        public static readonly NumberMatch LESS_THAN_OR_EQUAL_TO = new NumberMatch("<=");
         private NumberMatch(string symbol) { Symbol = symbol; }
         public string Symbol { get; private set; }
     }
 
-    // EQUALS and NOT_EQUALS compare exactly; CONTAINS, STARTS_WITH and ENDS_WITH ignore case.
+    // CONTAINS ignores case.
     public sealed class StringMatch : IMatcher
     {
-        public static readonly StringMatch EQUALS = new StringMatch("==");
-        public static readonly StringMatch NOT_EQUALS = new StringMatch("!=");
         public static readonly StringMatch CONTAINS = new StringMatch("contains");
-        public static readonly StringMatch STARTS_WITH = new StringMatch("startsWith");
-        public static readonly StringMatch ENDS_WITH = new StringMatch("endsWith");
         private StringMatch(string symbol) { Symbol = symbol; }
         public string Symbol { get; private set; }
     }
 
     public static class RoomProperties
     {
-        public const string NAME = "${N}";
-        public const string GROUP_ID = "${G}";
-        public const string MAX_USERS = "${MXU}";
-        public const string MAX_SPECTATORS = "${MXS}";
-        public const string USER_COUNT = "${UC}";
-        public const string SPECTATOR_COUNT = "${SC}";
         public const string IS_GAME = "${ISG}";
-        public const string IS_PRIVATE = "${ISP}";
-        public const string HAS_FREE_PLAYER_SLOTS = "${HFP}";
-    }
-
-    public static class UserProperties
-    {
-        public const string NAME = "${N}";
-        public const string IS_IN_ANY_ROOM = "${IAR}";
     }
 
     // A chain of conditions: And/Or append one and return it; the chain is evaluated from its first
@@ -79,7 +55,6 @@ namespace Sfs2X.Entities.Match
         public IMatcher Condition { get; private set; }
         public object Value { get; private set; }
         public MatchExpression Next { get; private set; }
-        public bool HasNext() { return Next != null; }
 
         public MatchExpression And(string varName, IMatcher condition, object value) { return Append(varName, condition, value, false); }
         public MatchExpression Or(string varName, IMatcher condition, object value) { return Append(varName, condition, value, true); }
@@ -122,26 +97,11 @@ namespace Sfs2X.Entities.Match
             {
                 if (!Data.Value.IsNumber(actual) || !Data.Value.IsNumber(Value)) return false;
                 int c = Convert.ToDouble(actual, CultureInfo.InvariantCulture).CompareTo(Convert.ToDouble(Value, CultureInfo.InvariantCulture));
-                switch (op)
-                {
-                    case "==": return c == 0;
-                    case "!=": return c != 0;
-                    case ">": return c > 0;
-                    case ">=": return c >= 0;
-                    case "<": return c < 0;
-                    default: return c <= 0;
-                }
+                return c == 0;
             }
             string a = actual as string, b = Value as string;
             if (a == null || b == null) return false;
-            switch (op)
-            {
-                case "==": return a == b;
-                case "!=": return a != b;
-                case "contains": return a.IndexOf(b, StringComparison.OrdinalIgnoreCase) >= 0;
-                case "startsWith": return a.StartsWith(b, StringComparison.OrdinalIgnoreCase);
-                default: return a.EndsWith(b, StringComparison.OrdinalIgnoreCase);
-            }
+            return a.IndexOf(b, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         public override string ToString()

@@ -206,7 +206,6 @@ namespace Sfs2X.Requests
         public RoomExtension(string id, string className) { Id = id; ClassName = className; }
         public string Id { get; private set; }
         public string ClassName { get; private set; }
-        public string PropertiesFile { get; set; }
     }
 
     public class RoomSettings

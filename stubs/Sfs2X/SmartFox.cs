@@ -44,8 +44,6 @@ namespace Sfs2X
         public string CurrentZone { get; private set; }
         public User MySelf { get; private set; }
         public Room LastJoinedRoom { get; private set; }
-        public List<Room> JoinedRooms { get { return new List<Room>(joinedRooms); } }
-        public List<Room> RoomList { get { return new List<Room>(rooms.Values); } }
         public IBuddyManager BuddyManager { get { return buddyManager; } }
 
         public Room GetRoomByName(string name)
@@ -214,12 +212,6 @@ namespace Sfs2X
             list.Add(listener);
         }
 
-        public void RemoveEventListener(string eventType, EventListenerDelegate listener)
-        {
-            List<EventListenerDelegate> list;
-            if (listeners.TryGetValue(eventType, out list)) list.Remove(listener);
-        }
-
         public void RemoveAllEventListeners()
         {
             listeners.Clear();
@@ -231,12 +223,6 @@ namespace Sfs2X
             List<EventListenerDelegate> list;
             if (!logListeners.TryGetValue(level, out list)) logListeners[level] = list = new List<EventListenerDelegate>();
             list.Add(listener);
-        }
-
-        public void RemoveLogListener(LogLevel level, EventListenerDelegate listener)
-        {
-            List<EventListenerDelegate> list;
-            if (logListeners.TryGetValue(level, out list)) list.Remove(listener);
         }
 
         internal void Log(LogLevel level, string message)

@@ -530,15 +530,7 @@ namespace Sfs2X.Server
         {
             switch (name)
             {
-                case RoomProperties.NAME: return room.Name;
-                case RoomProperties.GROUP_ID: return room.GroupId;
-                case RoomProperties.MAX_USERS: return room.MaxUsers;
-                case RoomProperties.MAX_SPECTATORS: return room.MaxSpectators;
-                case RoomProperties.USER_COUNT: return room.users.Count;
-                case RoomProperties.SPECTATOR_COUNT: return 0;
                 case RoomProperties.IS_GAME: return room.IsGame;
-                case RoomProperties.IS_PRIVATE: return room.password != null;
-                case RoomProperties.HAS_FREE_PLAYER_SLOTS: return room.users.Count < room.MaxUsers;
                 default:
                     RoomVariable v = room.GetVariable(name);
                     return v == null ? null : v.Value;
@@ -570,8 +562,6 @@ namespace Sfs2X.Server
 
         private object UserValue(SFSUser user, string name)
         {
-            if (name == UserProperties.NAME) return user.Name;
-            if (name == UserProperties.IS_IN_ANY_ROOM) return usersById[user.Id].Joined.Count > 0;
             UserVariable v = user.GetVariable(name);
             return v == null ? null : v.Value;
         }
