@@ -58,17 +58,10 @@ namespace CyteTec.Concurrent
 		private readonly Queue<Task> tasks = new Queue<Task>();
 		private bool isOn;
 
-		public Task Current { get; private set; }
-
-		public int Count { get { return tasks.Count; } }
+		private Task Current { get; set; }
 
 		public TaskQueue(bool startsOn) {
 			isOn = startsOn;
-		}
-
-		public bool IsOn {
-			get { return isOn; }
-			set { isOn = value; RunNext(); }
 		}
 
 		public void EnqueueTask(Task task) {
