@@ -170,7 +170,7 @@ public class MenuControllerBehaviour : MonoBehaviour
             foreach (string visibleMenuName in enumMenuNames)
             {
                 MenuShown visibleMenu = GetMenuShown(visibleMenuName);
-                if (MenuShownAs.Screen != visibleMenu.As || !configMenus.ShouldKeepAlive(visibleMenu))
+                if (!configMenus.ShouldKeepAlive(visibleMenu))
                 {
                     menusToDestroy.Add(visibleMenu);
                 }
@@ -345,7 +345,7 @@ public class MenuControllerBehaviour : MonoBehaviour
         if (!isTheSameMenuShown)
         {
             menuStack.Push(menu.Name);
-            PutMenuShown(menu.Name, menu);
+            if (GetMenuShown(menu.Name) != menu) PutMenuShown(menu.Name, menu);
         }
 
         //change menu controller state

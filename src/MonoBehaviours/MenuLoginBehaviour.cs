@@ -123,7 +123,6 @@ public class MenuLoginBehaviour : MonoBehaviour
 		if (Validate()) {
 			PerpetuousObjectBehaviour.Instance.WaitPopup.Show();
 			action = DoLogin;
-			DoLogin ();
 		}
 	}
 

@@ -214,10 +214,35 @@ public class AccountTests : GameTest
 
         Type("MenuLogin(Clone)/Password", "ana1234");
         Click(S + "MenuLogin(Clone)/bLogin");
+        WaitFor("PopupSlotMachine");
         WaitFor("MainMenu");
         Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
         Assert.Equal("Ana", game.Account.GetValue("username"));
         Assert.Equal("Ana", PlayerPrefs.GetString("last_user"));
+
+        Click("HUD/SocialButtons/MiniProfile/Coins");
+        Assert.True(FrameLoop.RunUntil(() => GameObject.Find(S + "ShopCoinsMenu(Clone)/FrontPanel/OptionsGrid").transform.childCount == 3, 5f), "no packs");
+    }
+
+    [Fact]
+    public void LogInAgain_AfterACancelledLogOut_ScreensStackAsBefore()
+    {
+        PerpetuousObjectBehaviour game = LogIn("Ana", "ana1234");
+        WaitFor("MainMenu");
+        const string LOGOUT = "HUD/SelteZoRoot/SelteZo/General/0_Settings/ClippedPanel/Root/Options/Logout";
+        Click(LOGOUT);
+        Click(POPUP + "Cancel Button");
+        Click(LOGOUT);
+        Click(POPUP + "Action Button");
+        WaitFor("MenuPrelogin");
+        Click(S + "MenuPrelogin(Clone)/bLogin");
+        Type("MenuLogin(Clone)/Password", "ana1234");
+        Click(S + "MenuLogin(Clone)/bLogin");
+        WaitFor("MainMenu");
+        Click("HUD/ProfileButton");
+        Assert.Equal("ProfileMenu", Screen());
+        Assert.Equal("", Host.Execute("key escape"));
+        Assert.Equal("MainMenu", Screen());
     }
 
     [Fact]
