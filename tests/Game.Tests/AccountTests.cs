@@ -156,6 +156,22 @@ public class AccountTests : GameTest
     }
 
     [Fact]
+    public void CreateAccount_ReachedFromTheLoginForm_TakesThePreloginGender()
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/bLogin");
+        Click(S + "MenuLogin(Clone)/bCreateAccount");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Nina22");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Email", "nina22@example.com");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Password", "nina2222");
+        Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
+        WaitFor("MainMenu");
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
+        Assert.Equal("Nina22", Text("HUD/SocialButtons/MiniProfile/Username"));
+        Assert.Equal("m", UserInfo(game.Account.UserId)["gender"]);
+    }
+
+    [Fact]
     public void CreateAccount_BadOrTakenFields_ShowErrorsAndCreateNothing()
     {
         const string AREA = S + "MenuCreateAccount(Clone)/AreaInternal/";

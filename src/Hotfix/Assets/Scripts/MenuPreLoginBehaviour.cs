@@ -62,6 +62,7 @@ public class MenuPreLoginBehaviour : MonoBehaviour
 
     void LoginButton()
     {
+        PerpetuousObjectBehaviour.Instance.Account.SetValue ("gender", maleCheckbox.isChecked ? "m" : "f");
         PerpetuousObjectBehaviour.Instance.MenuController.GoToPopup ("MenuLogin");
     }
 
