@@ -153,6 +153,10 @@ public class AvatarTests : GameTest
         Click(SHOP + "Grid/Panel/Table/AvatarItem_86");
         Assert.False(Slot("hat").IsShown());
         Assert.Equal("0", Text("TotalPrice/Label"));
+        Click(SHOP + "Tabs/TabClothes");
+        Click(SHOP + "Grid/Panel/Table/AvatarItem_84");                      // over the default t-shirt, no image host mapped
+        Assert.Equal(84, Slot("top").Complement.Id);
+        Assert.Equal("200", Text("TotalPrice/Label"));
     }
 
     [Fact]

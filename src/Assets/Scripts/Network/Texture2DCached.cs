@@ -43,7 +43,8 @@ public class TextureCache : MonoBehaviour
 		Texture2D texture = www.texture;
 		if (!string.IsNullOrEmpty(www.error)) {
 			Logging.LogWarning("Image not loaded {0}: {1}", url, www.error);
-		} else if (keep) {
+		}
+		if (keep) {
 			cache[url] = texture;
 		}
 		onDone(texture);
