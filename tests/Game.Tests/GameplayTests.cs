@@ -15,6 +15,7 @@ public class GameplayTests : GameTest
     private const int LUCIA = 2;
     private readonly List<(string cmd, ISFSObject data)> requests = new List<(string, ISFSObject)>();
     private int me;
+    private string nick = "nico";
     private GameObject lobby;
 
     private static SFS Sfs { get { return PerpetuousObjectBehaviour.Instance.GetComponent<SFS>(); } }
@@ -43,10 +44,10 @@ public class GameplayTests : GameTest
         return tapped;
     }
 
-    /// <summary>Logged in (a kept login), in the SmartFox lobby, with the room list the main menu holds.</summary>
+    /// <summary>Logged in (a kept login; a new user unless a test set me), in the SmartFox lobby, with the room list the main menu holds.</summary>
     private void EnterLobby()
     {
-        me = CreateUser("nico", "secret");
+        if (me == 0) me = CreateUser(nick, "secret");
         KeepLoggedIn(me);
         Host.SmartFox.ExtensionHandler = (user, cmd, data, room) => requests.Add((cmd, data));
         PerpetuousObjectBehaviour game = StartGame();
@@ -70,7 +71,7 @@ public class GameplayTests : GameTest
     {
         EnterGame();
         opener = opener == 0 ? me : opener;
-        Server("playersList", "{\"playersList\": [" + me + ", 2], \"gamersUsername\": [\"nico\", \"Lucia\"], \"gamersAvatar\": [\"\", \"\"], \"gamersCountries\": [\"ES\", \"GB\"]}");
+        Server("playersList", "{\"playersList\": [" + me + ", 2], \"gamersUsername\": [\"" + nick + "\", \"Lucia\"], \"gamersAvatar\": [\"\", \"\"], \"gamersCountries\": [\"ES\", \"GB\"]}");
         Server("startGame", "{}");
         Assert.True(FrameLoop.RunUntil(() => Shown(GAMEPLAY + "DealingPopup"), 10f), "no dealing");
         Server("startRound", "{\"" + me + "\": [" + mine + "], \"2\": [" + lucias + "], \"firstPiece\": " + first + ", \"value1\": " + (first == 0 ? 0 : 6)
@@ -313,6 +314,26 @@ public class GameplayTests : GameTest
         Click(PANEL + "LobbyButton");
         Assert.True(FrameLoop.RunUntil(() => Sfs.room.Name == "Lobby" && Sfs.State == SFS.SFSState.JOINED, 5f), "not back in the lobby");
         Assert.Null(GameObject.Find(GAMEPLAY.TrimEnd('/')));
+    }
+
+    [Fact]
+    public void AWonMatchAddsItsExperienceToThePointsAndCrossingALevelShowsTheLevelUpRewards()
+    {
+        // Rosa of the seed data: 1.995 points, level 1; the 6:6 she plays is worth 10
+        var login = (Dictionary<string, object>)MiniJSON.JsonDecode(Host.Backend.Handle(new Dictionary<string, string> { { "action", "DoLogin" }, { "user_or_mail", "Rosa" }, { "password", "rosa1234" } }));
+        me = (int)((Dictionary<string, object>)login["message"])["userId"];
+        nick = "Rosa";
+        StartRound();
+        Server("move", Move(me, "MOVE", 27, "RIGHT", 1));
+        Server("endRound", "{\"" + me + "\": [0, 110, 110], \"2\": [1, 20, 20]}");
+        Server("endGame", "{}");
+        Click(GAMEPLAY + "EndRound/Foreground/CloseButton");
+        const string POPUP = "PerpetuousObject/Screens/RewardsPopup(Clone)/Popup/";
+        Assert.True(FrameLoop.RunUntil(() => Shown(POPUP + "Rewards/Grid/01_Tickets") && Text(POPUP + "Rewards/Grid/01_Tickets/Amount") != "", 10f), "no level-up rewards");
+        Assert.Equal(new[] { "2", "+200", "+1", "2" }, new[] { Text(POPUP + "LevelUp/Level/LevelLabel"), Text(POPUP + "Rewards/Grid/00_Toros/Amount"),
+            Text(POPUP + "Rewards/Grid/01_Tickets/Amount"), Text("HUD/SocialButtons/MiniProfile/XP/Label") });
+        var info = (Dictionary<string, object>)MiniJSON.JsonDecode(Host.Backend.Handle(new Dictionary<string, string> { { "action", "GetUserInfo" }, { "userId", me.ToString() }, { "objectIds", "2" } }));
+        Assert.Equal(2005, ((Dictionary<string, object>)info["message"])["2/amount"]); // the ranking's experience
     }
 
     [Fact]

@@ -555,7 +555,7 @@ public class GameplayOnlineBehaviour : MonoBehaviour {
     {
 		this.exp *= this.xp_multiplier;
 		if(Exp > 0) {
-            PerpetuousObjectBehaviour.Instance.Account.Points = Exp;
+            PerpetuousObjectBehaviour.Instance.Account.AddXP(Exp);
         }	
 		else
 		{
