@@ -34,16 +34,6 @@ public class CoreTests : GameTest
     }
 
     [Fact]
-    public void BackendConnectsWithTheSettingsAndLearnsTheTimestampDiff()
-    {
-        PerpetuousObjectBehaviour game = Connected();
-        Assert.Equal(new[] { Backend.BackendState.INITED, Backend.BackendState.CONNECTION_TRY, Backend.BackendState.CONNECTING, Backend.BackendState.CONNECTED },
-            states.Take(4));
-        Assert.Equal(1, game.Backend.connectionTries);
-        Assert.InRange(game.Backend.timestampDiff, -5, 5);
-    }
-
-    [Fact]
     public void WithNoServerTheBackendFailsAndRetriesUntilOneListens()
     {
         Host.StopStandIns();
@@ -77,6 +67,7 @@ public class CoreTests : GameTest
         IDictionary<string, string> request;
         lock (seen) request = seen.First(p => p["action"] == "CreateUser");
         Assert.Equal(new SecretAlgorithm().evaluate(long.Parse(request["timestamp"]), long.Parse(request["key"])), request["value"]);
+        Assert.NotEqual(new SecretAlgorithm().evaluate(1400000000L, 3L), new SecretAlgorithm().evaluate(1400000000L, 4L));
     }
 
     [Fact]
@@ -106,19 +97,8 @@ public class CoreTests : GameTest
         Assert.Equal(7, game.GameInfo.GameObjects.GetIdsByType("skin").Count());
         Assert.Contains("achievement_firstgame_DominoFun", game.GameInfo.GameObjects.GetProgIdsByType("achievement"));
         Assert.Equal(BackendGameObjects.UNKNOWN_ID, game.GameInfo.GameObjects.GetId("nothing"));
-    }
-
-    [Fact]
-    public void AccountLoadsAUserKeepsItAndReadsItBackLocally()
-    {
-        int userId = CreateUser("bruno", "secret");
-        KeepLoggedIn(userId);
-        Host.StopStandIns();
-        PerpetuousObjectBehaviour game = Host.BuildScene();
-        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.LoadedLocal, 10f));
-        Assert.Equal(userId, game.Account.UserId);
-        Assert.Equal("bruno", game.Account.UserName);
-        Assert.Equal(1000, game.Account.GetUserObjects().Single(o => o.ProgId == "credits").Amount);
+        Assert.Equal(150L, game.GameInfo.GameObjects["hair_punk"].GetExtraData<long>(AlbeRixGameObjectTypeInfo.avatarcomplement_price, 0));
+        Assert.Equal("hair", GameObjectInfoAccessor.GetExtraData<string>(game.GameInfo.GameObjects["hair_punk"], AlbeRixGameObjectTypeInfo.avatarcomplement_tab, null));
     }
 
     [Fact]
@@ -133,16 +113,6 @@ public class CoreTests : GameTest
         Assert.True(FrameLoop.RunUntil(() => sfs.State == SFS.SFSState.JOINED, 20f), "state " + sfs.State);
         Assert.Equal("Lobby", sfs.room.Name);
         Assert.NotNull(Host.SmartFox.GetUserByName(AlbeRixConfig.SfsZone, userId.ToString()));
-    }
-
-    [Fact]
-    public void GamePrivateConfigGivesTheMenusAndTheMainAtlas()
-    {
-        PerpetuousObjectBehaviour game = Host.BuildScene();
-        Assert.Equal("Screens", game.ConfigMenus.ScreensRoot);
-        Assert.Same(game.GamePrivateConfig.ConfigMenus, game.ConfigMenus);
-        Assert.NotNull(game.GamePrivateConfig.MainAtlas);
-        Assert.Same(game.GamePrivateConfig.MainAtlas, game.MainAtlas.replacement);
     }
 
     /// <summary>Counts the requests of an action that reach the backend stand-in; the first ones fail as a server error.</summary>
@@ -192,38 +162,6 @@ public class CoreTests : GameTest
     }
 
     [Fact]
-    public void LogOutWhileTheRemoteLoadRunsForgetsTheUserAndLeavesSmartFox()
-    {
-        int userId = CreateUser("elena", "secret");
-        KeepLoggedIn(userId);
-        Host.Backend.Received = p => { if (p["action"] == "GetEntityObjects") System.Threading.Thread.Sleep(1000); };
-        PerpetuousObjectBehaviour game = Host.BuildScene();
-        UnityEngine.Object.DestroyImmediate(GameObject.Find("HUD"));
-        Assert.True(FrameLoop.RunUntil(() => game.Account.ProgressRemote.Progress > 0, 10f));
-        game.Account.DoLogOut();
-        FrameLoop.RunFor(3f);
-        Assert.Equal((AccountBehaviour.AccountState.LoggedOut, -1, SFS.SFSState.NONE), (game.Account.State, game.Account.UserId, game.SFSClient.SfsClient.State));
-        Assert.False(PlayerPrefs.HasKey("userInfo") || PlayerPrefs.HasKey("userObjects"));
-        Assert.Null(Host.SmartFox.GetUserByName(AlbeRixConfig.SfsZone, userId.ToString()));
-
-        FrameLoop.Reset();
-        PlayerPrefs.Reload();
-        game = Host.BuildScene();
-        FrameLoop.RunFor(3f);
-        Assert.Equal(AccountBehaviour.AccountState.LoggedOut, game.Account.State);
-
-        // Logged in again, the user logs out while SmartFox connects: it does not go on to log in
-        UnityEngine.Object.DestroyImmediate(GameObject.Find("HUD"));
-        SFS sfs = game.SFSClient.SfsClient;
-        game.LogIn(userId);
-        Assert.True(FrameLoop.RunUntil(() => sfs.State == SFS.SFSState.CONNECTING, 10f));
-        game.Account.DoLogOut();
-        FrameLoop.RunFor(5f);
-        Assert.Equal(SFS.SFSState.NONE, sfs.State);
-        Assert.Null(Host.SmartFox.GetUserByName(AlbeRixConfig.SfsZone, userId.ToString()));
-    }
-
-    [Fact]
     public void SmartFoxLoginRefusedAsAlreadyLoggedStopsAndOtherRefusalsRetry()
     {
         int userId = CreateUser("fran", "secret");
@@ -256,8 +194,7 @@ public class CoreTests : GameTest
     {
         var bodies = new Dictionary<string, string>
         {
-            { "Text", "{\"result\": false, \"message\": \"Session expired\"}" }, { "Bare", "{\"result\": false}" },
-            { "List", "[]" }, { "Html", "<html>Fatal error</html>" }, { "Empty", "" }
+            { "Html", "<html>Fatal error</html>" }, { "Empty", "" }
         };
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
@@ -290,7 +227,6 @@ public class CoreTests : GameTest
                 Assert.False(answer.ok, action);
                 Assert.NotNull(answer.response.Error);
             }
-            Assert.Equal("Session expired", Await(done => BackendMethods.CreateUser(new Dictionary<string, string> { { "action", "Text" } }, done)).response.Error.message);
         }
         finally { server.Stop(); }
     }

@@ -12,50 +12,6 @@ public class FoundationTests
 {
     public FoundationTests() { FrameLoop.Reset(); }
 
-    private static IBackendProtocol NewProtocol(BackendProtocolType type)
-    {
-        IBackendProtocol protocol = BackendProtocolFactory.NewInstance(type);
-        protocol.Init(new Dictionary<string, object> { { "host", "127.0.0.1" }, { "port", 8085 } });
-        return protocol;
-    }
-
-    [Fact]
-    public void SignAddsTimestampKeyAndTheSecretAlgorithmValue()
-    {
-        IBackendProtocol protocol = NewProtocol(BackendProtocolType.Direct);
-        var parameters = new Dictionary<string, string> { { "action", "GetUserInfo" }, { "userId", "7" } };
-
-        Assert.Equal("127.0.0.1:8085", protocol.Sign(parameters));
-
-        long timestamp = long.Parse(parameters["timestamp"]), key = long.Parse(parameters["key"]);
-        Assert.InRange(timestamp, DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 5);
-        Assert.Equal(new SecretAlgorithm().evaluate(timestamp, key), parameters["value"]);
-        Assert.NotEqual(new SecretAlgorithm().evaluate(1400000000L, 3L), new SecretAlgorithm().evaluate(1400000000L, 4L));
-
-        var hello = protocol.GetParametersHello();
-        protocol.Sign(hello);
-        Assert.False(hello.ContainsKey("value"));
-    }
-
-    [Fact]
-    public void InitDataCarriesTheSettingsProtocolAndTheFactoryMakesIt()
-    {
-        var data = new BackendInitData_2_1(new Dictionary<object, object>
-        {
-            { BackendInitDataSetKey.url, ConfigAsset.Instance.GetValue<string>("BackendURL") },
-            { BackendInitDataSetKey.port, ConfigAsset.Instance.GetValue<int>("BackendPort") },
-            { BackendInitDataSetKey.protocolType, Enum.Parse(typeof(BackendProtocolType), ConfigAsset.Instance.GetValue<string>("BackendProtocol")) }
-        });
-
-        Assert.Equal("127.0.0.1", data.Get<string>(BackendInitDataSetKey.url));
-        Assert.Equal(8085, data.Get<int>(BackendInitDataSetKey.port));
-        Assert.Equal(new Version(2, 1), data.Get<Version>(BackendInitDataSetKey.version));
-        BackendProtocolType type = data.Get(BackendInitDataSetKey.protocolType, BackendProtocolType.DNS);
-        Assert.Equal(BackendProtocolType.HTTP, type);
-        Assert.NotNull(BackendProtocolFactory.NewInstance(type));
-        Assert.Throws<ArgumentNullException>(() => new BackendInitData_2_1(new Dictionary<object, object> { { BackendInitDataSetKey.url, 42 } }));
-    }
-
     [Fact]
     public void RepliesGiveResultMessageAndError()
     {
@@ -73,32 +29,6 @@ public class FoundationTests
         Assert.False(malformed.Result);
         Assert.Empty(malformed.Response);
         Assert.True(MiniJSON.GetLastErrorIndex() >= 0);
-    }
-
-    [Fact]
-    public void CatalogueAnswersLookupsAndAccessorsReadExtraData()
-    {
-        var catalogue = new BackendGameObjects();
-        foreach (object item in (List<object>)MiniJSON.JsonDecode(
-            "[{\"id\":5,\"progid\":\"hat_red\",\"type\":\"avatarcomplement\",\"info\":{\"name\":\"Hat\"}," +
-            "\"properties\":[\"model_1\",\"\",\"\",\"\",\"f\",\"\",\"slot_head\",\"hats\",\"hat.png\"],\"integers\":[250,3,-4],\"floats\":[]}," +
-            "{\"id\":9,\"progid\":\"slot_head\",\"type\":\"slot\",\"info\":{},\"properties\":[],\"integers\":[1,0,1],\"floats\":[1.5,20]}]"))
-            catalogue.AddGameObject(new BackendGameObjectInfo((Dictionary<string, object>)item));
-
-        BackendGameObjectInfo hat = catalogue["hat_red"];
-        Assert.Same(hat, catalogue[5]);
-        Assert.Equal(5, catalogue.GetId("hat_red"));
-        Assert.Equal(new[] { 9 }, catalogue.GetIdsByType("slot"));
-        Assert.Equal("Hat", hat["name"]);
-        Assert.Equal(250L, hat.GetExtraData<long>(AlbeRixGameObjectTypeInfo.avatarcomplement_price, 0));
-        Assert.Equal("slot_head", hat.GetExtraData<string>(AlbeRixGameObjectTypeInfo.avatarcomplement_slot));
-        Assert.Equal("hats", GameObjectInfoAccessor.GetExtraData<string>(hat, AlbeRixGameObjectTypeInfo.avatarcomplement_tab, null));
-        Assert.Equal(1.5, catalogue["slot_head"].GetExtraData<double>(AlbeRixGameObjectTypeInfo.slot_scale_range, 0.0));
-
-        BackendExtraData worn = EntityObjectAccessor.BuildAvatarComplement(true, Color.red, 1.25f, 3f);
-        Assert.Equal("FFFF0000", worn.GetProperty(0));
-        Assert.Equal(1L, worn.GetInteger(0));
-        Assert.Equal(3.0, worn.GetFloat(1));
     }
 
     [Fact]

@@ -25,6 +25,9 @@ public class StartTests : GameTest
         Assert.True(FrameLoop.RunUntil(() => game.Backend.State == Backend.BackendState.CONNECTED
             && game.GameInfo.State >= GameInfoBehaviour.GameInfoState.LoadedRemote, 10f));
         Assert.Equal(1f, game.progressHUD.progressBar.Progress);
+        Assert.Equal(1, game.Backend.connectionTries);
+        Assert.InRange(game.Backend.timestampDiff, -5, 5);
+        Assert.Throws<System.ArgumentNullException>(() => new BackendInitData_2_1(new System.Collections.Generic.Dictionary<object, object> { { BackendInitDataSetKey.url, 42 } }));
         Assert.Equal("LanguageSelectionMenu", Screen());
         Assert.False(game.Account.IsLogged);
     }
@@ -37,6 +40,13 @@ public class StartTests : GameTest
         Assert.Equal("MainMenu", Screen());
         Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
         Assert.Equal("Paco", game.Account.GetValue("username"));
+
+        // The next start with no server reads the account back from what was kept
+        FrameLoop.Reset();
+        Host.StopStandIns();
+        game = Host.BuildScene();
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.LoadedLocal, 10f));
+        Assert.Equal(("Paco", 1000), (game.Account.UserName, game.Account.Credits));
     }
 
     [Fact]

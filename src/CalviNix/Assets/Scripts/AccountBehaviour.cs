@@ -420,7 +420,6 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
     public void DoLogOut()
     {
         shouldLoadRemote = false;
-        StopAllCoroutines();
 
         lock (userProfile)
         {
@@ -777,7 +776,6 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
 
     private void FeedUserInfo(bool ok, Dictionary<string, object> data, InProgressObjects inProgress, float progressSteps, Action onFinish = null)
     {
-        if (AccountState.LoggedOut == State) return;
         loadRemoteOk = loadRemoteOk && ok;
         if (loadRemoteOk)
         {
@@ -820,7 +818,6 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
 
     private void FeedUserObjects(bool ok, List<BackendEntityObject> objects, InProgressObjects inProgress, float progressSteps, Action onFinish= null)
     {
-        if (AccountState.LoggedOut == State) return;
         loadRemoteOk = loadRemoteOk && ok;
         if (loadRemoteOk)
         {

@@ -1129,7 +1129,6 @@ public class SFS : UnityEngine.MonoBehaviour
 
         Logging.LogDebug("SFS.OnConnection({0})", success);
 
-        if (SFSState.NONE == this.State) return;
         if (success)
         {
             ResetTries();
@@ -1199,7 +1198,6 @@ public class SFS : UnityEngine.MonoBehaviour
     private void OnLogin(Sfs2X.Core.BaseEvent evt)
     {
         Logging.LogDebug("SFS.OnLogin");
-        if (SFSState.NONE == this.State) return;
 
 		SetUserVariables(null);
 
@@ -1223,7 +1221,6 @@ public class SFS : UnityEngine.MonoBehaviour
         short   errorCode    = (short) evt.Params["errorCode"];
 
         Logging.LogWarning("SFS.OnLoginError({0})", errorMessage);
-        if (SFSState.NONE == this.State) return;
 
         if (null != this.LoginCompletionHandler)
         {
@@ -1331,7 +1328,6 @@ public class SFS : UnityEngine.MonoBehaviour
 	private void OnRoomJoin(Sfs2X.Core.BaseEvent evt)
 	{
 		Logging.LogDebug("SFS - On room join");
-        if (SFSState.NONE == this.State) return;
 
         this.readyToPlay = false;
         

@@ -206,7 +206,7 @@ public class Backend : MonoBehaviour, IRegistar {
 				// 1.1. It was: TRY TO PARSE THE RESPONSE RETURNED BY THE BACKEND
 				string responseToParse = www.text;
 				if(!string.IsNullOrEmpty(responseToParse)) {
-					result = MiniJSON.JsonDecode( responseToParse ) as Dictionary<string, object>;
+					result = (Dictionary<string, object>)MiniJSON.JsonDecode( responseToParse );
 					if(result == null) {
 						errorType = BackendErrorsTypes.UNITY;
 						errorMessage = string.Format("JSON error parsing at: {0}", MiniJSON.GetLastErrorIndex ());
@@ -259,7 +259,7 @@ public class Backend : MonoBehaviour, IRegistar {
 		bool isOk = SecureDictionaryAccesor.GetValue<bool>(result, "result", false); 
 		if(!isOk) {
 			error = new BackendError();
-			object errorSource = result.ContainsKey("message") ? result["message"] : null;
+			object errorSource = result["message"];
 			if(errorSource is string) {
 				error.Set(result, context);
 			} else if(errorSource is Dictionary<string, object>) {

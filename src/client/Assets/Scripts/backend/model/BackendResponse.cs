@@ -16,7 +16,7 @@ public class BackendResponse
         else
         {
             this.Result = response.ContainsKey("result")? (Boolean)response["result"] : false;
-            this.Response = response.ContainsKey("message")? response["message"] as Dictionary<string,System.Object> : null;
+            this.Response = response.ContainsKey("message")? (Dictionary<string,System.Object>)response["message"] : null;
         }
 
         if (null == this.Response) {
