@@ -10,7 +10,7 @@ public static partial class Host
     /// <summary>Frames run after each action, so that what it starts can happen before the next one.</summary>
     public const float SECONDS_AFTER_ACTION = 0.5f;
 
-    /// <summary>Reads actions until "quit" or the end of the input.</summary>
+    /// <summary>Reads actions until "quit", Application.Quit or the end of the input; then the player quits.</summary>
     public static void Run(TextReader input, TextWriter output)
     {
         string line;
@@ -22,6 +22,7 @@ public static partial class Host
             output.WriteLine("> " + line);
             output.Write(Execute(line));
         }
+        FrameLoop.Quit();
     }
 
     /// <summary>Runs one action: click PATH, type PATH TEXT, key escape, wait SECONDS or show; gives what it prints.</summary>

@@ -54,6 +54,13 @@ namespace UnityEngine
         /// <summary>True once Application.Quit was called.</summary>
         public static bool QuitRequested { get; internal set; }
 
+        /// <summary>The player quits (Application.Quit or the host's quit): OnApplicationQuit to the active scripts.</summary>
+        public static void Quit()
+        {
+            QuitRequested = true;
+            foreach (MonoBehaviour mb in scripts.ToArray()) if (Runs(mb)) Lifecycle.Invoke(mb, "OnApplicationQuit", null, false);
+        }
+
         /// <summary>Hands work from another thread to the loop: it runs at the start of the next frame.</summary>
         public static void Post(Action action) { posted.Enqueue(action); }
 

@@ -411,7 +411,7 @@ namespace UnityEngine
 
         internal static void Awaken(Component c)
         {
-            if (!(c is MonoBehaviour mb) || mb.destroyed) return;
+            if (!(c is MonoBehaviour mb) || mb.destroyed || !mb.gameObject.activeInHierarchy) return; // inactive (an Awake before may have deactivated it): it runs when activated
             if (!mb.awoken)
             {
                 mb.awoken = true;

@@ -133,6 +133,28 @@ public class MediaTests : GameTest
     }
 
     [Fact]
+    public void SettingsGearWorksAfterALoggedOutStartAndLogoutLogsTheGuestOut()
+    {
+        PerpetuousObjectBehaviour game = StartGame();
+        Click("PerpetuousObject/Screens/LanguageSelectionMenu(Clone)/FrontPanel/ConfirmButton");
+        Click("PerpetuousObject/Screens/MenuPrelogin(Clone)/bPlay");
+        Assert.True(FrameLoop.RunUntil(() => Shown(Gear), 10f));
+        Click(Gear);
+        FrameLoop.RunFor(1f);
+        Assert.Equal(0f, RootY());
+        Click(Gear);
+        FrameLoop.RunFor(1f);
+        Assert.Equal(809.41f, RootY(), 2);
+
+        Click(Gear);
+        Click(Options + "Logout");
+        Assert.Equal("MessagePopup", Screen());
+        Press(Popup + "/Popup/FrontPanel/Cancel Button");
+        Assert.False(game.Account.IsLogged);
+        Assert.Equal("MenuPrelogin", Screen());
+    }
+
+    [Fact]
     public void SoundAndMusicCheckboxesMuteAudioManagerAndAreKeptAcrossStarts()
     {
         LoggedIn();

@@ -40,6 +40,21 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void Quit_IsNotifiedAtTheNextStartWithItsTime()
+    {
+        Start();
+        Host.Run(new System.IO.StringReader("quit"), System.IO.TextWriter.Null);
+        string quitTime = PlayerPrefs.GetString("lastQuit");
+        FrameLoop.Reset();
+        PlayerPrefs.Reload();
+        string sent = null;
+        Host.Backend.Received = p => { if (p.ContainsKey("context") && p["action"] == "NotifyEvent" && p["context"] == "quit") sent = p["date"]; };
+        StartGame();
+        Assert.True(FrameLoop.RunUntil(() => sent != null, 10f), "no quit event sent");
+        Assert.Equal(quitTime, sent);
+    }
+
+    [Fact]
     public void ScreenStack_PathsPopupsAndGoBack()
     {
         Start();
