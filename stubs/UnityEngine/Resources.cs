@@ -7,7 +7,8 @@
 // A field value is a JSON value of the field's type: numbers, strings, enum names, arrays for vectors,
 // colours, lists and arrays, objects for serializable classes; {"ref": "Child/Path"} (optionally with
 // "component": "Type") points into the same prefab; {"asset": "Resources/path"} is another asset.
-// A child written {"include": "Resources/path"} is that prefab's tree (its refs point into itself).
+// A child written {"include": "Resources/path"} is that prefab's tree (its refs are paths from its own root,
+// resolved once the whole prefab is built: "../Other" points past it).
 // "<path>.asset" is a ScriptableObject: { "type": "ConfigAsset", "fields": { ... } }.
 // .txt .json .xml .bytes .csv are TextAssets; .png .jpg are Texture2D; .wav .ogg .mp3 are AudioClips.
 using System;
@@ -108,8 +109,9 @@ namespace UnityEngine
                     string file = FindFile(include.GetString()) ?? throw new InvalidOperationException("No prefab " + include.GetString());
                     using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
                     {
-                        GameObject part = new PrefabReader().Read(doc.RootElement, Path.GetFileNameWithoutExtension(file));
-                        part.transform.SetParent(parent, false);
+                        var reader = new PrefabReader();
+                        GameObject part = reader.prefabRoot = reader.Build(doc.RootElement, parent, Path.GetFileNameWithoutExtension(file));
+                        refs.AddRange(reader.refs);
                         return part;
                     }
                 }

@@ -200,6 +200,23 @@ public class SocialTests : GameTest
     }
 
     [Fact]
+    public void FoldingTheOnlineUsersPanelRaisesTheChatToItsPlace()
+    {
+        Begin();
+        Transform chat = Find(CHAT).transform;
+        float normalY = chat.localPosition.y, usersY = Find("HUD/OnlineUsers").transform.localPosition.y;
+        Assert.NotEqual(normalY, usersY);
+        var exceptions = new List<string>();
+        Application.RegisterLogCallback((text, trace, type) => { if (type == LogType.Exception) exceptions.Add(text); });
+        Tap("HUD/OnlineUsers/BackgroundPanel/DeployButton");
+        float foldedY = chat.localPosition.y;
+        Tap("HUD/OnlineUsers/BackgroundPanel/DeployButton");
+        Application.RegisterLogCallback(null);
+        Assert.Equal((usersY, normalY), (foldedY, chat.localPosition.y));
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void MoreInfoOpensTheProfileAndAsksForFriendship()
     {
         Begin();
@@ -322,6 +339,22 @@ public class SocialTests : GameTest
 
         Tap("HUD/SocialButtons/NotificationsButton");
         Assert.NotEqual("NotificationsPopup", Screen());
+    }
+
+    [Fact]
+    public void AQueuedPopupClosedWithItsXLetsTheNotificationsGoOn()
+    {
+        int bob = CreateUser("Bob", "secret12");
+        PerpetuousObjectBehaviour game = Begin();
+        Tap("HUD/SocialButtons/FriendsButton");
+        const string M = SCREENS + "FriendManagerPopup(Clone)/Popup/FrontPanel/";
+        Type(M + "MailInput", "malo");
+        Tap(M + "MailSendButton");
+        Until(() => Popup() != null, "error popup");
+        Tap(SCREENS + "MessagePopup(Clone)/Popup/FrontPanel/Quit Button");
+        Assert.Null(Popup());
+        Backend("action", "InteractionRequest", "interactionType", "friendship", "userId", bob.ToString(), "user2Id", me.ToString());
+        Until(() => game.NotificationChecker.NotificationDealer.NotificationList.Count == 1, "request dealt after the X");
     }
 
     [Fact]

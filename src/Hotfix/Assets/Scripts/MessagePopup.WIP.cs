@@ -229,7 +229,7 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
                 MessagePopupConfig _config = parameters["config"] as MessagePopupConfig;
                 // Show the message popup now
                 (base.gameObject.GetComponent<MessagePopupBehaviour>()).Show(_config,
-                    onHide: (popupAction) => {
+                    new MessagePopupTask((popupAction, taskParameters) => {
                     // After show method ends, execute onHide.
                     // The code to continue execution must be located in a parameterized
                     // task to prevent method call ambiguity.
@@ -237,7 +237,7 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
                     Action<MessagePopupActions> onHideAction = null;
 
                     var onHideParameter = parameters["onHide"];
-                    if(onHideParameter != null){
+                    if(onHideParameter != null && popupAction != MessagePopupActions.Close){
                         TaskAction onHideTaskAction = onHideParameter as TaskAction;
                         onHideTaskAction.DoWork();
                         if(onHideTaskAction.parameters.ContainsKey(TASK_ON_HIDE_PARAMETER)){
@@ -259,7 +259,7 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 
                     // 2. End popup context
                     this.taskQueue.TaskMessageBroadcast(this, TaskQueueEventArgs.Empty);
-                });
+                }));
             },
             // Parameters needed
             parameters: new Dictionary<string, object>(){
@@ -312,7 +312,7 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
         MessagePopupConfig _config = config;
         Action<MessagePopupActions, Dictionary<string, object>> _onHide = (action, parameters) => {
             Action<MessagePopupActions> localOnHide = parameters["onHide"] as Action<MessagePopupActions>;
-            if (localOnHide != null)
+            if (localOnHide != null && action != MessagePopupActions.Close)
             {
                 localOnHide(action);
             }
@@ -461,7 +461,7 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
     {
         PerpetuousObjectBehaviour.Instance.MenuController.Hide(this.gameObject, MenuShownAs.Popup);
 
-        if (this.onHide != null && action != MessagePopupActions.Close)
+        if (this.onHide != null)
         {
             var _onHide = this.onHide;
             this.onHide = null; // Safe measure
