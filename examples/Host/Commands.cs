@@ -41,6 +41,15 @@ public static partial class Host
                 Input.Press(KeyCode.Escape);
                 FrameLoop.RunFor(SECONDS_AFTER_ACTION);
                 return "";
+            case "page":
+                // The web page's JavaScript SendMessage(OBJECT, METHOD, TEXT) to the player
+                string[] call = line.Split(new[] { ' ' }, 4);
+                GameObject receiver = GameObject.Find(path);
+                if (call.Length < 3) return "usage: page OBJECT METHOD [TEXT]\n";
+                if (receiver == null) return "not found: " + path + "\n";
+                receiver.SendMessage(call[2], call.Length > 3 ? call[3] : "");
+                FrameLoop.RunFor(SECONDS_AFTER_ACTION);
+                return "";
             case "click":
             case "type":
                 // The game's names hold spaces ("Clipped Panel"): the path is the longest run of words naming an object

@@ -18,7 +18,8 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         internal static LogCallback logCallback;
 
-        public static bool isWebPlayer { get { return false; } }
+        /// <summary>True when the environment variable UNITY_WEB_PLAYER is set: the web player build.</summary>
+        public static bool isWebPlayer { get { return !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_WEB_PLAYER")); } }
         public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string loadedLevelName { get; private set; } = "";

@@ -286,6 +286,32 @@ public class AccountTests : GameTest
     }
 
     [Fact]
+    public void WebPlayer_ThePageLogsTheUserInAndOut()
+    {
+        System.Environment.SetEnvironmentVariable("UNITY_WEB_PLAYER", "1");
+        System.IO.TextWriter console = System.Console.Out;
+        var output = new System.IO.StringWriter();
+        System.Console.SetOut(output);
+        try
+        {
+            PerpetuousObjectBehaviour game = Host.BuildScene();
+            Assert.True(FrameLoop.RunUntil(() => output.ToString().Contains("ExternalCall ConnectedToUnity"), 10f), "page not called");
+            Assert.Null(Screen());
+            Assert.Equal("", Host.Execute("page PerpetuousObject GetWebUserData 5"));
+            WaitFor("MainMenu");
+            Assert.Equal("Ana", game.Account.GetValue("username"));
+            Assert.Equal("", Host.Execute("page PerpetuousObject WebLogout"));
+            Click(POPUP + "Action Button");
+            Assert.Contains("ExternalCall returnLoginPage", output.ToString());
+        }
+        finally
+        {
+            System.Console.SetOut(console);
+            System.Environment.SetEnvironmentVariable("UNITY_WEB_PLAYER", null);
+        }
+    }
+
+    [Fact]
     public void RegisterFromSettings_RegisteredNotVip_AsksForTheVipPopup()
     {
         LogIn("Ana", "ana1234");

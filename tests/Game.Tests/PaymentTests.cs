@@ -165,6 +165,26 @@ public class PaymentTests : GameTest
     }
 
     [Fact]
+    public void WebPaymentWay_TheCoinsButtonOpensTheWolopayCheckout()
+    {
+        SetStore("web");
+        int id = CreateUser("wes", "secret1");
+        StartLoggedIn(id);
+        IDictionary<string, string> asked = null;
+        Host.Backend.Received = p => { if (p["action"] == "BuySku") asked = p; };
+
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try { Click("HUD/SocialButtons/MiniProfile/Coins"); FrameLoop.RunFor(1f); }
+        finally { Console.SetOut(console); }
+
+        Assert.Equal(new[] { "wolopay", id.ToString(), "standin-client" }, new[] { asked["payway"], asked["userId"], asked["wo_clientId"] });
+        Assert.Contains("OpenURL " + Host.Backend.BaseUrl + "/checkout?transactionId=" + Pending(id).Single()["id"], output.ToString());
+        Assert.Null(GameObject.Find(SHOP));
+    }
+
+    [Fact]
     public void GooglePaymentWay_InitSkusAndBuyGoThroughTheStore_UnpaidAnswersReachTheirCallbacks()
     {
         int id = CreateUser("gil", "secret1");

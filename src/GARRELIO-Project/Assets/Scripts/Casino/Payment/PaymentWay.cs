@@ -7,7 +7,8 @@ namespace com.valravo.CyteTec.Payment
 {
     /// <summary>
     /// The payment way of the store named in the options ("Store": "google" pays through Google Play,
-    /// "backend" through the backend's payment gateway): Init picks it and every later call goes to it.
+    /// "backend" through the backend's payment gateway, "web" or "ama" at the Wolopay checkout the backend
+    /// opens): Init picks it and every later call goes to it.
     /// </summary>
     public class PaymentWay : IPaymentWay
     {
@@ -22,6 +23,7 @@ namespace com.valravo.CyteTec.Payment
 
         private GameObject holder;
         private IPaymentWay way;
+        private IDictionary web;
 
         /// <summary>
         /// Implements IPaymentWay
@@ -34,8 +36,15 @@ namespace com.valravo.CyteTec.Payment
                 this.holder = new GameObject("PaymentWay");
                 UnityEngine.Object.DontDestroyOnLoad(this.holder);
             }
+            this.web = null;
             switch (store)
             {
+                case "web":
+                case "ama":
+                    this.way = null;
+                    this.web = config;
+                    onDone(true, null);
+                    return;
                 case "google":
                     this.way = this.WayOf<PaymentWayGoogle>();
                     break;
@@ -74,6 +83,14 @@ namespace com.valravo.CyteTec.Payment
         /// </summary>
         public void Buy(PaymentWaySkuItem sku, IDictionary config, Action<PaymentWayTransaction> onDone)
         {
+            if (this.web != null)
+            {
+                BackendMethods3.BuySkuWolopay(SecureDictionaryAccesor.GetValue<string>(this.web, "gameName", null),
+                    SecureDictionaryAccesor.GetValue<string>(this.web, "clientId", null), SecureDictionaryAccesor.GetValue<string>(this.web, "clientSecret", null),
+                    SecureDictionaryAccesor.GetValue<int>(this.web, "gamerId", 0), false,
+                    (ok, response) => onDone(new PaymentWayTransaction() { Success = ok, SkuOriginal = sku, Url = ok ? response.Response["url"] as string : null }));
+                return;
+            }
             if (this.way == null || sku == null)
             {
                 onDone(new PaymentWayTransaction() { Success = false, SkuOriginal = sku });
