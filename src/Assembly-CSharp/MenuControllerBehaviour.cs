@@ -341,6 +341,7 @@ public class MenuControllerBehaviour : MonoBehaviour
         }
 
         menu.GameObject.SetActive(true);
+        menusToDestroy.Remove(menu);
 
         if (!isTheSameMenuShown)
         {

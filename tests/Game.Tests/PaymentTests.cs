@@ -106,6 +106,7 @@ public class PaymentTests : GameTest
         Click(SHOP + "/FrontPanel/BuyButton");
         Assert.True(FrameLoop.RunUntil(() => game.Account.Credits == 6000, 5f), "credits: " + game.Account.Credits);
         Assert.Null(GameObject.Find(SHOP));
+        Assert.Equal("MainMenu", Screen());
         Assert.Equal(6000, BackendCredits(id));
         Assert.Equal(1, Convert.ToInt32(Ask("action", "ConsultTransaction", "transactionId", "GPA.0001")["status"]));
     }
