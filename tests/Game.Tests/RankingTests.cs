@@ -158,7 +158,7 @@ public class RankingTests : GameTest
         Assert.EndsWith(CyteTec.Localization.Localization.Localize("PUNTOS"), row.Find("Points").GetComponent<UILabel>().text);
         Assert.Equal("99", row.Find("Avatar/Level/Label").GetComponent<UILabel>().text);
         Assert.Equal("1", row.Find("Achivements/Label").GetComponent<UILabel>().text);
-        Assert.NotNull(row.Find("Avatar/Bandera").GetComponent<UITexture>().mainTexture);
+        Assert.True(FrameLoop.RunUntil(() => row.Find("Avatar/Bandera").GetComponent<UITexture>().mainTexture != null, 5f), "no flag");
 
         Click(RANKING + "Clipped Panel/Users Grid/" + row.name);
         Assert.True(FrameLoop.RunUntil(() => Asked("FriendProfile"), 5f));

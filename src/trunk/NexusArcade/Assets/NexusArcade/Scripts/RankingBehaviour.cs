@@ -207,7 +207,7 @@ public class RankingBehaviour : MonoBehaviour
 							this.getRanking.Clear();
 							this.searchedEntries.Clear();
 							withoutScore.SetActive(false);
-							
+							int answered = 0;
 							for(int i = 0; i < responseUsersInfo.Count; ++i)
 							{
 								userResponse = responseUsersInfo[i] as Dictionary<string, object>;
@@ -241,7 +241,7 @@ public class RankingBehaviour : MonoBehaviour
 															searchedEntries.Add(newEntry);
 														}
 														
-														if(index == responseUsersInfo.Count-1) 
+														if(++answered == responseUsersInfo.Count) 
 														{
 															WaitingPopUpBehaviour.instance.Hide();
 															AppendSearchedEntries();
