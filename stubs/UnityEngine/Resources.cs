@@ -110,7 +110,7 @@ namespace UnityEngine
                     using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
                     {
                         var reader = new PrefabReader();
-                        GameObject part = reader.prefabRoot = reader.Build(doc.RootElement, parent, Path.GetFileNameWithoutExtension(file));
+                        GameObject part = reader.Build(doc.RootElement, parent, Path.GetFileNameWithoutExtension(file));
                         refs.AddRange(reader.refs);
                         return part;
                     }

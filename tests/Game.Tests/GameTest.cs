@@ -76,4 +76,14 @@ public abstract class GameTest : IDisposable
     }
 
     protected static string Click(string path) { return Host.Execute("click " + path); }
+
+    /// <summary>What the action prints to the console (OpenURL, ExternalCall).</summary>
+    protected static string Printed(Action action)
+    {
+        TextWriter before = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try { action(); } finally { Console.SetOut(before); }
+        return output.ToString();
+    }
 }

@@ -69,15 +69,6 @@ public class MediaTests : GameTest
     static void Press(string path) { Find(path).SendMessage("OnClick", SendMessageOptions.DontRequireReceiver); FrameLoop.RunFor(Host.SECONDS_AFTER_ACTION); }
     static float RootY() { return Find(Bar + "0_Settings/ClippedPanel/Root").transform.localPosition.y; }
 
-    static string Printed(Action action)
-    {
-        TextWriter before = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try { action(); } finally { Console.SetOut(before); }
-        return output.ToString();
-    }
-
     [Fact]
     public void TopBarBackGoesBackOnAChildScreenAsksToQuitAGameAndLogsOutOnMainMenu()
     {

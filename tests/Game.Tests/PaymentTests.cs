@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using com.valravo.CyteTec.Payment;
@@ -150,16 +149,12 @@ public class PaymentTests : GameTest
         Assert.Equal(new[] { "1.000 ≠ 1,99 € [x]", "5.000 ≠ 7,99 € ¡Oferta!", "12.000 ≠ 14,99 €" }, OpenShop());
         ClickPack(2);
 
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try { Click(SHOP + "/FrontPanel/BuyButton"); }
-        finally { Console.SetOut(console); }
+        string output = Printed(() => Click(SHOP + "/FrontPanel/BuyButton"));
 
         Dictionary<string, object> pending = Pending(id).Single();
         Assert.Equal(0, Convert.ToInt32(pending["status"]));
         Assert.Equal(12000, Convert.ToInt32(pending["amount"]));
-        Assert.Contains("OpenURL " + Host.Backend.BaseUrl + "/checkout?transactionId=" + pending["id"], output.ToString());
+        Assert.Contains("OpenURL " + Host.Backend.BaseUrl + "/checkout?transactionId=" + pending["id"], output);
         Assert.Null(GameObject.Find(SHOP));
         Assert.Equal(1000, game.Account.Credits);
         Assert.Equal(1000, BackendCredits(id));
@@ -174,14 +169,10 @@ public class PaymentTests : GameTest
         IDictionary<string, string> asked = null;
         Host.Backend.Received = p => { if (p["action"] == "BuySku") asked = p; };
 
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try { Click("HUD/SocialButtons/MiniProfile/Coins"); FrameLoop.RunFor(1f); }
-        finally { Console.SetOut(console); }
+        string output = Printed(() => { Click("HUD/SocialButtons/MiniProfile/Coins"); FrameLoop.RunFor(1f); });
 
         Assert.Equal(new[] { "wolopay", id.ToString(), "standin-client" }, new[] { asked["payway"], asked["userId"], asked["wo_clientId"] });
-        Assert.Contains("OpenURL " + Host.Backend.BaseUrl + "/checkout?transactionId=" + Pending(id).Single()["id"], output.ToString());
+        Assert.Contains("OpenURL " + Host.Backend.BaseUrl + "/checkout?transactionId=" + Pending(id).Single()["id"], output);
         Assert.Null(GameObject.Find(SHOP));
     }
 
