@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): WWW and WWWForm over real HTTP (HttpClient) and
 // Ping (AssetBundle is in MediaMisc.cs). Outside hosts can't be reached here: the setting UNITY_HOST_MAP
-// ("host=127.0.0.1:port,other=127.0.0.1:port") points a named host at this machine; any other host that
-// is not on this machine fails as it would offline.
+// ("host=127.0.0.1:port,other=127.0.0.1:port") points a named host at this machine, where the stand-ins
+// speak plain HTTP (an https address is reached as http there); any other host that is not on this machine
+// fails as it would offline.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -120,7 +121,7 @@ namespace UnityEngine
             {
                 string[] kv = entry.Split('=');
                 if (kv.Length != 2 || !string.Equals(kv[0].Trim(), uri.Host, StringComparison.OrdinalIgnoreCase)) continue;
-                var target = new UriBuilder(uri);
+                var target = new UriBuilder(uri) { Scheme = Uri.UriSchemeHttp };
                 string[] hostPort = kv[1].Trim().Split(':');
                 target.Host = hostPort[0];
                 if (hostPort.Length > 1) target.Port = int.Parse(hostPort[1]);

@@ -111,6 +111,15 @@ public class AvatarTests : GameTest
     }
 
     [Fact]
+    public void SavedItemDataGivesEachReaderItsOwnDefault()
+    {
+        var off = new BackendEntityObject(86, 1, "cap", "avatarcomplement3", EntityObjectAccessor.BuildAvatarComplement(false));
+        Assert.Equal("FFFFFFFF", off.GetExtraData<string>(AlbeRixEntityObjectTypeInfo.avatarcomplement_color, new BackendGameObjectInfoConfig("FFFFFFFF")));
+        Assert.Equal(1d, off.GetExtraData<double>(AlbeRixEntityObjectTypeInfo.avatarcomplement_scale, new BackendGameObjectInfoConfig(1d)));
+        Assert.Equal(double.MinValue, off.GetExtraData<double>(AlbeRixEntityObjectTypeInfo.avatarcomplement_scale));
+    }
+
+    [Fact]
     public void TabsListCatalogueWardrobeAndCartInPages()
     {
         int user = CreateUser("avatarfan", "secret");
@@ -231,6 +240,22 @@ public class AvatarTests : GameTest
         AssertClickShows(SHOP + "Buy", "MessagePopup");
         Assert.Equal(new[] { 850, 1 }, new[] { Amount(user, 1), Amount(user, 82) });
         Assert.Equal("", Backend("action", "GetUserInfo", "userId", user.ToString())["avatar"]);
+    }
+
+    [Fact]
+    public void UploadTakesAJpgFileAndSendsItOverHttps()
+    {
+        string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "avatar-" + Guid.NewGuid().ToString("N") + ".jpg");
+        System.IO.File.WriteAllBytes(file, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+        try
+        {
+            WWW upload = new Web().UploadFile(file);
+            Assert.StartsWith("https://", upload.url);
+            Assert.True(FrameLoop.RunUntil(() => upload.isDone, 10f));
+            Assert.Null(upload.error);
+            Assert.EndsWith(".jpg", (string)((Dictionary<string, object>)((Dictionary<string, object>)MiniJSON.JsonDecode(upload.text))["message"])["url"]);
+        }
+        finally { System.IO.File.Delete(file); }
     }
 
     [Fact]

@@ -64,6 +64,16 @@ public class CoreTests : GameTest
         Assert.True(objectsOk);
         Assert.Equal(1000, objects.Single(o => o.ProgId == "credits").Amount);
 
+        Await(done => BackendMethods3.NotifyObjectConsecution3(AlbeRixConfig.ProgIdPoints, AlbeRixConfig.Community, ConsecutionMotiveV3.got,
+            userId, AlbeRixConfig.GameName, AlbeRixConfig.GameName, 30, "100", done));
+        objects = null;
+        BackendMethods3.GetEntityObjects(userId, (ok, response, list) => objects = list);
+        Assert.True(FrameLoop.RunUntil(() => objects != null, 10f));
+        Assert.Equal(900, objects.Single(o => o.ProgId == "credits").Amount);
+        var week = Await(done => BackendMethods3.GetRanking(AlbeRixConfig.ProgIdPoints, AlbeRixConfig.Community, AlbeRixConfig.GameName,
+            ((int)BackendRankingPeriodType.WEEK).ToString(), userId, done));
+        Assert.True(week.response.Response.ContainsKey("WEEK"));
+
         IDictionary<string, string> request;
         lock (seen) request = seen.First(p => p["action"] == "CreateUser");
         Assert.Equal(new SecretAlgorithm().evaluate(long.Parse(request["timestamp"]), long.Parse(request["key"])), request["value"]);
@@ -113,6 +123,20 @@ public class CoreTests : GameTest
         Assert.True(FrameLoop.RunUntil(() => sfs.State == SFS.SFSState.JOINED, 20f), "state " + sfs.State);
         Assert.Equal("Lobby", sfs.room.Name);
         Assert.NotNull(Host.SmartFox.GetUserByName(AlbeRixConfig.SfsZone, userId.ToString()));
+    }
+
+    [Fact]
+    public void SmartFoxClientOutOfARoomAnswersAJoinAndNoGameAndKeepsTheExtensionClass()
+    {
+        PerpetuousObjectBehaviour game = Host.BuildScene();
+        SFS sfs = game.SFSClient.SfsClient;
+        FrameLoop.RunFor(0.5f);
+        bool? joined = null;
+        sfs.JoinLobby(ok => joined = ok);
+        Assert.False(joined);
+        Assert.False(sfs.isGameStarted);
+        sfs.SFSInit(AlbeRixConfig.SfsServer, AlbeRixConfig.SfsPort, SFSProtocol.direct);
+        Assert.Equal((game.GamePrivateConfig.SFSExtensionName, game.GamePrivateConfig.SFSExtensionClassName), (sfs.ExtensionId, sfs.ExtensionClassName));
     }
 
     /// <summary>Counts the requests of an action that reach the backend stand-in; the first ones fail as a server error.</summary>
@@ -185,6 +209,9 @@ public class CoreTests : GameTest
         refusals = 0;
         sfs.onLoginError += (o, e) => refusals++;
         Assert.True(FrameLoop.RunUntil(() => refusals == 2, 20f));
+        Sfs2X.SmartFox refused = sfs.SfsClient;
+        Assert.True(FrameLoop.RunUntil(() => sfs.SfsClient != refused, 20f));   // the client given up after 15 seconds is closed
+        Assert.False(refused.IsConnected);
         Host.SmartFox.AddZone("Tournament");
         Assert.True(FrameLoop.RunUntil(() => sfs.State == SFS.SFSState.JOINED, 20f));
     }

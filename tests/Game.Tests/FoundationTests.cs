@@ -18,6 +18,9 @@ public class FoundationTests
         var ok = new BackendResponse((Dictionary<string, object>)MiniJSON.JsonDecode("{\"result\":true,\"message\":{\"userId\":12,\"name\":\"ana\"}}"));
         Assert.True(ok.Result);
         Assert.Equal(12, (int)ok.Response["userId"]);
+        Assert.Equal(12, new BackendUserInfo(ok.Response).Id);
+        var offer = BackendInteraction.NewInstance(new Dictionary<string, object> { { "id", 7 }, { "type", "recommendation_email" }, { "user1Id", 12 }, { "user1Name", "ana" } });
+        Assert.Equal((12, -1, null), (offer.User1Id, offer.User2Id, offer.User2Name));   // no second user yet
 
         var failed = new BackendResponse((Dictionary<string, object>)MiniJSON.JsonDecode("{\"result\":false,\"message\":{\"code\":404,\"type\":\"USER\",\"message\":\"no user\"}}"));
         var error = new BackendError();
@@ -45,6 +48,23 @@ public class FoundationTests
         var validator = new DictionaryValidator(new Dictionary<object, Type> { { "port", typeof(int) }, { "host", typeof(string) } });
         var ex = Assert.Throws<ArgumentException>(() => validator.Validate(data));
         Assert.Contains("host", ex.Message);
+    }
+
+    [Fact]
+    public void BackendProtocolsSignWithTheAddressToCall()
+    {
+        var hello = new Dictionary<string, string> { { "action", "GetTimestampDiff" } };
+        IBackendProtocol direct = BackendProtocolFactory.NewInstance(BackendProtocolType.Direct);
+        direct.Init(new Dictionary<string, object> { { "host", "127.0.0.1" }, { "port", 8085 } });
+        Assert.Equal("127.0.0.1:8085", direct.Sign(hello));
+        Assert.True(direct.HelloResponded(new BackendResponse((Dictionary<string, object>)MiniJSON.JsonDecode(
+            "{\"result\":true,\"message\":{\"timestampDiff\":0,\"host\":\"127.0.0.2\",\"port\":8086}}"))));
+        Assert.Equal("127.0.0.2:8086", direct.Sign(hello));
+
+        IBackendProtocol dns = BackendProtocolFactory.NewInstance(BackendProtocolType.DNS);
+        dns.Init(new Dictionary<string, object> { { "domain", "localhost" } });
+        dns.GetParametersHello();   // not resolved yet: the domain itself
+        Assert.Equal("http://localhost:9999", dns.Sign(hello));
     }
 
     private class CountingLoop : UTaskActionLoop
@@ -119,6 +139,9 @@ public class FoundationTests
     {
         var random = new LongRandom();
         Assert.All(Enumerable.Range(0, 200).Select(i => random.NextLong(10, 20)), v => Assert.InRange(v, 10, 20));
+        long[] draws = Enumerable.Range(0, 200).Select(i => random.NextLong(0, 100)).ToArray();
+        Assert.Contains(draws, v => v < 25);
+        Assert.Contains(draws, v => v >= 75);
         var undone = new List<int>();
         var undo = new CyteTec.Collections.UndoStack();
         undo.RegisterUndoAction(new CyteTec.Collections.UndoAction(p => undone.Add(1)));

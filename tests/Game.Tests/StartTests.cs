@@ -28,6 +28,7 @@ public class StartTests : GameTest
         Assert.Equal(1, game.Backend.connectionTries);
         Assert.InRange(game.Backend.timestampDiff, -5, 5);
         Assert.Throws<System.ArgumentNullException>(() => new BackendInitData_2_1(new System.Collections.Generic.Dictionary<object, object> { { BackendInitDataSetKey.url, 42 } }));
+        Assert.Throws<System.ArgumentNullException>(() => new BackendInitData_2_1(new System.Collections.Generic.Dictionary<object, object> { { BackendInitDataSetKey.url, "127.0.0.1" } }));
         Assert.Equal("LanguageSelectionMenu", Screen());
         Assert.False(game.Account.IsLogged);
     }
@@ -47,6 +48,20 @@ public class StartTests : GameTest
         game = Host.BuildScene();
         Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.LoadedLocal, 10f));
         Assert.Equal(("Paco", 1000), (game.Account.UserName, game.Account.Credits));
+
+        // A reboot after a failed remote load reads it back too
+        game.Account.RefreshRemote();
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.LoadingRemoteFailed, 10f));
+        game.Account.DoReboot();
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.LoadedLocal, 10f));
+        Assert.Equal(("Paco", 1000), (game.Account.UserName, game.Account.Credits));
+
+        // And a kept object list with an entry that is no object still ends the local load
+        FrameLoop.Reset();
+        PlayerPrefs.SetString("userObjects", "[{\"amount\":3}]");
+        game = Host.BuildScene();
+        Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.LoadedLocal, 10f));
+        Assert.Equal("Paco", game.Account.UserName);
     }
 
     [Fact]

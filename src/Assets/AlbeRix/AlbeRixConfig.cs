@@ -56,7 +56,7 @@ public class AlbeRixConfig
 			// Get default value
 			Logging.Severity value = UnityEngine.Debug.isDebugBuild ? Logging.Severity.ALL : Logging.Severity.CRITICAL;
 			string valueTxt = ConfigAsset.Instance.GetValue<string>("LoggingSeverity");
-			SecureEnum.TryParse<Logging.Severity>(typeof(Logging.Severity), valueTxt, out value);
+			value = SecureEnum.Parse<Logging.Severity>(typeof(Logging.Severity), valueTxt, value);
 			return value; 
 		}
 	}

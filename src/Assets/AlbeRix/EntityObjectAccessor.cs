@@ -27,6 +27,7 @@ public static class EntityObjectAccessor
 		
 		// Override defaults if necessary
 		if (null != objectInfoConfig) {
+			documentationKeyValue = new BackendGameObjectInfoConfig(documentationKeyValue.Index, documentationKeyValue.InfoType);
 			documentationKeyValue.DefaultFloat = objectInfoConfig.DefaultFloat;
 			documentationKeyValue.DefaultInteger = objectInfoConfig.DefaultInteger;
 			documentationKeyValue.DefaultProperty = objectInfoConfig.DefaultProperty;

@@ -44,6 +44,7 @@ public class TextureCache : MonoBehaviour
 		if (!string.IsNullOrEmpty(www.error)) {
 			Logging.LogWarning("Image not loaded {0}: {1}", url, www.error);
 		}
+		www.Dispose();
 		if (keep) {
 			cache[url] = texture;
 		}

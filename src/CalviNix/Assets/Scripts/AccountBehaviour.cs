@@ -671,7 +671,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
             {
                 foreach (object entityDictionary in data)
                 {
-                    objects.Add(BackendEntityObject.NewInstance(entityDictionary as IDictionary));
+                    BackendEntityObject entityObject = BackendEntityObject.NewInstance(entityDictionary as IDictionary);
+                    if (null != entityObject) objects.Add(entityObject);
                 }
             }
             account.FeedUserObjects(true, objects, account.ProgressLocal, progressSteps);
@@ -679,6 +680,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
         catch (Exception e)
         {
             Logging.LogError(e.ToString(), e);
+            account.ProgressLocal.RemoveAnonymous(progressSteps);
         }
     }    
 
@@ -777,7 +779,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
     private void FeedUserInfo(bool ok, Dictionary<string, object> data, InProgressObjects inProgress, float progressSteps, Action onFinish = null)
     {
         loadRemoteOk = loadRemoteOk && ok;
-        if (loadRemoteOk)
+        if (loadRemoteOk || inProgress == ProgressLocal)
         {
             StartCoroutine(FeedUserInfoCoroutine(data, inProgress, progressSteps, onFinish));
         }
@@ -819,7 +821,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
     private void FeedUserObjects(bool ok, List<BackendEntityObject> objects, InProgressObjects inProgress, float progressSteps, Action onFinish= null)
     {
         loadRemoteOk = loadRemoteOk && ok;
-        if (loadRemoteOk)
+        if (loadRemoteOk || inProgress == ProgressLocal)
         {
             StartCoroutine(FeedUserObjectsCoroutine(objects, inProgress, progressSteps,onFinish));
         }

@@ -147,7 +147,7 @@ public class SFS : UnityEngine.MonoBehaviour
         this.minPlayers = MinPlayersInspector;
         this.LaunchAuto = LaunchAutoInspector;
         this.ExtensionId = PerpetuousObjectBehaviour.Instance.GamePrivateConfig.SFSExtensionName;
-        this.ExtensionClassName = PerpetuousObjectBehaviour.Instance.GamePrivateConfig.SFSExtensionName;
+        this.ExtensionClassName = PerpetuousObjectBehaviour.Instance.GamePrivateConfig.SFSExtensionClassName;
 
 		SFSInit();
     }
@@ -252,6 +252,7 @@ public class SFS : UnityEngine.MonoBehaviour
                 else
                 {
                     SfsClient.RemoveAllEventListeners();
+                    SfsClient.Disconnect();
                     SFSInit();
                     ResetRetry();
                 }
@@ -305,6 +306,7 @@ public class SFS : UnityEngine.MonoBehaviour
             {
                 // 尝试重连SFS服务器放弃
                 SfsClient.RemoveAllEventListeners();
+                SfsClient.Disconnect();
                 SFSInit();
                 ResetRetry();
             }
@@ -462,7 +464,7 @@ public class SFS : UnityEngine.MonoBehaviour
     public bool isPlayerReady(int id)
     {
         bool result = false;
-        if (null != mSfsClient)
+        if (null != mSfsClient && null != mSfsClient.LastJoinedRoom)
         {
             Sfs2X.Entities.SFSUser user = mSfsClient.LastJoinedRoom.GetUserById(id) as Sfs2X.Entities.SFSUser;
             if (null != user && user.ContainsVariable(kIsPlayerReady))
@@ -488,7 +490,7 @@ public class SFS : UnityEngine.MonoBehaviour
         get
         {
             bool result = false;
-            if (null != mSfsClient  && mSfsClient.LastJoinedRoom.ContainsVariable(kIsGameStarted))
+            if (null != mSfsClient  && null != mSfsClient.LastJoinedRoom && mSfsClient.LastJoinedRoom.ContainsVariable(kIsGameStarted))
             {
                 Sfs2X.Entities.Variables.SFSRoomVariable rv = mSfsClient.LastJoinedRoom.GetVariable(kIsGameStarted) as Sfs2X.Entities.Variables.SFSRoomVariable;
                 result = rv.GetBoolValue();
@@ -1312,6 +1314,7 @@ public class SFS : UnityEngine.MonoBehaviour
         else
         {
             this.NotifyJoinFinished(false);
+            if (null != completionHandler) completionHandler(false);
         }
     }
 

@@ -371,6 +371,7 @@ public class BackendMethods3 {
             { "entityGameKey", entityGameKey },
             { "gameName", gameName },
             { "amount", amount.ToString() },                                                                                    
+            { "credits", creditsString },
             { "version", VERSION}
         }, (e) => OnDone( e, onDone)); 
 
@@ -616,6 +617,7 @@ public class BackendMethods3 {
             { "progId", progId },
             { "community", community },
             { "entityGameKey", entityGameKey},
+            { "ranking", period },
             { "entityId", entityId.ToString() },
             { "version", VERSION }
         }, (result) => OnDone(result, onDone));

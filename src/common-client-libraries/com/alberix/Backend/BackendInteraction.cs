@@ -38,9 +38,9 @@ public class BackendInteraction {
 		if(ok) { ok = Int64.TryParse( SecureDictionaryAccesor.GetRaw( parameters, KEY_ID, string.Empty).ToString(), out id); }
 		if(ok) { ok = SecureEnum.TryParse<BackendInteractionType>(SecureDictionaryAccesor.GetRaw( parameters, KEY_TYPE, string.Empty).ToString(), out type); }
 		if(ok) { ok = Int32.TryParse( SecureDictionaryAccesor.GetRaw( parameters, KEY_USER1ID, string.Empty).ToString(), out user1Id); }
-		if(ok && SecureDictionaryAccesor.GetRaw( parameters, KEY_USER2ID, string.Empty) != null) { ok = Int32.TryParse( SecureDictionaryAccesor.GetRaw( parameters, KEY_USER2ID, string.Empty).ToString(), out user2Id); }
+		if(ok && SecureDictionaryAccesor.GetRaw( parameters, KEY_USER2ID) != null) { ok = Int32.TryParse( SecureDictionaryAccesor.GetRaw( parameters, KEY_USER2ID, string.Empty).ToString(), out user2Id); }
 		if(ok) { user1Name = SecureDictionaryAccesor.GetRaw( parameters, KEY_USER1NAME, string.Empty).ToString();}
-		if(ok && SecureDictionaryAccesor.GetRaw( parameters, KEY_USER2NAME, string.Empty) != null) { user2Name = SecureDictionaryAccesor.GetRaw( parameters, KEY_USER2NAME, string.Empty).ToString();}
+		if(ok && SecureDictionaryAccesor.GetRaw( parameters, KEY_USER2NAME) != null) { user2Name = SecureDictionaryAccesor.GetRaw( parameters, KEY_USER2NAME, string.Empty).ToString();}
 
 		BackendInteraction result = null;
 		if(ok) { 

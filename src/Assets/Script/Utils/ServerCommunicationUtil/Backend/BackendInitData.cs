@@ -31,7 +31,7 @@ public class BackendInitData {
 				bool mandatory = mandatoryIt.MoveNext()?mandatoryIt.Current:false;
 				object defaultValue = defaultIt.MoveNext()?defaultIt.Current:null;
 				
-				object value = SecureDictionaryAccesor.GetRaw(data,key,defaultValue);
+				object value = SecureDictionaryAccesor.GetRaw(data,key,mandatory ? null : defaultValue);
 				if (mandatory && null == value)
 					throw new ArgumentNullException( string.Format("Not found, expected mandatory: {0}",
 				    	                                        key.ToString() ) );

@@ -98,7 +98,7 @@ public class BackendProtocolDNS : BackendProtocolDirect {
 	{
 		hostsIndex = 0;
 		NetUtil.Instance.NSLookUpAsync(domain, (CoroutineResult<IPAddress[]> result) => {
-			hosts = result.Result;
+			hosts = result.Result ?? new IPAddress[]{};
 			resolved = true;
 		});
 	}
@@ -115,7 +115,7 @@ public class BackendProtocolDNS : BackendProtocolDirect {
 			SetConnectionData(PROTOCOL + hosts[hostsIndex].ToString(), PORT );
 			hostsIndex++;
 		} else {
-			SetConnectionData(domain, PORT );
+			SetConnectionData(PROTOCOL + domain, PORT );
 			hostsIndex = 0;
 		}
 	}

@@ -125,6 +125,7 @@ public class BackendProtocolDirect : IBackendProtocol {
 				{
 					this.port = (int) response.Response["port"];
 				}
+				SetConnectionData(this.host, this.port);
 			}
 			catch (Exception e)
 			{

@@ -11,6 +11,7 @@ public class BackendUserInfo
     public BackendUserInfo(IDictionary<string, object> data)
     {
 		this.data = data;
+		Id = SecureDictionaryAccesor.Get<int>(data, BackendUserInfoKey.userId.ToString());
 		ExtraData = new BackendExtraData((IDictionary)data);
     }
 

@@ -83,6 +83,7 @@ namespace CyteTec.Collections
 			if (Count > 0 ) {
 				result = actions[0];
 				actions.RemoveAt(0);
+				Updated();
 			}
 			return result;
 		}

@@ -8,6 +8,7 @@ public class ImageFile
     public static Dictionary<string, string> ALLOWED_EXTENSIONS = new Dictionary<string, string>()
     {
         { ".gif", "image/gif"},
+        { ".jpg", "image/jpeg"},
         { ".jpeg", "image/jpeg"},
         { ".pjpeg", "image/pjpeg"},
         { ".tiff", "image/tiff"},
@@ -59,7 +60,7 @@ public class ImageFile
 
         string name = Path.GetFileName(file);
 
-        Stream stream = File.Open(file, FileMode.Open);
+        Stream stream = File.Open(file, FileMode.Open, FileAccess.Read);
         byte[] bytes = new byte[stream.Length];
         stream.Read(bytes, 0, (int)stream.Length);
         stream.Close();

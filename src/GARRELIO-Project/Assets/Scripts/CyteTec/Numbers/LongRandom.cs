@@ -18,7 +18,7 @@ namespace CyteTec.Numbers
 
         public long NextLong(long min, long max)
         {
-            double offset   = this.random.NextDouble() - 0.5;
+            double offset   = this.random.NextDouble() * 2.0 - 1.0;
             long middle     = min / 2L + max / 2L;
             long halfRange  = max - middle;
             return (long)(middle + halfRange * offset);

@@ -160,7 +160,6 @@ public class BackendExtraData
 		}
 		else
 		{
-			result = string.Empty;
 			Logging.LogWarning ("Out of range to index {0} in properties out of {1}", index, PropertiesCount);
 		}
 		
