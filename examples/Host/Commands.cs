@@ -35,7 +35,9 @@ public static partial class Host
             case "show":
                 return Show();
             case "wait":
-                FrameLoop.RunFor(float.Parse(path, System.Globalization.CultureInfo.InvariantCulture));
+                float seconds;
+                if (!float.TryParse(path, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out seconds)) return "usage: wait SECONDS\n";
+                FrameLoop.RunFor(seconds);
                 return "";
             case "key":
                 if (!path.Equals("escape", StringComparison.OrdinalIgnoreCase)) return "unknown key: " + path + "\n";

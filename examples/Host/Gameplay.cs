@@ -87,7 +87,7 @@ public static partial class Host
         if (room == null) return "not in a room";
         SFSObject data;
         try { using (JsonDocument doc = JsonDocument.Parse(json)) data = ToSFSObject(doc.RootElement); }
-        catch (Exception e) when (e is JsonException || e is InvalidOperationException) { return "bad JSON object: " + e.Message; }
+        catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is FormatException) { return "bad JSON object: " + e.Message; }
         SmartFox.SendExtensionResponse(cmd, data, room.UserList, room);
         return null;
     }

@@ -239,6 +239,7 @@ public class MenuControllerBehaviour : MonoBehaviour
         if (newMenuStackCreated)
         {
             ShowNewMenuStack(newMenuStack);
+            shown = newMenuStack[0].GameObject;
         }
 
         return shown;
@@ -325,7 +326,7 @@ public class MenuControllerBehaviour : MonoBehaviour
         switch (menu.As)
         {
             case MenuShownAs.Screen:
-                float z = menuShown != null ? menuShown.GameObject.transform.localPosition.z : configMenus.ZShown;
+                float z = menuShown != null && menuShown.GameObject != null ? menuShown.GameObject.transform.localPosition.z : configMenus.ZShown;
                 if (z > configMenus.ZShown) z = configMenus.ZShown;
                 SetZ(menu.GameObject, z + configMenus.ZShownPlus);
                 break;

@@ -243,12 +243,10 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 				var language = LanguageManager.instance.CurrentLanguage;
 				var gender = PerpetuousObjectBehaviour.Instance.Account.GetValue("gender").ToString();
 				BackendMethods.CreateUserInn (userName, email, affiliate, country, password, language, gender, GetCommonPostpro(gender), (okCreate, messageCreate) => {
-					if (okCreate) {
-						ToInnConvertResponse (okCreate, messageCreate);
-						CreateAccountResponseHandler(okCreate,messageCreate);
-						PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
-						PerpetuousObjectBehaviour.Instance.WaitPopup.Hide ();
-					}
+					ToInnConvertResponse (okCreate, messageCreate);
+					CreateAccountResponseHandler(okCreate,messageCreate);
+					PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
+					PerpetuousObjectBehaviour.Instance.WaitPopup.Hide ();
 				});
 			} else if(Backend.instance.IsRegisterBy(RegisterType.fb)) {
 				string fbUserId = FB.UserId;
@@ -256,11 +254,9 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 				long appId = long.Parse (FB.AppId);
 				string community = AlbeRixConfig.Community;
 				BackendMethods.ConvertFbToInn(userName, email, password, fbToken, appId, fbUserId, community, (okCreate, messageCreate) =>{
-				   if(okCreate){
-						ToInnConvertResponse(okCreate, messageCreate);
-						CreateAccountResponseHandler(okCreate,messageCreate);	  
-						PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
-                   }
+					ToInnConvertResponse(okCreate, messageCreate);
+					CreateAccountResponseHandler(okCreate,messageCreate);
+					PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
 				});
 			} else {
 				PerpetuousObjectBehaviour.Instance.WaitPopup.Show();
@@ -268,9 +264,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 				string community = AlbeRixConfig.Community;
 				BackendMethods.ConvertInnToInn (userId, userName, email, password, community, (okCreate, messageCreate) => {
 					ToInnConvertResponse(okCreate, messageCreate);
-					if (okCreate) {
-					    CreateAccountResponseHandler(okCreate, messageCreate);
-					}
+					CreateAccountResponseHandler(okCreate, messageCreate);
 				});
 			}
 		}

@@ -188,7 +188,7 @@ public class MenuLoginBehaviour : MonoBehaviour
 			LoginWithUser((int)response.Response ["userId"]);
 		} else if (response.Error.code == 2) {  // Incorrect
 			ResetActions();
-			PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
+			PerpetuousObjectBehaviour.Instance.WaitPopup.Hide();
 			ShowErrorButton(bFacebook, "fb_user_not_found");
 		} else {
 			Retry();

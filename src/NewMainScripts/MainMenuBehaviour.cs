@@ -51,6 +51,7 @@ public class MainMenuBehaviour : MonoBehaviour
     public void OnMenuReady( )
     {
 		PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
+		if (null != onReady) onReady(this, EventArgs.Empty);
     }
 
     private void QuickRound()

@@ -73,8 +73,13 @@ public class AssetBundleManager : MonoBehaviour
                 AssetBundle assetBundle = GetAssetBundle(bundleProgId);
                 if (assetBundle == null)
                 {
-                    yield return StartCoroutine(LoadFromCacheOrDownload(bundleProgId));
-                    assetBundle = GetAssetBundle(bundleProgId);
+                    do
+                    {
+                        yield return StartCoroutine(LoadFromCacheOrDownload(bundleProgId));
+                        assetBundle = GetAssetBundle(bundleProgId);
+                    } // another request may have loaded and unloaded it meanwhile: load it again
+                    while (assetBundle == null && (abRef.State == AssetBundleRef.assetBundleState_t.UNLOADED
+                                                   || abRef.State == AssetBundleRef.assetBundleState_t.LOADING));
                 }
 
                 if (assetBundle != null)

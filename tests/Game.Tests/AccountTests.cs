@@ -36,6 +36,15 @@ public class AccountTests : GameTest
 
     private static bool Shown(string path) { return GameObject.Find(path) != null; }
 
+    /// <summary>A popup root (wait popup, progress HUD) on screen: active, not pushed behind the camera.</summary>
+    private static bool Shown(Component popup) { return popup.gameObject.activeInHierarchy && popup.transform.localPosition.z < PerpetuousObjectBehaviour.Instance.ConfigMenus.ZHidden; }
+
+    /// <summary>The backend answers the action's requests with a server error from now on.</summary>
+    private static void Failing(string action)
+    {
+        Host.Backend.Received = p => { if (p["action"] == action) throw new System.InvalidOperationException("server error"); };
+    }
+
     /// <summary>Runs until the screen shows; the daily prize popup of a first login of the day is closed on the way, as a player does.</summary>
     private static void WaitFor(string screen)
     {
@@ -156,6 +165,25 @@ public class AccountTests : GameTest
     }
 
     [Fact]
+    public void CreateAccount_TheBackendFails_HidesTheWaitAndShowsTheRetryPopup()
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/bCreateAccount");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Nuria77");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Email", "nuria@example.com");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Password", "clave99");
+        Failing("CreateUser");
+        Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
+        WaitFor("MessagePopup");
+        Assert.Equal("Intentando reconectar...\n", Text(POPUP + "Warning Label"));
+        FrameLoop.RunFor(1f);
+        Assert.False(Shown(game.WaitPopup) || Shown(game.progressHUD));
+        Click(POPUP + "Cancel Button");
+        Assert.Equal("MenuCreateAccount", Screen());
+        Assert.False(game.Account.IsLogged);
+    }
+
+    [Fact]
     public void CreateAccount_ReachedFromTheLoginForm_TakesThePreloginGender()
     {
         PerpetuousObjectBehaviour game = ToPrelogin();
@@ -218,6 +246,22 @@ public class AccountTests : GameTest
         Assert.True(FrameLoop.RunUntil(() => game.Backend.IsRegisterBy(RegisterType.inn), 10f));
         Assert.Equal(guest, game.Account.UserId);
         Assert.Equal("Marta88", UserInfo(guest)["username"]);
+    }
+
+    [Fact]
+    public void CreateAccount_AsGuest_TheConversionFails_ShowsTheRetryPopup()
+    {
+        PerpetuousObjectBehaviour game = PlayAsGuest();
+        Menus.GoToScreen("./MenuCreateAccount");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Marta88");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Email", "marta@example.com");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Password", "marta88");
+        Failing("ConvertUser");
+        Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
+        WaitFor("MessagePopup");
+        Assert.Equal("Intentando reconectar...\n", Text(POPUP + "Warning Label"));
+        Assert.False(Shown(game.WaitPopup) || Shown(game.progressHUD));
+        Assert.True(game.Backend.IsAnonymous());
     }
 
     [Fact]
@@ -359,6 +403,20 @@ public class AccountTests : GameTest
     }
 
     [Fact]
+    public void Facebook_LoginOfAnUnknownUser_ShowsItsErrorAndHidesTheWait()
+    {
+        PerpetuousObjectBehaviour game = ToPrelogin();
+        Click(S + "MenuPrelogin(Clone)/bLogin");
+        FB.GiveNextLogin("3000789", "Pepe Nadie", "pepe@example.com");
+        Click(S + "MenuLogin(Clone)/bFacebook");
+        FrameLoop.RunFor(1f);
+        Assert.True(Shown(S + "MenuLogin(Clone)/bFacebook/fbError"));
+        Assert.False(Shown(game.WaitPopup));
+        Assert.Equal("MenuLogin", Screen());
+        Assert.False(game.Account.IsLogged);
+    }
+
+    [Fact]
     public void Facebook_GivenUser_CreatesAccountThenLogsIn()
     {
         PerpetuousObjectBehaviour game = ToPrelogin();
@@ -379,6 +437,17 @@ public class AccountTests : GameTest
         WaitFor("MainMenu");
         Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded, 10f));
         Assert.Equal(id, game.Account.UserId);
+
+        // An account of its own for the Facebook user, the backend failing it
+        Menus.GoToScreen("./MenuCreateAccount");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Lola55");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Email", "lola@example.com");
+        Type("MenuCreateAccount(Clone)/AreaInternal/Password", "lola5555");
+        Failing("ConvertUser");
+        Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
+        WaitFor("MessagePopup");
+        Assert.Equal("Intentando reconectar...\n", Text(POPUP + "Warning Label"));
+        Assert.False(Shown(game.progressHUD));
     }
 
     [Fact]
@@ -389,8 +458,10 @@ public class AccountTests : GameTest
         FrameLoop.RunFor(1f);
         FB.GiveNextLogin("2000456", "Ana", "ana@example.com");
         new GameObject("Facebook").AddComponent<FbButtonBehaviour>().SendMessage("OnClick");
+        Assert.True(FrameLoop.RunUntil(() => Shown(game.progressHUD), 5f), "no merge progress");
         WaitFor("MessagePopup");
         Assert.Equal("¡Tu cuenta está enlazada con Facebook!\n", Text(POPUP + "Warning Label"));
+        Assert.False(Shown(game.progressHUD));
         Assert.Equal("2000456", UserInfo(game.Account.UserId)["fbId"]);
     }
 
@@ -398,6 +469,11 @@ public class AccountTests : GameTest
     public void MainMenu_Play_GoesToGamePlay()
     {
         PlayAsGuest();
+        var menu = GameObject.Find(S + "MainMenu(Clone)").GetComponent<MainMenuBehaviour>();
+        bool ready = false;
+        menu.RegisterOnReady((sender, args) => ready = true);
+        menu.OnMenuReady();
+        Assert.True(ready);
         Click(S + "MainMenu(Clone)/PlayButton");
         Assert.Equal("GamePlay", Screen());
     }

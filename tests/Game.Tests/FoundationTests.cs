@@ -96,6 +96,28 @@ public class FoundationTests
         Assert.Equal(SFSProtocol.direct, AlbeRixConfig.SfsProtocol);
         Assert.Equal(Logging.Severity.Warning, AlbeRixConfig.LoggingSeverity);
         Assert.False(AlbeRixConfig.ForceGameObjects);
+
+        var item = new ConfigAssetItem { Type = ConfigAssetItemType.Group };
+        var groupItems = new List<ConfigAssetItemGroup> { new ConfigAssetItemGroup { Id = "inner" } };
+        var radios = new List<string> { "low", "high" };
+        item.GroupItems = groupItems;
+        item.ValueRadios = radios;
+        groupItems[0].ValueRadios = radios;
+        Assert.Same(groupItems, item.GroupItems);
+        Assert.Same(radios, item.ValueRadios);
+        Assert.Same(radios, groupItems[0].ValueRadios);
+
+        // A stored decimal, on a machine whose locale writes a decimal comma
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        try
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("es-ES");
+            var decimalItem = new ConfigAssetItem { Type = ConfigAssetItemType.Decimal, Value = "0.25" };
+            var decimalInGroup = new ConfigAssetItemGroup { Type = ConfigAssetItemTypeInGroup.Decimal, Value = "0.25" };
+            Assert.Equal((0.25, ""), (decimalItem.GetValue<double>(), decimalItem.TypeError));
+            Assert.Equal((0.25, ""), (decimalInGroup.GetValue<double>(), decimalInGroup.TypeError));
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

@@ -99,6 +99,7 @@ public class GameplayTests : GameTest
         Assert.Equal(new[] { "Mesa clásica", "100≠", "skin1" }, new[] { classic.nameLocalize.GetComponent<UILabel>().text, classic.price.text, classic.skin.spriteName });
         Assert.All(classic.players, p => Assert.Equal("Libre", p.name.text));
         Assert.Equal(new[] { "ROBOT", "Lucia", "Marcos", "Carmen" }, office.players.Select(p => p.name.text));
+        Assert.StartsWith("bad JSON object: ", Host.ServerSend("move", "{\"pieces\": [1.5, 2]}"));
 
         // A room list made while the player is already in the lobby (a main menu shown after the join) fills too
         lobby = (GameObject)Object.Instantiate(Resources.Load("MainMenu/RoomsGrid"));

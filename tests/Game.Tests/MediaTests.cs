@@ -233,6 +233,7 @@ public class MediaTests : GameTest
         loader.ProgressHUD = game.progressHUD;
         FrameLoop.RunFor(0.2f);
         Assert.Equal("MenusScene", Application.loadedLevelName);
+        Assert.Equal(1f, game.progressHUD.progressBar.Progress);
         Assert.True(game.progressHUD.gameObject.activeSelf);
         Assert.True(game.progressHUD.transform.localPosition.z < game.ConfigMenus.ZHidden);
     }
@@ -251,8 +252,10 @@ public class MediaTests : GameTest
         var got = new Dictionary<string, Object>();
         foreach (var ask in new[] { ("Hello", "ui"), ("Credits/LabelLevel1", "none"), ("Credits/LabelLevel2", "local"), ("Hello", "broken") })
             manager.StartCoroutine(manager.GetAsset(ask.Item1, ask.Item2, o => got[ask.Item2] = o));
-        Assert.True(FrameLoop.RunUntil(() => got.Count == 4, 10f));
+        manager.StartCoroutine(manager.GetAsset("Hello", "ui", o => got["ui again"] = o)); // while the first one loads the bundle
+        Assert.True(FrameLoop.RunUntil(() => got.Count == 5, 10f));
         Assert.Equal("from the bundle", ((GameObject)got["ui"]).GetComponent<UILabel>().text);
+        Assert.Equal("from the bundle", ((GameObject)got["ui again"]).GetComponent<UILabel>().text);
         Assert.Equal("LabelLevel1", got["none"].name);
         Assert.Equal("LabelLevel2", got["local"].name);
         Assert.Null(got["broken"]);

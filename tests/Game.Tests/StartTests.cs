@@ -65,10 +65,20 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void HostLines_AWaitWithoutSecondsPrintsItsUsageAndTheNextLinesRun()
+    {
+        Start();
+        var output = new System.IO.StringWriter();
+        Host.Run(new System.IO.StringReader("wait\nwait soon\nshow\nquit"), output);
+        Assert.Contains("> wait\nusage: wait SECONDS\n> wait soon\nusage: wait SECONDS\n> show\n", output.ToString());
+        Assert.Contains("LanguageSelectionMenu(Clone)", output.ToString());
+    }
+
+    [Fact]
     public void ScreenStack_PathsPopupsAndGoBack()
     {
         Start();
-        Menus.GoToScreen("MenuPrelogin/MenuLogin");
+        Assert.Equal("MenuLogin(Clone)", Menus.GoToScreen("MenuPrelogin/MenuLogin").name);
         FrameLoop.Step();
         Assert.Equal("MenuLogin", Screen());
         Menus.GoToPopup("MessagePopup");
@@ -80,10 +90,19 @@ public class StartTests : GameTest
         Menus.GoBack();
         FrameLoop.Step();
         Assert.Equal("MenuPrelogin", Screen());
-        Menus.GoToScreen("./MenuCreateAccount");
+        Assert.Equal("MenuCreateAccount(Clone)", Menus.GoToScreen("./MenuCreateAccount").name);
         FrameLoop.Step();
         Assert.Equal("MenuCreateAccount", Screen());
         Assert.Null(GameObject.Find(SCREENS + "MenuPrelogin(Clone)"));
+
+        // A path whose parent is the screen shown
+        Menus.GoToScreen("MenuPrelogin");
+        Assert.Equal("MenuLogin(Clone)", Menus.GoToScreen("MenuPrelogin/MenuLogin").name);
+        FrameLoop.Step();
+        Assert.Equal("MenuLogin", Screen());
+        Menus.GoBack();
+        FrameLoop.Step();
+        Assert.Equal("MenuPrelogin", Screen());
     }
 
     [Fact]

@@ -17,7 +17,8 @@ public class SelteZoBehaviour : MonoBehaviour
     void Awake()
     {
         Instance = this;
-        childrenBar = transform.FindChild("SelteZo").gameObject;
+        Transform childrenBarTransform = transform.FindChild("SelteZo");
+        childrenBar = (null != childrenBarTransform) ? childrenBarTransform.gameObject : null;
         if (null == childrenBar)
         {
             throw new ArgumentNullException("SelteZo");

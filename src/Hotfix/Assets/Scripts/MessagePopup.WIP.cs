@@ -340,7 +340,7 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
         MessagePopupTask onHide = null)
     {
         this.IsShowing = true;
-        this.MessageId = config.Text;
+        this.MessageId = config.Id;
 
         // Normalize accordingly to what we support.
         string messageId = this.idToMessagePopup.ContainsKey(config.Id) ? config.Id : "default";

@@ -80,7 +80,9 @@ public class FbButtonBehaviour : MonoBehaviour {
 					MessagePopupPredefined.ShowConnectionTrial(null);
 				}
 
-				PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
+				if(status != 0) {
+					PerpetuousObjectBehaviour.Instance.progressHUD.Hide();
+				}
 			});
 	}
 

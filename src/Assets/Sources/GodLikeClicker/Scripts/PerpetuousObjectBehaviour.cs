@@ -222,7 +222,8 @@ public class PerpetuousObjectBehaviour : MonoBehaviour
 
     void LoadGameConfigPrivate()
     {
-        GameObject gameConfigInstance = GameObject.Instantiate(Resources.Load("GamePrivateConfig")) as GameObject;
+        UnityEngine.Object gameConfigPrefab = Resources.Load("GamePrivateConfig");
+        GameObject gameConfigInstance = (null != gameConfigPrefab) ? GameObject.Instantiate(gameConfigPrefab) as GameObject : null;
 
         this.GamePrivateConfig = (null != gameConfigInstance) ? gameConfigInstance.GetComponent<GamePrivateConfig>() : null;
         if (null != this.GamePrivateConfig)

@@ -31,8 +31,9 @@ public class SceneLoader : MonoBehaviour
         
         while (!this.asyncLoad.isDone)
         {
-            this.loadObject.RemoveAnonymous(this.asyncLoad.progress);
+            this.loadObject.RemoveAnonymous((this.asyncLoad.progress - this.loadObject.Progress) * 100);
             yield return null;
         }
+        this.loadObject.RemoveAnonymous((this.asyncLoad.progress - this.loadObject.Progress) * 100);
     }
 }

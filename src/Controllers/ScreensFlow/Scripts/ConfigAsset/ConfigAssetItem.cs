@@ -56,6 +56,8 @@ public class ConfigAssetItem {
             }
             if (value == null) {
                 groupItems = new List<ConfigAssetItemGroup>();
+            } else {
+                groupItems = value;
             }
         }
     }
@@ -68,6 +70,8 @@ public class ConfigAssetItem {
             }
             if (value == null) {
                 valueRadios = new List<String>();
+            } else {
+                valueRadios = value;
             }
         }
     }
@@ -91,7 +95,7 @@ public class ConfigAssetItem {
                     obj = valueString;
                     break;
                 case ConfigAssetItemType.Decimal:
-                    if (Double.TryParse(valueString, out valueDouble)) {
+                    if (Double.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out valueDouble)) {
                         obj = valueDouble;
                     } else {
                         typeError = String.Format("Decimal not valid: {0}", valueString);

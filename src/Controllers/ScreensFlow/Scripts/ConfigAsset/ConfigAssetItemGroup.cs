@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+[Serializable]
 public class ConfigAssetItemGroup {
 
     [SerializeField]
@@ -50,6 +51,8 @@ public class ConfigAssetItemGroup {
             }
             if (value == null) {
                 valueRadios = new List<String>();
+            } else {
+                valueRadios = value;
             }
         }
     }
@@ -73,7 +76,7 @@ public class ConfigAssetItemGroup {
                     obj = valueString;
                     break;
                 case ConfigAssetItemTypeInGroup.Decimal:
-                    if (Double.TryParse(valueString, out valueDouble)) {
+                    if (Double.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out valueDouble)) {
                         obj = valueDouble;
                     } else {
                         typeError = String.Format("Decimal not valid: {0}", valueString);
