@@ -2,7 +2,7 @@
 // and a SmartFox client logged in to the server's stand-in (as another device would be).
 // `user NAME` makes one and logs it in to the lobby, `say NAME TEXT` sends its public message,
 // `tell NAME TEXT` its private message to the player, `befriend NAME` its friend request to the player,
-// `bye NAME` logs it out; `smartfox down|up` stops or restarts the SmartFox server's stand-in.
+// `join NAME ROOM` takes it into that room (e.g. a game room), `bye NAME` logs it out; `smartfox down|up` stops or restarts the SmartFox server's stand-in.
 using System.Collections.Generic;
 using Sfs2X;
 using Sfs2X.Entities;
@@ -38,7 +38,7 @@ public static partial class Host
         return others[name].Value;
     }
 
-    /// <summary>The social actions (user, say, tell, befriend, bye, smartfox); null for any other verb.</summary>
+    /// <summary>The social actions (user, say, tell, befriend, join, bye, smartfox); null for any other verb.</summary>
     private static string ExecuteSocial(string verb, string rest)
     {
         string[] args = rest.Split(new[] { ' ' }, 2);
@@ -63,6 +63,9 @@ public static partial class Host
                     { "action", "InteractionRequest" }, { "interactionType", "friendship" }, { "userId", OtherUser(args[0]).ToString() },
                     { "username", args[0] }, { "user2Id", playerId.ToString() }, { "user2Name", "" + PerpetuousObjectBehaviour.Instance.Account.GetValue("username") },
                     { "community", AlbeRixConfig.Community } });
+                break;
+            case "join":
+                OtherClient(args[0]).Send(new JoinRoomRequest(text));
                 break;
             case "smartfox":
                 if (args[0] == "down") SmartFox.Stop();

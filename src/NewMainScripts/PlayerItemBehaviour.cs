@@ -110,6 +110,7 @@ public class PlayerItemBehaviour : MonoBehaviour
 				          float maxWidthFactor = clipped.width > maxImagenWidth ? maxImagenWidth / clipped.width : 1f;
 				          float maxHeightFactor = clipped.height > maxImagenHeight ? maxImagenHeight / clipped.height : 1f;
 				          float adaptationFactor = Math.Min(maxWidthFactor, maxHeightFactor);
+				          avatar.mainTexture = clipped;
 				          avatar.transform.localScale = new Vector2(clipped.width * adaptationFactor, clipped.height * adaptationFactor);
 				          avatar.enabled = true;
 			        }

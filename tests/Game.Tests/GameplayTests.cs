@@ -99,6 +99,11 @@ public class GameplayTests : GameTest
         Assert.Equal(new[] { "Mesa clásica", "100≠", "skin1" }, new[] { classic.nameLocalize.GetComponent<UILabel>().text, classic.price.text, classic.skin.spriteName });
         Assert.All(classic.players, p => Assert.Equal("Libre", p.name.text));
         Assert.Equal(new[] { "ROBOT", "Lucia", "Marcos", "Carmen" }, office.players.Select(p => p.name.text));
+        // A seat's avatar shows the upper half of the picture (an image that can't be had: the 8x8 placeholder), sized to it
+        UITexture lucia = office.players[1].avatar;
+        Assert.True(FrameLoop.RunUntil(() => lucia.enabled, 5f), "no avatar");
+        Assert.Equal((8, 4), (lucia.mainTexture.width, lucia.mainTexture.height));
+        Assert.Equal(new Vector3(8, 4, 0), lucia.transform.localScale);
 
         // A room list made while the player is already in the lobby (a main menu shown after the join) fills too
         lobby = (GameObject)Object.Instantiate(Resources.Load("MainMenu/RoomsGrid"));
@@ -172,6 +177,51 @@ public class GameplayTests : GameTest
         Server("startGame", "{}");
         Assert.True(FrameLoop.RunUntil(() => Shown(GAMEPLAY + "DealingPopup") && !Shown(GAMEPLAY + "WaitMenu"), 10f), "match not started");
         Assert.Equal(900, PerpetuousObjectBehaviour.Instance.Account.Credits);
+    }
+
+    [Fact]
+    public void AUserEnteringHasTheSeatsAskedAgainWithoutCountingTheSeatedTwice()
+    {
+        EnterGame();
+        var other = Host.SmartFox.LogIn(AlbeRixConfig.SfsZone, "77", "room_classic", new Dictionary<string, object> { { "username", "Pepe" }, { "avatar", "" } });
+        Assert.True(FrameLoop.RunUntil(() => Sent("checkBoxWaiting").Count == 8, 5f), "seats not checked when a user enters");
+        Server("boxWaitingInfoById", "{\"idBoxWaiting\": 0, \"isBot\": false, \"id\": " + Sfs.mySelf.Id + "}");
+        Server("boxWaitingInfoById", "{\"idBoxWaiting\": 1, \"isBot\": false, \"id\": " + other.MySelf.Id + "}");
+        Assert.Equal(2, GameplayOnlineBehaviour.instance.UsersCount);
+        other.Disconnect();
+        FrameLoop.RunFor(0.5f);
+        Click(GAMEPLAY + "WaitMenu/ForegroundPanel/StartButton");
+        Assert.Empty(Sent("startGameRequest")); // alone at the table again
+        Assert.Equal(1, GameplayOnlineBehaviour.instance.UsersCount);
+    }
+
+    [Fact]
+    public void TheWaitMenuShownAgainHearsTheServerAndCountsItsSeatsAfresh()
+    {
+        EnterGame();
+        GameObject waitMenu = GameObject.Find(GAMEPLAY + "WaitMenu");
+        waitMenu.SetActive(false);
+        waitMenu.SetActive(true);
+        Assert.Equal(8, Sent("checkBoxWaiting").Count);
+        Server("boxWaitingInfoById", "{\"idBoxWaiting\": 0, \"isBot\": false, \"id\": " + Sfs.mySelf.Id + "}");
+        Assert.Equal("nico", waitMenu.GetComponentsInChildren<WaitMenuUserBehaviour>()[0].Name);
+        Click(GAMEPLAY + "WaitMenu/ForegroundPanel/StartButton");
+        Assert.Empty(Sent("startGameRequest")); // still alone at the table
+        Assert.Equal(1, GameplayOnlineBehaviour.instance.UsersCount);
+    }
+
+    [Fact]
+    public void DisconnectedPlayersAreKeptInTheRoomsVariable()
+    {
+        EnterGame();
+        GameplayOnlineBehaviour.instance.AddDisconnectedUser("Pepe");
+        GameplayOnlineBehaviour.instance.AddDisconnectedUser("Lucia");
+        FrameLoop.RunFor(0.5f);
+        Sfs2X.Entities.Room room = Host.SmartFox.GetRoomByName(AlbeRixConfig.SfsZone, "room_classic");
+        Assert.Equal("Pepe;Lucia;", room.GetVariable("disconnectedPlayers").GetStringValue());
+        GameplayOnlineBehaviour.instance.RemoveDisconnectedUser("Pepe");
+        FrameLoop.RunFor(0.5f);
+        Assert.Equal("Lucia;", room.GetVariable("disconnectedPlayers").GetStringValue());
     }
 
     [Fact]
@@ -334,6 +384,15 @@ public class GameplayTests : GameTest
             Text(POPUP + "Rewards/Grid/01_Tickets/Amount"), Text("HUD/SocialButtons/MiniProfile/XP/Label") });
         var info = (Dictionary<string, object>)MiniJSON.JsonDecode(Host.Backend.Handle(new Dictionary<string, string> { { "action", "GetUserInfo" }, { "userId", me.ToString() }, { "objectIds", "2" } }));
         Assert.Equal(2005, ((Dictionary<string, object>)info["message"])["2/amount"]); // the ranking's experience
+        Transform rewards = GameObject.Find(GAMEPLAY + "EndGame/ForegroundPanel/Rewards/Rewards").transform;
+        Assert.Equal("+10", rewards.GetChild(0).Find("Amount").GetComponent<UILabel>().text); // the experience earned
+        Assert.True(FrameLoop.RunUntil(() => GameStats.Instance.Get("number_one") == 1f, 5f), "achievements not checked");
+
+        // The next match at the table starts with no experience and no rewards of the last one
+        GameplayOnlineBehaviour.instance.GoToWait();
+        Server("startGame", "{}");
+        Assert.True(FrameLoop.RunUntil(() => Shown(GAMEPLAY + "DealingPopup"), 10f), "no dealing");
+        Assert.Equal((0, 0), (GameplayOnlineBehaviour.instance.Exp, rewards.childCount));
     }
 
     [Fact]

@@ -33,7 +33,7 @@ public class WaitPopupUserBehaviour: MonoBehaviour
         userInfo.LoadInfo3(id, PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId("experience_DominoFun"), AlbeRixConfig.GameName, "experience_DominoFun", "achievement", BackendRankingPeriodType.global,
             delegate(bool result)
             {
-				if (result && GameplayOnlineBehaviour.isAlive && null != WaitMenuBehaviour.instance && null != instance) {
+				if (result && GameplayOnlineBehaviour.isAlive && null != WaitMenuBehaviour.instance && null != this) {
 					
 
 					Texture2DCached avatar = Texture2DCached.NewInstance(null, true);

@@ -276,6 +276,7 @@ public class GameplayOnlineBehaviour : MonoBehaviour {
                     PerpetuousObjectBehaviour.Instance.Account.Credits -= price;
                     state_game = t_states_game.PLAY;
                     MaxScore = 0;
+                    CleanRewards();
 
                     if (PlayMenuBehaviour.instance.GameState != PlayMenuBehaviour.state.PLAY)
                     {
@@ -489,8 +490,7 @@ public class GameplayOnlineBehaviour : MonoBehaviour {
     private void AddRoomVariable( string name, string value )
     {
         List<SFSRoomVariable> variables = new List<SFSRoomVariable>();
-        variables.Add(new SFSRoomVariable("Name", name));
-        variables.Add(new SFSRoomVariable("Value", value));
+        variables.Add(new SFSRoomVariable(name, value));
         sfsClient.SetRoomVariables(variables);
     }
 
@@ -541,20 +541,23 @@ public class GameplayOnlineBehaviour : MonoBehaviour {
 
     void PointsUpdatedResponse(AccountBehaviour account, string key, int value)
     {
-        int addedExp = 0;
+        int addedExp = Exp;
 
         Logging.Log("Experiencia añadida: " + addedExp, Logging.Level.Log, Logging.Severity.Info);
 
         BackendGameObjectInfo progInfo = PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects["experience_ingame_DominoFun"];
         AddReward(progInfo["sprite"].ToString(), addedExp, endGameMenu.transform.FindChild("ForegroundPanel/Rewards/Rewards").gameObject);
 
-        AddRewardsBySituation(RewardSituation.endgame, endGameMenu.transform.FindChild("ForegroundPanel/Rewards/Rewards").gameObject, null);
+        AddRewardsBySituation(RewardSituation.endgame, endGameMenu.transform.FindChild("ForegroundPanel/Rewards/Rewards").gameObject, rewardsDone);
     }
+
+    private System.Action rewardsDone; // whenDone of AddRewards, once the points update has come (PointsUpdatedResponse)
 
     private void AddRewards(System.Action whenDone)
     {
 		this.exp *= this.xp_multiplier;
 		if(Exp > 0) {
+            rewardsDone = whenDone;
             PerpetuousObjectBehaviour.Instance.Account.AddXP(Exp);
         }	
 		else

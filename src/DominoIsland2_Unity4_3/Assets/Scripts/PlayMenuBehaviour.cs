@@ -799,6 +799,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 				for(int i=0; i<idPieces.Length; i++){
 					Piece piece = boxDeck.GetComponent<BoxDeckBehaviour>().GetPieceById(idPieces[i]);
 					player.AddPiece(piece);
+					piecesForPlayer[player.gamer.username].Add(piece.Value1 + ":" + piece.Value2);
 				}
 			}
 		}
@@ -810,7 +811,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 			}
 		}
 
-
+		exit = string.Empty;
 		foreach (KeyValuePair<string, List<string>> pair in piecesForPlayer) {
 
 			exit += " Player : " + pair.Key + "\n Pieces: ";

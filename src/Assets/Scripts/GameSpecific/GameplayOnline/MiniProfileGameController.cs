@@ -176,6 +176,7 @@ public class MiniProfileGameController : MonoBehaviour {
         Logging.LogWarning("Show Message");
         messageLabel.text = Localization.Localize(message);
         messageObject.SetActive(true);
+        mTimeToHide.Reset();
         mTimeToHide.Start();
     }
 

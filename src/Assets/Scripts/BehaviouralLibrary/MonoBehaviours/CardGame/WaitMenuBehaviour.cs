@@ -44,10 +44,6 @@ public class WaitMenuBehaviour : MonoBehaviour
     {
 		if (_instance == null) {
 			_instance = this;
-
-			GameplayOnlineBehaviour.sfsClient.onExtensionResponse +=  OnExtensionResponse;
-			GameplayOnlineBehaviour.sfsClient.onUserEntersRoom +=  HandleSFS_onUserEntersRoom;
-			GameplayOnlineBehaviour.sfsClient.onUserExitsRoom +=  HandleSFS_onUserExitRoom;
 		} else {
 			Destroy(gameObject);
 		}
@@ -55,6 +51,7 @@ public class WaitMenuBehaviour : MonoBehaviour
     
     void InitWaitingMenu()
     {
+        totalGamersWaiting = 0;
         CheckEnableStartButton();
         CreateWaitMenuUsers();
     }
@@ -70,6 +67,10 @@ public class WaitMenuBehaviour : MonoBehaviour
         {
             throw new System.Exception("WaitMenuBehaviour - backButton GameObject is null");
         }
+
+		GameplayOnlineBehaviour.sfsClient.onExtensionResponse +=  OnExtensionResponse;
+		GameplayOnlineBehaviour.sfsClient.onUserEntersRoom +=  HandleSFS_onUserEntersRoom;
+		GameplayOnlineBehaviour.sfsClient.onUserExitsRoom +=  HandleSFS_onUserExitRoom;
 
         InitWaitingMenu();
         CheckPlayersInRoom();
@@ -167,15 +168,18 @@ public class WaitMenuBehaviour : MonoBehaviour
 		try {
 			int idBoxWaiting = AccesorSFSObject.GetValueInt(obj, "idBoxWaiting");
 			WaitMenuUserBehaviour waitUser = GetWaitMenuUserByCreationId(idBoxWaiting);
+			bool counted = null != waitUser && !waitUser.IsFree; // box asked again: its gamer is counted already
 			if (isBot)
 			{
 				AddOpponentsBots(obj);
 				NewBotUser(obj, waitUser);
 			} else {
-				GameplayOnlineBehaviour.instance.IncrementNumUsers();
+				if (!counted)
+					GameplayOnlineBehaviour.instance.IncrementNumUsers();
 				NewUser(user, waitUser);
 			}
-			IncrementTotalGamersInWaiting();
+			if (!counted)
+				IncrementTotalGamersInWaiting();
 		} catch (System.Exception e) {
 			Logging.LogError("WaitMenuBehaviour - GetValuesNewUser " + e.ToString());
 		}
@@ -237,6 +241,8 @@ public class WaitMenuBehaviour : MonoBehaviour
 	{
 		//limpiamos los usuarios
 		for (int i = 0; i < users.Count; i++) {
+			if (null != users[i].SfsUser)
+				GameplayOnlineBehaviour.instance.DecrementNumUsers();
 			GameObject.Destroy(users[i].gameObject);
 		}
 		users.Clear();
