@@ -25,6 +25,12 @@ public static partial class Host
             { "email", name + "@example.com" }, { "community", AlbeRixConfig.Community }, { "gameName", AlbeRixConfig.GameName } });
         var message = (Dictionary<string, object>)((Dictionary<string, object>)MiniJSON.JsonDecode(reply))["message"];
         int id = (int)message["userId"];
+        if (id < 0) // NAME was made before (and left with `bye`): it logs in again
+        {
+            var login = (Dictionary<string, object>)((Dictionary<string, object>)MiniJSON.JsonDecode(Backend.Handle(new Dictionary<string, string> {
+                { "action", "DoLogin" }, { "user_or_mail", name }, { "password", name + "-password" } })))["message"];
+            if (login.ContainsKey("userId")) id = (int)login["userId"];
+        }
         SmartFox client = SmartFox.LogIn(AlbeRixConfig.SfsZone, id.ToString(), "Lobby", new Dictionary<string, object> {
             { "userId", id }, { "username", name }, { "avatar", "" }, { "country", "ES" } });
         others[name] = new KeyValuePair<int, SmartFox>(id, client);

@@ -334,7 +334,8 @@ namespace UnityEngine
             {
                 if (enabledValue == value) return;
                 enabledValue = value;
-                if (gameObject != null && gameObject.activeInHierarchy && this is MonoBehaviour mb && mb.awoken)
+                // as in Unity, a script disabled in its own Awake gets neither OnEnable nor OnDisable
+                if (gameObject != null && gameObject.activeInHierarchy && this is MonoBehaviour mb && mb.awoken && !mb.awaking)
                     Lifecycle.Invoke(this, value ? "OnEnable" : "OnDisable", null, false);
             }
         }
@@ -342,7 +343,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool awoken, started;
+        internal bool awoken, awaking, started;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return FrameLoop.StartCoroutine(this, routine, null); }
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -414,8 +415,9 @@ namespace UnityEngine
             if (!(c is MonoBehaviour mb) || mb.destroyed || !mb.gameObject.activeInHierarchy) return; // inactive (an Awake before may have deactivated it): it runs when activated
             if (!mb.awoken)
             {
-                mb.awoken = true;
+                mb.awoken = mb.awaking = true;
                 Invoke(mb, "Awake", null, false);
+                mb.awaking = false;
             }
             if (mb.enabled && !mb.destroyed && mb.gameObject.activeInHierarchy) Invoke(mb, "OnEnable", null, false);
             FrameLoop.Register(mb);

@@ -74,6 +74,19 @@ public class FoundationTests
         FrameLoop.RunFor(5f);
         Assert.Equal(3, loop.runs);
         Assert.False(loop.isOn);
+
+        // a loop whose queue id names no queue of its owner has no loop to run: it waits, quietly
+        var exceptions = new List<string>();
+        Application.RegisterLogCallback((text, trace, type) => { if (type == LogType.Exception) exceptions.Add(text); });
+        var lone = new GameObject("Lone");
+        lone.SetActive(false);
+        CountingLoop idle = lone.AddComponent<CountingLoop>();
+        idle.taskQueueId = "Notifications";
+        lone.SetActive(true);
+        FrameLoop.RunFor(1.5f);
+        Application.RegisterLogCallback(null);
+        Assert.Equal(0, idle.runs);
+        Assert.Empty(exceptions);
     }
 
     [Fact]

@@ -274,4 +274,18 @@ public class NguiLeafTests
 
         Assert.Equal(new Vector3(280, 180, 1), user.outlineStretch.transform.localScale);
     }
+
+    [Fact]
+    public void ScoreItemIsFilledWithTheNameAndPoints()
+    {
+        var row = new GameObject("ScoreItem");
+        row.SetActive(false);
+        UILabel name = Child(row, "Name", Vector3.zero, Vector3.one).AddComponent<UILabel>();
+        UILabel points = Child(row, "Points", Vector3.zero, Vector3.one).AddComponent<UILabel>();
+        ScoreItemBehaviour item = row.AddComponent<ScoreItemBehaviour>();
+        row.SetActive(true);
+
+        item.Init("Ana", 1200);
+        Assert.Equal(("Ana", "1200"), (name.text, points.text));
+    }
 }

@@ -248,6 +248,51 @@ public class RankingTests : GameTest
     }
 
     [Fact]
+    public void RewardsLaunchedAtALevelShowItAndGoOnFromTheNextOne()
+    {
+        int me = User("Me", 10);
+        Start(me);
+        var rewards = Menus.GoToPopup("RewardsPopup").GetComponent<RewardsBehaviour>();
+        ((CyteTec.Concurrent.ILaunchable)rewards).Launch(new object[] { 2, 3 });
+        Transform label = rewards.transform.Find("Popup/LevelUp/Level/LevelLabel");
+        Assert.True(FrameLoop.RunUntil(() => label.GetComponent<UILabel>().text == "2", 10f));
+        Assert.Equal(CyteTec.Concurrent.LaunchState.Show, ((CyteTec.Concurrent.ILaunchObserver)rewards).GetState());
+
+        Click(SCREENS + "RewardsPopup(Clone)/Popup/Accept Button");
+        Assert.True(FrameLoop.RunUntil(() => label.GetComponent<UILabel>().text != "2", 10f));
+        Assert.Equal("3", label.GetComponent<UILabel>().text);
+    }
+
+    [Fact]
+    public void RewardsRequestsThatFailEndTheLaunchAndTheLevelUpPopupQuietly()
+    {
+        int me = User("Me", 900);
+        Start(me);
+        var exceptions = new List<string>();
+        Application.RegisterLogCallback((text, trace, type) => { if (type == LogType.Exception) exceptions.Add(text); });
+        Host.Backend.Stop();
+        var rewards = Menus.GoToPopup("RewardsPopup").GetComponent<RewardsBehaviour>();
+        ((CyteTec.Concurrent.ILaunchable)rewards).Launch(new object[] { 0, 0 });
+        Assert.True(FrameLoop.RunUntil(() => ((CyteTec.Concurrent.ILaunchObserver)rewards).GetState() == CyteTec.Concurrent.LaunchState.Finished, 20f));
+
+        rewards.GetAwardsByLevel(0, 1);
+        FrameLoop.RunFor(5f);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void AStickerRewardThatCompletesItsCollectionGivesTheCollection()
+    {
+        int me = User("Me", 10);
+        Start(me);
+        GameObject popup = Menus.GoToPopup("RewardsPopup");
+        popup.SendMessage("GetAwardsByVIP");
+        Assert.True(FrameLoop.RunUntil(() => Find(SCREENS + "RewardsPopup(Clone)/Popup/Vip") != null, 10f));
+        Assert.Equal(1, Amount(me, "sticker_domino_1"));
+        Assert.True(FrameLoop.RunUntil(() => Amount(me, "collection_domino") == 1, 10f));
+    }
+
+    [Fact]
     public void FenroRelGivesLevelProgressAndFlagUrl()
     {
         PerpetuousObjectBehaviour game = Host.BuildScene();

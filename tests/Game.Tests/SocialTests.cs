@@ -200,6 +200,35 @@ public class SocialTests : GameTest
     }
 
     [Fact]
+    public void TheOnlineUsersPanelHiddenAndShownAgainListsAUserWhoCameBack()
+    {
+        Begin();
+        int bob = Host.OtherUser("Bob");
+        Until(() => Shown(USERS + "User_" + bob), "Bob listed");
+        FrameLoop.RunFor(5f); // the start's loads are over: nothing lists the users again
+        GameObject panel = Find("HUD/OnlineUsers");
+        panel.SetActive(false);
+        Do("bye Bob");
+        panel.SetActive(true);
+        Assert.Equal("user Bob is " + bob + "\n", Do("user Bob"));
+        Until(() => Shown(USERS + "User_" + bob), "Bob listed again");
+    }
+
+    [Fact]
+    public void ASecondOnlineUsersPanelGoesAndTheHudsOneKeepsWorking()
+    {
+        Begin();
+        var exceptions = new List<string>();
+        Application.RegisterLogCallback((text, trace, type) => { if (type == LogType.Exception) exceptions.Add(text); });
+        GameObject second = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Scene/HUD/OnlineUsers"));
+        int bob = Host.OtherUser("Bob");
+        Until(() => Shown(USERS + "User_" + bob), "Bob listed by the HUD's panel");
+        Application.RegisterLogCallback(null);
+        Assert.True(second == null);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void FoldingTheOnlineUsersPanelRaisesTheChatToItsPlace()
     {
         Begin();
@@ -234,6 +263,15 @@ public class SocialTests : GameTest
         Tap(MORE_INFO + "ProfileButton");
         Until(() => Screen() == "FriendProfile", "friend profile");
         Until(() => Text(SCREENS + "FriendProfile(Clone)/FriendProfileRoot/Name/Label") == "Bob", "Bob's profile");
+
+        // closed, then another user's profile opens again
+        Tap(SCREENS + "FriendProfile(Clone)/FriendProfileRoot/QuitButton");
+        int carl = Host.OtherUser("Carl");
+        Until(() => Shown(USERS + "User_" + carl), "Carl listed");
+        Tap(USERS + "User_" + carl);
+        Tap(MORE_INFO + "ProfileButton");
+        Until(() => Shown(SCREENS + "FriendProfile(Clone)/FriendProfileRoot/Name/Label")
+            && Text(SCREENS + "FriendProfile(Clone)/FriendProfileRoot/Name/Label") == "Carl", "Carl's profile shown");
     }
 
     [Fact]

@@ -98,6 +98,7 @@ public class FriendProfileBehaviour : MonoBehaviour{
 					}
 				}
 				else {
+					profileUserId = 0;
 					GameObject popup = PerpetuousObjectBehaviour.Instance.MenuController.GoToPopup("MessagePopup");
                     popup.GetComponent<MessagePopupBehaviour>().
                         Show("fail", Backend.instance.lastError, null, 
@@ -169,10 +170,12 @@ public class FriendProfileBehaviour : MonoBehaviour{
             }
 
         }));
+
+        Show();
     }
 
     private void Show() {
-        PerpetuousObjectBehaviour.Instance.MenuController.GoToPopup(idToGameObject["root"]);
+        idToGameObject["root"].SetActive(true);
     }
 
     private void Hide() {

@@ -96,7 +96,8 @@ public class OnlineUsersBehaviour : MonoBehaviour
 
         }
         else if(_instance != this){
-            Destroy(_instance);
+            enabled = false;
+            Destroy(gameObject);
         }
 	}
 	
@@ -132,6 +133,7 @@ public class OnlineUsersBehaviour : MonoBehaviour
                 this.GameInfo.onGameInfoStateUpdated -= OnGameInfoStateUpdated;
             }
 
+			this.mOnlineUsers.Clear();
 			this.RemoveUsers();
 		}
 	}

@@ -110,6 +110,7 @@ public class FriendStatusItem : MonoBehaviour {
 		mUserNameLabel.text = mUserInfo.GetValue("username").ToString();
 		mUserLevelLabel.text = "Nivel".LocalizeMod(1, FenroRel.GetLevel(points).ToString("0"));
 		avatarUrl = mUserInfo.GetValue("avatar").ToString();
+		flagUrl = FenroRel.GetFlagUrl(mUserInfo.GetValue("country") as string);
 		
 		Texture2DCached.NewInstance(null, true).CacheUrl(avatarUrl, (Texture texture) => {
 			if(texture != null){

@@ -36,6 +36,7 @@ public class RewardsBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 
 		this.initialLevel = Convert.ToInt32(parametersList[0]);
 		this.level = Convert.ToInt32(parametersList[1]);
+		this.levelShown = this.initialLevel;
 
 		getAwards(this.initialLevel);
 	}
@@ -56,6 +57,7 @@ public class RewardsBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 		this.grid = this.transform.FindChild("Popup/Rewards/Grid");
 		this.levelUp = this.transform.FindChild("Popup/LevelUp").gameObject;
 		this.vip = this.transform.FindChild("Popup/Vip").gameObject;
+		this.taskQueue = PerpetuousObjectBehaviour.Instance.NotificationsQueue.taskQueue;
 	}
 
 	void Start()
@@ -187,6 +189,7 @@ public class RewardsBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 												   GameStats.Instance.Add("stickers", 1f);
 												   string collectionText = (backendObject["info"] as Dictionary<string, object>)["idCollection"] as string;
 												   int collectionId = int.Parse(collectionText);
+												   CheckCollectionStickers(collectionId);
 											   }
 											   else if (objectType.Equals("skin"))
 											   {
@@ -351,6 +354,10 @@ public class RewardsBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 				StartCoroutine(WaitForReposition());
 				this.state = LaunchState.Show;
 
+			}
+			else
+			{
+				this.state = LaunchState.Finished;
 			}
 
 		});

@@ -162,7 +162,7 @@ public class AchievementsBehaviour : MonoBehaviour
 					achievement.FindChild("Icon").GetComponent<UISprite>().alpha = 1f;
 					achievement.FindChild("IconBackground").GetComponent<UISprite>().alpha = 1f;
 					achievement.FindChild("Info/Description").GetComponent<UILabel>().alpha = 1;
-					achievement.FindChild("Info/Description").GetComponent<UILabel>().alpha = 1;
+					achievement.FindChild("Info/Background").GetComponent<UISprite>().alpha = 1;
 					achievement.FindChild("Info/Title").GetComponent<UILabel>().alpha = 1;
 					
 					achievementsCounter++;

@@ -19,7 +19,7 @@ public class ScoreItemBehaviour : MonoBehaviour
         
 	}
 
-    private void Init(string name, int points)
+    public void Init(string name, int points)
     {
         mName.text = name;
         mPoints.text = points.ToString();

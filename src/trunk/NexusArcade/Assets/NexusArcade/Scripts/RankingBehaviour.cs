@@ -344,14 +344,14 @@ public class RankingBehaviour : MonoBehaviour
         {
             if (ok == true)
             {
-				int numEntries = getRanking.numEntries;
+				int numEntries = getRanking.GetTotalEntries();
                 if(numEntries != -1)
 				{
 					initialEntry = fromPos;
 					
 					if(numEntries < getRanking.numEntries)
 					{
-						finalEntry = initialEntry + getRanking.GetTotalEntries();
+						finalEntry = initialEntry + getRanking.GetTotalEntries() - 1;
 					}
 					else
 					{

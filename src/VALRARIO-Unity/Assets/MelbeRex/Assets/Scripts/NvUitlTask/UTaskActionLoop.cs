@@ -55,7 +55,7 @@ public abstract class UTaskActionLoop : MonoBehaviour {
             isOn = true;
             doNow = false;
         }
-        if (isOn) {
+        if (isOn && actionLoop != null) {
             if (nextWorkInSeconds <= 0f) {
                 actionLoop.repetitions = repetitions;
                 actionLoop.periodMilliseconds = period;
