@@ -2,7 +2,8 @@
 // by any registry). The store knows its products (id, description with the amount, localized price,
 // currency code) and answers each call through StoreEvents in the next frame, as the plug-in's native
 // messages come. Billing answers unpaid: a purchase is cancelled, unless a test's own call
-// (StoreController.GiveNextPurchase) names the purchase token that the next purchase gives.
+// (StoreController.GiveNextPurchase) names the purchase token that the next purchase gives. A test may also
+// have the store not deliver its answer to the next products request (StoreController.LoseNextAnswer).
 using System.Collections.Generic;
 using System.Text;
 using System.Text.Json;
@@ -22,11 +23,15 @@ namespace Soomla
         };
 
         private static string nextPurchaseToken;
+        private static bool loseNextAnswer;
 
         public static bool initialized { get; private set; }
 
         /// <summary>Stand-in only: the next purchase is paid and gives this purchase token, instead of being cancelled.</summary>
         public static void GiveNextPurchase(string purchaseToken) { nextPurchaseToken = purchaseToken; }
+
+        /// <summary>Stand-in only: the answer to the next RequestCurrencyInfo never comes, as when the store does not deliver it.</summary>
+        public static void LoseNextAnswer() { loseNextAnswer = true; }
 
         public static void Initialize()
         {
@@ -51,6 +56,7 @@ namespace Soomla
                     { "price", p[1] }, { "price_currency_code", p[2] } })).Append("#SOOM#");
             }
             string message = answer.ToString();
+            if (loseNextAnswer) { loseNextAnswer = false; return; }
             FrameLoop.Post(() => StoreEvents.CurrencyInfoResponse(message));
         }
 

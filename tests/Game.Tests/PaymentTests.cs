@@ -141,6 +141,17 @@ public class PaymentTests : GameTest
     }
 
     [Fact]
+    public void CoinsShop_StoreThatDoesNotAnswerThePacksShowsTheConnectionTrialPopupAndRetries()
+    {
+        StartLoggedIn(CreateUser("bob", "secret1"));
+        Soomla.StoreController.LoseNextAnswer();
+        Menus.GoToPopup("ShopCoinsMenu");
+        Assert.True(FrameLoop.RunUntil(() => PopupText() != null, 8f), "no end to the wait");   // the timeout is 5 s
+        Assert.Equal("Intentando reconectar...", PopupText());
+        Assert.True(FrameLoop.RunUntil(() => GameObject.Find(SHOP + "/FrontPanel/OptionsGrid/CoinsItem(Clone)") != null, 5f), "no retry");
+    }
+
+    [Fact]
     public void BackendPaymentWay_ShopListsTheBackendSkus_BuyOpensTheCheckoutUrlAndStaysUnpaid()
     {
         SetStore("backend");

@@ -197,31 +197,28 @@ public class PaymentWayGoogle : MonoBehaviour, IPaymentWay {
             }
             base.StartCoroutine(WaitForEvent((okGetSkus) =>
             {
-                if (okGetSkus)
-                {
-                    Soomla.StoreEvents.OnUnexpectedErrorInStore -= this.OnUnexpectedErrorInStore;
-                    Soomla.StoreEvents.OnCurrencyInfoResponse   -= this.OnCurrencyInfoResponse;
+                Soomla.StoreEvents.OnUnexpectedErrorInStore -= this.OnUnexpectedErrorInStore;
+                Soomla.StoreEvents.OnCurrencyInfoResponse   -= this.OnCurrencyInfoResponse;
 
-                    List<PaymentWaySkuItem> result = null;
-                    if (this.skusList.Count == skusConfigured.Length)
+                List<PaymentWaySkuItem> result = null;
+                if (okGetSkus && this.skusList.Count == skusConfigured.Length)
+                {
+                    // Order
+                    result = new List<PaymentWaySkuItem>();
+                    for (int i = 0; i < skusConfigured.Length; i++)
                     {
-                        // Order
-                        result = new List<PaymentWaySkuItem>();
-                        for (int i = 0; i < skusConfigured.Length; i++)
+                        string sku = skusConfigured[i];
+                        for (int j = 0; j < skusConfigured.Length; j++)
                         {
-                            string sku = skusConfigured[i];
-                            for (int j = 0; j < skusConfigured.Length; j++)
+                            if (sku == this.skusList[j].ItemId)
                             {
-                                if (sku == this.skusList[j].ItemId)
-                                {
-                                    result.Add(this.skusList[j]);
-                                }
+                                result.Add(this.skusList[j]);
                             }
-                                
                         }
+                            
                     }
-                    onDone(result);
                 }
+                onDone(result);
             }));
                     
             Soomla.StoreEvents.OnUnexpectedErrorInStore += this.OnUnexpectedErrorInStore;
