@@ -279,4 +279,23 @@ public class RankingTests : GameTest
         Click(POPUP + "Close");
         Assert.True(FrameLoop.RunUntil(() => Find(POPUP) == null, 5f));
     }
+
+    [Fact]
+    public void SlotMachineReelAtTheLeastSpeedRollsItsTimeBeforeItStops()
+    {
+        Slot reel = new GameObject("Reel").AddComponent<Slot>();
+        reel.SlotItemsCount = 5;
+        reel.SlotItemsHeight = 100;
+        reel.ConfigSpeed = 100;                                     // the least speed: no slowing down to do
+        float start = Time.time, stoppedAfter = -1;
+        System.EventHandler<System.EventArgs> stopped = (sender, args) => stoppedAfter = Time.time - start;
+        Slot.onFinish += stopped;
+        try
+        {
+            reel.StartRolling();
+            Assert.True(FrameLoop.RunUntil(() => stoppedAfter >= 0, 15f), "never stopped");
+            Assert.True(stoppedAfter >= reel.ConfigRollingTime, "stopped after " + stoppedAfter + " s");
+        }
+        finally { Slot.onFinish -= stopped; }
+    }
 }

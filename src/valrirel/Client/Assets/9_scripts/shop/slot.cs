@@ -128,7 +128,7 @@ public class Slot : MonoBehaviour {
         }
 
         float residual = transform.localPosition.y % SlotItemsHeight;
-        if (SPEED_MIN >= speed && 0 <= residual && 5.0f > residual) {
+        if (State.stopping == state && SPEED_MIN >= speed && 0 <= residual && 5.0f > residual) {
             result = State.stopped;
         }
         return result;
