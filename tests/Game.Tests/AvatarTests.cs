@@ -47,12 +47,15 @@ public class AvatarTests : GameTest
     }
 
     /// <summary>Starts logged in, waits for the account and game info, and taps the shop button of the top bar.</summary>
-    void OpenShop(int user)
+    /// <param name="catalogue">Game objects (JSON, as the backend sends them) that the loaded catalogue holds instead</param>
+    void OpenShop(int user, params string[] catalogue)
     {
         KeepLoggedIn(user);
         PerpetuousObjectBehaviour game = Host.BuildScene();
         Assert.True(FrameLoop.RunUntil(() => game.Account.State == AccountBehaviour.AccountState.Loaded
             && game.GameInfo.State == GameInfoBehaviour.GameInfoState.Loaded, 30f));
+        foreach (string gameObject in catalogue)
+            game.GameInfo.GameObjects.AddGameObject(new BackendGameObjectInfo((System.Collections.IDictionary)MiniJSON.JsonDecode(gameObject)));
         new GameObject("ShopButton").AddComponent<SelteZoButtonShop>();
         Click("ShopButton");
         FrameLoop.RunUntil(() => Screen() == "ShopAvatarMenu" && Slot("top").IsShown(), 10f);
@@ -108,6 +111,29 @@ public class AvatarTests : GameTest
         Assert.Equal(Color.red, Slot("hair").GetColor());
         Assert.Equal(83, Slot("top").Complement.Id);      // the default t-shirt, not the shirt taken off
         Assert.False(Slot("hat").IsShown());               // removable: no default
+
+        AvatarSlotBehaviour hair = Slot("hair");
+        float ratio = hair.Ratio;                          // the body's image, 8 x 8, in the 220 x 440 reference
+        Assert.Equal(8 * ratio * 1.2f, hair.TextureComplement.transform.localScale.x, 3);
+        hair.Show(hair.TextureComplement.mainTexture, hair.Complement, 0);   // the item's image came before the body's
+        hair.Ratio = ratio;                                                  // then the body's, as the mannequin hands it on
+        Assert.Equal(8 * ratio * 1.2f, hair.TextureComplement.transform.localScale.x, 3);
+        Assert.Equal((-60 + 5) * ratio, hair.TextureComplement.transform.localPosition.y, 3);
+    }
+
+    [Fact]
+    public void AWornItemOfASlotTheMannequinLacksIsLeftOffAndTheRestIsWorn()
+    {
+        int user = CreateUser("avatarfan", "secret");
+        Own(user, 86, true);
+        Own(user, 82, true);
+        // the catalogue puts the cap in a "glasses" slot that no slot object defines
+        OpenShop(user, "{\"id\": 86, \"info\": {}, \"progid\": \"hat_cap\", \"type\": \"avatarcomplement3\", \"properties\": "
+            + "[\"model_hat\", \"\", \"\", \"\", \"u\", \"\", \"glasses\", \"hats\", \"http://cdn.example/avatar/hat_cap.png\"], \"integers\": [100, 0, -110]}");
+        Assert.Equal(82, Slot("hair").Complement.Id);
+        Assert.Equal(83, Slot("top").Complement.Id);
+        Assert.False(Slot("hat").IsShown());
+        Assert.DoesNotContain(log, l => l.Contains("Exception:"));
     }
 
     [Fact]
@@ -116,6 +142,7 @@ public class AvatarTests : GameTest
         int user = CreateUser("avatarfan", "secret");
         Own(user, 82, true);
         Own(user, 84, false);
+        Own(user, 86, false);
         OpenShop(user);
         Assert.Equal(new[] { "AvatarItem_82", "AvatarItem_83", "AvatarItem_84" }, Tiles());   // gender u items, 3 a page
         Click(SHOP + "Grid/PageNext");
@@ -127,7 +154,9 @@ public class AvatarTests : GameTest
         Click(SHOP + "Tabs/TabHair");
         Assert.Equal(new[] { "AvatarItem_82" }, Tiles());
         Click(SHOP + "Tabs/TabWardrobe");
-        Assert.Equal(new[] { "AvatarItem_82", "AvatarItem_84" }, Tiles());
+        Assert.Equal(new[] { "AvatarItem_82", "AvatarItem_84", "AvatarItem_86" }, Tiles());
+        Click(SHOP + "Grid/PageNext");                                                      // one full page: no other
+        Assert.Equal(new[] { "AvatarItem_82", "AvatarItem_84", "AvatarItem_86" }, Tiles());
         Click(SHOP + "Tabs/TabCart");
         Assert.Equal(new[] { "AvatarItem_83" }, Tiles());                                    // worn, not owned
     }
@@ -180,6 +209,16 @@ public class AvatarTests : GameTest
     }
 
     [Fact]
+    public void ATileFitsItsItemAndModelImagesInItsBox()
+    {
+        OpenShop(CreateUser("avatarfan", "secret"));
+        Click(SHOP + "Tabs/TabHats");
+        FrameLoop.RunFor(1f);
+        // the cap's 8 x 8 image 110 below its model's: 118 high together, in a 100 x 100 box
+        Assert.Equal(100f / 118, GameObject.Find(SHOP + "Grid/Panel/Table/AvatarItem_86/Textures").transform.localScale.x, 3);
+    }
+
+    [Fact]
     public void ColourToolPreviewsOnHoverAndTintsOnClick()
     {
         int user = CreateUser("avatarfan", "secret");
@@ -197,6 +236,20 @@ public class AvatarTests : GameTest
         Assert.Equal(picked, Slot("hair").GetColor());
         Assert.Equal(picked, GameObject.Find(SHOP + "Grid/Panel/Table/AvatarItem_82/Textures/Texture").GetComponent<UITexture>().color);
         Assert.Equal("ShopAvatarMenu", Screen());
+    }
+
+    [Fact]
+    public void ColourToolOnASlotWhosePaletteIsNotSetShowsNoPalette()
+    {
+        // the catalogue gives the top slot a "skin" palette, which the shop's palettes don't hold
+        OpenShop(CreateUser("avatarfan", "secret"), "{\"id\": 71, \"info\": {}, \"progid\": \"top\", \"type\": \"slot\", "
+            + "\"properties\": [\"\", \"\", \"\", \"\", \"\", \"skin\"], \"integers\": [0, 1, 1], \"floats\": [1.2, 10.0]}");
+        Click(SHOP + "Configurator/SlotPrevious");                    // the slot given again comes last
+        Assert.Equal("Parte de arriba", Text("Configurator/SlotName"));
+        log.Clear();
+        Assert.Equal("", Click(SHOP + "Configurator/ToolColour"));
+        Assert.Equal("ShopAvatarMenu", Screen());
+        Assert.DoesNotContain(log, l => l.Contains("Exception:"));
     }
 
     [Fact]

@@ -94,6 +94,6 @@ public class ColorPaletteBehaviour : MonoBehaviour
 	
 	private ColorPalette LookForPallete(string paletteId)
 	{
-		return slotToPalette[paletteId];
+		return slotToPalette.ContainsKey(paletteId) ? slotToPalette[paletteId] : null;
 	}
 }

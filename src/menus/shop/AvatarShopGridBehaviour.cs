@@ -40,14 +40,15 @@ public class AvatarShopGridBehaviour : MonoBehaviour
 				ICollection<BackendGameObjectInfo> pageComplements = null;
 				while (true)
 				{
-					if (complementCounter >= this.ComplementsPerPage)
+					bool hasNext = complementEnumerator.MoveNext();
+					if (complementCounter >= this.ComplementsPerPage && (hasNext || 0 == pages))
 					{
 						pageComplements							= new LinkedList<BackendGameObjectInfo>();
 						pageToComplements[pages]				= pageComplements;
 						complementCounter						= 0;
 						pages++;
 					}
-					if (!complementEnumerator.MoveNext())
+					if (!hasNext)
 					{
 						break;
 					}

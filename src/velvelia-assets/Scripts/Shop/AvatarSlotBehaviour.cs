@@ -70,8 +70,11 @@ public class AvatarSlotBehaviour : MonoBehaviour
         {
             ratio = value;
             float scale = ratio * ScaledPercentage;
-            Vector2 scalePrevius = TextureComplement.transform.localScale;
-            TextureComplement.transform.localScale = new Vector2(scalePrevius.x * scale, scalePrevius.y * scale);
+            Texture texture = TextureComplement.mainTexture;
+            Vector2 size = null != texture ? new Vector2(texture.width, texture.height) : Vector2.one;
+            TextureComplement.transform.localScale = new Vector2(size.x * scale, size.y * scale);
+            OriginPosition = Offset * ratio;
+            Move(Vector2.zero);
         }
     }
     private float ratio;

@@ -145,7 +145,7 @@ public class MannequinReferenceBehaviour : MonoBehaviour
                 AvatarSlotBehaviour behaviour = null;
                 lock (slotToBehaviour)
                 {
-                    behaviour = slotToBehaviour[slot];
+                    behaviour = slotToBehaviour.ContainsKey(slot) ? slotToBehaviour[slot] : null;
                 }
 
                 if (null != behaviour)
@@ -250,7 +250,7 @@ public class MannequinReferenceBehaviour : MonoBehaviour
         AvatarSlotBehaviour slotBehaviour = null;
         lock (slotToBehaviour)
         {
-            slotBehaviour = slotToBehaviour[slot];
+            slotBehaviour = slotToBehaviour.ContainsKey(slot) ? slotToBehaviour[slot] : null;
             if (null == slotBehaviour)
             {
                 return null;
@@ -294,7 +294,7 @@ public class MannequinReferenceBehaviour : MonoBehaviour
         AvatarSlotBehaviour slotBehaviour = null;
         lock (slotToBehaviour)
         {
-            slotBehaviour = slotToBehaviour[slot];
+            slotBehaviour = slotToBehaviour.ContainsKey(slot) ? slotToBehaviour[slot] : null;
         }
         if (null == slotBehaviour)
         {

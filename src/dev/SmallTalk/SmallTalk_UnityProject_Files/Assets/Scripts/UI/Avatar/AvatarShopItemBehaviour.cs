@@ -55,7 +55,7 @@ public class AvatarShopItemBehaviour : MonoBehaviour
 			if (1 > ratio || 1 > this.TexturesRootRatio)
 			{
 				this.TexturesRootRatio = ratio;
-				this.TexturesRoot.localScale *= ratio;
+				this.TexturesRoot.localScale = Vector3.one * ratio;
 			}
 
 			Vector2 offsetModelMax = this.CalculateBottomRight(this.ModelReference.localPosition,this.ModelReference.localScale);
@@ -166,7 +166,7 @@ public class AvatarShopItemBehaviour : MonoBehaviour
 
 	void Awake()
 	{
-		this.ratio = float.MaxValue;
+		this.ratio = 1;
 		this.TexturesRootRatio = 1;
 
 		if (null == Texture)
