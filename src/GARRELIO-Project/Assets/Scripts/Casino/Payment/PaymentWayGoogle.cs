@@ -197,28 +197,37 @@ public class PaymentWayGoogle : MonoBehaviour, IPaymentWay {
             }
             base.StartCoroutine(WaitForEvent((okGetSkus) =>
             {
-                Soomla.StoreEvents.OnUnexpectedErrorInStore -= this.OnUnexpectedErrorInStore;
-                Soomla.StoreEvents.OnCurrencyInfoResponse   -= this.OnCurrencyInfoResponse;
-
-                List<PaymentWaySkuItem> result = null;
-                if (okGetSkus && this.skusList.Count == skusConfigured.Length)
+                if (okGetSkus)
                 {
-                    // Order
-                    result = new List<PaymentWaySkuItem>();
-                    for (int i = 0; i < skusConfigured.Length; i++)
+                    Soomla.StoreEvents.OnUnexpectedErrorInStore -= this.OnUnexpectedErrorInStore;
+                    Soomla.StoreEvents.OnCurrencyInfoResponse   -= this.OnCurrencyInfoResponse;
+
+                    List<PaymentWaySkuItem> result = null;
+                    if (this.skusList.Count == skusConfigured.Length)
                     {
-                        string sku = skusConfigured[i];
-                        for (int j = 0; j < skusConfigured.Length; j++)
+                        // Order
+                        result = new List<PaymentWaySkuItem>();
+                        for (int i = 0; i < skusConfigured.Length; i++)
                         {
-                            if (sku == this.skusList[j].ItemId)
+                            string sku = skusConfigured[i];
+                            for (int j = 0; j < skusConfigured.Length; j++)
                             {
-                                result.Add(this.skusList[j]);
+                                if (sku == this.skusList[j].ItemId)
+                                {
+                                    result.Add(this.skusList[j]);
+                                }
                             }
+                                
                         }
-                            
                     }
+                    onDone(result);
                 }
-                onDone(result);
+                else
+                {
+                    Soomla.StoreEvents.OnUnexpectedErrorInStore -= this.OnUnexpectedErrorInStore;
+                    Soomla.StoreEvents.OnCurrencyInfoResponse   -= this.OnCurrencyInfoResponse;
+                    onDone(null);
+                }
             }));
                     
             Soomla.StoreEvents.OnUnexpectedErrorInStore += this.OnUnexpectedErrorInStore;
