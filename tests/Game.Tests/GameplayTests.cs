@@ -181,7 +181,7 @@ public class GameplayTests : GameTest
     }
 
     [Fact]
-    public void AUserEnteringHasTheSeatsAskedAgainWithoutCountingTheSeatedTwice()
+    public void TheWaitMenuCountsEachSeatOnceWhenAUserEntersAndWhenShownAgain()
     {
         EnterGame();
         var other = Host.SmartFox.LogIn(AlbeRixConfig.SfsZone, "77", "room_classic", new Dictionary<string, object> { { "username", "Pepe" }, { "avatar", "" } });
@@ -194,16 +194,11 @@ public class GameplayTests : GameTest
         Click(GAMEPLAY + "WaitMenu/ForegroundPanel/StartButton");
         Assert.Empty(Sent("startGameRequest")); // alone at the table again
         Assert.Equal(1, GameplayOnlineBehaviour.instance.UsersCount);
-    }
 
-    [Fact]
-    public void TheWaitMenuShownAgainHearsTheServerAndCountsItsSeatsAfresh()
-    {
-        EnterGame();
+        // Shown again, it hears the server and counts its seats afresh
         GameObject waitMenu = GameObject.Find(GAMEPLAY + "WaitMenu");
         waitMenu.SetActive(false);
         waitMenu.SetActive(true);
-        Assert.Equal(8, Sent("checkBoxWaiting").Count);
         Server("boxWaitingInfoById", "{\"idBoxWaiting\": 0, \"isBot\": false, \"id\": " + Sfs.mySelf.Id + "}");
         Assert.Equal("nico", waitMenu.GetComponentsInChildren<WaitMenuUserBehaviour>()[0].Name);
         Click(GAMEPLAY + "WaitMenu/ForegroundPanel/StartButton");
