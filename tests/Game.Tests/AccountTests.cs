@@ -39,12 +39,6 @@ public class AccountTests : GameTest
     /// <summary>A popup root (wait popup, progress HUD) on screen: active, not pushed behind the camera.</summary>
     private static bool Shown(Component popup) { return popup.gameObject.activeInHierarchy && popup.transform.localPosition.z < PerpetuousObjectBehaviour.Instance.ConfigMenus.ZHidden; }
 
-    /// <summary>The backend answers the action's requests with a server error from now on.</summary>
-    private static void Failing(string action)
-    {
-        Host.Backend.Received = p => { if (p["action"] == action) throw new System.InvalidOperationException("server error"); };
-    }
-
     /// <summary>Runs until the screen shows; the daily prize popup of a first login of the day is closed on the way, as a player does.</summary>
     private static void WaitFor(string screen)
     {
@@ -172,7 +166,7 @@ public class AccountTests : GameTest
         Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Nuria77");
         Type("MenuCreateAccount(Clone)/AreaInternal/Email", "nuria@example.com");
         Type("MenuCreateAccount(Clone)/AreaInternal/Password", "clave99");
-        Failing("CreateUser");
+        Requests("CreateUser", int.MaxValue);
         Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
         WaitFor("MessagePopup");
         Assert.Equal("Intentando reconectar...\n", Text(POPUP + "Warning Label"));
@@ -256,7 +250,7 @@ public class AccountTests : GameTest
         Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Marta88");
         Type("MenuCreateAccount(Clone)/AreaInternal/Email", "marta@example.com");
         Type("MenuCreateAccount(Clone)/AreaInternal/Password", "marta88");
-        Failing("ConvertUser");
+        Requests("ConvertUser", int.MaxValue);
         Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
         WaitFor("MessagePopup");
         Assert.Equal("Intentando reconectar...\n", Text(POPUP + "Warning Label"));
@@ -443,7 +437,7 @@ public class AccountTests : GameTest
         Type("MenuCreateAccount(Clone)/AreaInternal/Username", "Lola55");
         Type("MenuCreateAccount(Clone)/AreaInternal/Email", "lola@example.com");
         Type("MenuCreateAccount(Clone)/AreaInternal/Password", "lola5555");
-        Failing("ConvertUser");
+        Requests("ConvertUser", int.MaxValue);
         Click(S + "MenuCreateAccount(Clone)/AreaInternal/bCreate");
         WaitFor("MessagePopup");
         Assert.Equal("Intentando reconectar...\n", Text(POPUP + "Warning Label"));

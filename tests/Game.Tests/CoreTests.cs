@@ -139,20 +139,6 @@ public class CoreTests : GameTest
         Assert.Equal((game.GamePrivateConfig.SFSExtensionName, game.GamePrivateConfig.SFSExtensionClassName), (sfs.ExtensionId, sfs.ExtensionClassName));
     }
 
-    /// <summary>Counts the requests of an action that reach the backend stand-in; the first ones fail as a server error.</summary>
-    private static Func<int> Requests(string action, int failing = 0)
-    {
-        int count = 0;
-        Action<IDictionary<string, string>> before = Host.Backend.Received;
-        Host.Backend.Received = p =>
-        {
-            if (before != null) before(p);
-            if (p["action"] != action) return;
-            if (System.Threading.Interlocked.Increment(ref count) <= failing) throw new InvalidOperationException("server error");
-        };
-        return () => count;
-    }
-
     [Fact]
     public void AnIdleBackendPingsAndReconnectsWhenThePingFails()
     {

@@ -75,6 +75,20 @@ public abstract class GameTest : IDisposable
         PlayerPrefs.Reload();
     }
 
+    /// <summary>Counts the requests of an action that reach the backend stand-in; the first ones fail as a server error.</summary>
+    protected static Func<int> Requests(string action, int failing = 0)
+    {
+        int count = 0;
+        Action<IDictionary<string, string>> before = Host.Backend.Received;
+        Host.Backend.Received = p =>
+        {
+            if (before != null) before(p);
+            if (p["action"] != action) return;
+            if (System.Threading.Interlocked.Increment(ref count) <= failing) throw new InvalidOperationException("server error");
+        };
+        return () => count;
+    }
+
     protected static string Click(string path) { return Host.Execute("click " + path); }
 
     /// <summary>What the action prints to the console (OpenURL, ExternalCall).</summary>
