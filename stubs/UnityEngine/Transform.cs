@@ -116,6 +116,11 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotation * q;
             else rotation = q * rotation;
         }
+        /// <summary>Transform.Rotate(axis, angle): turns the object angle degrees about the axis, in its own space.</summary>
+        public void Rotate(Vector3 axis, float angle)
+        {
+            localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+        }
     }
 
     /// <summary>Object.Instantiate: a deep copy of a GameObject tree; fields that point into the tree point into the copy.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): WWW and WWWForm over real HTTP (HttpClient) and
-// Ping (AssetBundle is in MediaMisc.cs). Outside hosts can't be reached here: the setting UNITY_HOST_MAP
+// Ping (AssetBundle is in AssetBundle.cs). Outside hosts can't be reached here: the setting UNITY_HOST_MAP
 // ("host=127.0.0.1:port,other=127.0.0.1:port") points a named host at this machine, where the stand-ins
 // speak plain HTTP (an https address is reached as http there); any other host that is not on this machine
 // fails as it would offline.

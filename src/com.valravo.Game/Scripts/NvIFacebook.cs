@@ -18,5 +18,3 @@ namespace NvIFacebook
 	}
 }
 
-// Imported by FriendStatusItem (using line only: none of its types is called).
-namespace CyteTec.Textures { }
