@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The account jobs (issue 7), from the start as a user at the host.</summary>
+/// <summary>The account jobs, from the start as a user at the host.</summary>
 public class AccountTests : GameTest
 {
     private const string S = "PerpetuousObject/Screens/";

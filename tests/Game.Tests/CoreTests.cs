@@ -117,7 +117,7 @@ public class CoreTests : GameTest
         int userId = CreateUser("carla", "secret");
         KeepLoggedIn(userId);
         PerpetuousObjectBehaviour game = Host.BuildScene();
-        // The HUD's chat and online-users lists (another area's, not built yet) are left out.
+        // The HUD's chat and online-users lists are left out.
         UnityEngine.Object.DestroyImmediate(GameObject.Find("HUD"));
         SFS sfs = game.SFSClient.SfsClient;
         Assert.True(FrameLoop.RunUntil(() => sfs.State == SFS.SFSState.JOINED, 20f), "state " + sfs.State);

@@ -19,17 +19,6 @@ public class MediaTests : GameTest
     const string Back = Bar + "1_GoBack", MoreGames = Bar + "2_MoreGames";
     const string Popup = "PerpetuousObject/Screens/MessagePopup(Clone)", Accept = Popup + "/Popup/FrontPanel/Action Button";
 
-    // Screens of other areas that the top bar goes to: these plain ones stand in only while their own prefabs are not in the build.
-    static readonly Dictionary<string, string> OtherScreens = new Dictionary<string, string>
-    {
-        { "MainMenu", "{ \"name\": \"MainMenu\" }" }, { "GamePlay", "{ \"name\": \"GamePlay\" }" }, { "MenuPrelogin", "{ \"name\": \"MenuPrelogin\" }" },
-        { "MessagePopup", "{ \"name\": \"MessagePopup\", \"components\": [ { \"type\": \"MessagePopupBehaviour\", \"fields\": { \"popups\": [ { \"id\": \"crying\", \"sound\": {} } ] } } ]," +
-          " \"children\": [ { \"name\": \"Popup\", \"children\": [ { \"name\": \"BackPanel\", \"children\": [ { \"name\": \"Popup Background\", \"components\": [ { \"type\": \"UISprite\" } ] } ] }," +
-          " { \"name\": \"FrontPanel\", \"children\": [ { \"name\": \"Warning Label\", \"components\": [ { \"type\": \"UILabel\" } ] }, { \"name\": \"Stacktrace Label\", \"components\": [ { \"type\": \"UILabel\" } ] }," +
-          " { \"name\": \"Icon\", \"components\": [ { \"type\": \"UITexture\" } ] }, { \"name\": \"UnlockedIcon\", \"components\": [ { \"type\": \"UISprite\" }, { \"type\": \"UITexture\" } ] }, { \"name\": \"UnlockedIconBackground\" }, { \"name\": \"Quit Button\" }," +
-          " { \"name\": \"Action Button\", \"components\": [ { \"type\": \"UIButtonMessage\", \"fields\": { \"functionName\": \"Accept\", \"target\": { \"ref\": \"\" } } } ], \"children\": [ { \"name\": \"Label\", \"components\": [ { \"type\": \"UILabel\" } ] } ] }," +
-          " { \"name\": \"Cancel Button\", \"components\": [ { \"type\": \"UIButtonMessage\", \"fields\": { \"functionName\": \"Cancel\", \"target\": { \"ref\": \"\" } } } ], \"children\": [ { \"name\": \"Label\", \"components\": [ { \"type\": \"UILabel\" } ] } ] } ] } ] } ] }" },
-    };
     readonly string resources = Path.Combine(Path.GetTempPath(), "media-resources-" + Guid.NewGuid().ToString("N"));
 
     public MediaTests()
@@ -41,8 +30,6 @@ public class MediaTests : GameTest
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }
-        foreach (var screen in OtherScreens)
-            if (!File.Exists(Path.Combine(resources, screen.Key + ".prefab"))) File.WriteAllText(Path.Combine(resources, screen.Key + ".prefab"), screen.Value);
         Resources.Root = resources;
     }
 

@@ -2,7 +2,7 @@ using CyteTec.Localization;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The start (issue 6): services and first screen, the screen and popup stack, message popups, localization.</summary>
+/// <summary>The start: services and first screen, the screen and popup stack, message popups, localization.</summary>
 public class StartTests : GameTest
 {
     private const string SCREENS = "PerpetuousObject/Screens/";

@@ -6,7 +6,7 @@ using Sfs2X.Server;
 using Xunit;
 
 [Collection("Engine")]
-public class SfsLeafTests
+public class SmartFoxDataTests
 {
     [Fact]
     public void InitDataKeepsTheConnectionSettingsAndRefusesAMissingMandatoryKey()

@@ -3,9 +3,9 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class NguiLeafTests
+public class WidgetTests
 {
-    public NguiLeafTests() { FrameLoop.Reset(); }
+    public WidgetTests() { FrameLoop.Reset(); }
 
     private static GameObject Child(GameObject parent, string name, Vector3 position, Vector3 scale)
     {
