@@ -4,13 +4,13 @@ using UnityEngine;
 public class AvatarShopTabsBehaviour : MonoBehaviour {
 
     public void OnActivate(object isChecked) {
-        GameObject tabBheavior = (bool)isChecked ? (GameObject) UICheckbox.current.gameObject : null;
-        if (null != tabBheavior) {
-            AvatarShopITabsCheck groupsBheavior = tabBheavior.GetComponent<AvatarShopITabsCheck>();
-            if (null == groupsBheavior) {
+        GameObject tab = (bool)isChecked ? UICheckbox.current.gameObject : null;
+        if (null != tab) {
+            AvatarShopITabsCheck tabBehaviour = tab.GetComponent<AvatarShopITabsCheck>();
+            if (null == tabBehaviour) {
                 throw new ArgumentNullException("AvatarShopITabsCheck");
             }
-            groupsBheavior.GoToGrid();
+            tabBehaviour.GoToGrid();
         }
     }
 }
