@@ -20,10 +20,9 @@ public class AvatarShopToCartBehaviour : AvatarShopITabsCheck {
     public override void GoToGrid() {
         ICollection<BackendGameObjectInfo> gameObjects = new LinkedList<BackendGameObjectInfo>();
         BackendGameObjects idInfo = PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects;
-        using (IEnumerator<int> entityObjectEnumerator = ShopAvatar.GetCart().GetEnumerator()) {
-            while (entityObjectEnumerator.MoveNext()) {
-                BackendGameObjectInfo gameObject = idInfo[entityObjectEnumerator.Current];
-                gameObjects.Add(gameObject);
+        using (IEnumerator<int> complementIdEnumerator = ShopAvatar.GetCart().GetEnumerator()) {
+            while (complementIdEnumerator.MoveNext()) {
+                gameObjects.Add(idInfo[complementIdEnumerator.Current]);
             }
         }
         ComplementsGrid.Show(gameObjects);

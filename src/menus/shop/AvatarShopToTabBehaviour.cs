@@ -19,20 +19,20 @@ public class AvatarShopToTabBehaviour : AvatarShopITabsCheck {
         AlbeRixGender gender = PerpetuousObjectBehaviour.Instance.Account.Gender;
         BackendGameObjects idInfo = PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects;
         foreach (int gameObjectId in idInfo.GetIdsByType(AlbeRixGameObjectType.avatarcomplement3.ToString())) {
-            BackendGameObjectInfo gameObject = idInfo[gameObjectId];
-            string tabName = GameObjectInfoAccessor.GetExtraData<string>(gameObject, AlbeRixGameObjectTypeInfo.avatarcomplement_tab, null);
+            BackendGameObjectInfo complement = idInfo[gameObjectId];
+            string tabName = GameObjectInfoAccessor.GetExtraData<string>(complement, AlbeRixGameObjectTypeInfo.avatarcomplement_tab, null);
             if (!string.IsNullOrEmpty(TabName) && TabName != tabName) {
                 continue;
             }
             AlbeRixGender genderParsed = AlbeRixGender.u;
-            if (!SecureEnum.TryParse<AlbeRixGender>(GameObjectInfoAccessor.GetExtraData<string>(gameObject, AlbeRixGameObjectTypeInfo.avatarcomplement_gender),
+            if (!SecureEnum.TryParse<AlbeRixGender>(GameObjectInfoAccessor.GetExtraData<string>(complement, AlbeRixGameObjectTypeInfo.avatarcomplement_gender),
                 out genderParsed)) {
                 continue;
             }
             if (AlbeRixGender.u != genderParsed && gender != genderParsed) {
                 continue;
             }
-            gameObjects.Add(gameObject);
+            gameObjects.Add(complement);
         }
         ComplementsGrid.Show(gameObjects);
     }

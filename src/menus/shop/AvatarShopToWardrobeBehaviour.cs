@@ -17,8 +17,7 @@ public class AvatarShopToWardrobeBehaviour : AvatarShopITabsCheck {
         AccountBehaviour accountBehaviour = PerpetuousObjectBehaviour.Instance.Account;
         BackendGameObjects idInfo = PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects;
         foreach (BackendEntityObject entityObject in accountBehaviour.GetUserObjectsByType(AlbeRixGameObjectType.avatarcomplement3.ToString())) {
-            BackendGameObjectInfo gameObject = idInfo[entityObject.Id];
-            gameObjects.Add(gameObject);
+            gameObjects.Add(idInfo[entityObject.Id]);
         }
         ComplementsGrid.Show(gameObjects);
     }
