@@ -30,9 +30,9 @@ public class MannequinReferenceBehaviour : MonoBehaviour
     }
     private float ratio;
     private Dictionary<string, AvatarSlotBehaviour> slotToBehaviour;
-    private ICollection<BackendGameObjectInfo> slotToBehaviourInitial;
+    private ICollection<BackendGameObjectInfo> initialComplements;
 
-    public IEnumerable<BackendGameObjectInfo> InitialComplements { get { return slotToBehaviourInitial; } }
+    public IEnumerable<BackendGameObjectInfo> InitialComplements { get { return initialComplements; } }
 
     public float TotalPrice
     {
@@ -58,7 +58,7 @@ public class MannequinReferenceBehaviour : MonoBehaviour
     {
         ICollection<AvatarSlotBehaviour> slots = new LinkedList<AvatarSlotBehaviour>();
         slotToBehaviour = new Dictionary<string, AvatarSlotBehaviour>();
-        slotToBehaviourInitial = new LinkedList<BackendGameObjectInfo>();
+        initialComplements = new LinkedList<BackendGameObjectInfo>();
 
         #region body
         var gameObjects = PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects;
@@ -67,7 +67,7 @@ public class MannequinReferenceBehaviour : MonoBehaviour
         BodySlot = AvatarSlotBehaviour.InstanceNew(bodyInfo, this, transform.parent);
         slotToBehaviour[BodySlot.Slot] = BodySlot;
         slots.Add(BodySlot);
-        slotToBehaviourInitial.Add(bodyInfo);
+        initialComplements.Add(bodyInfo);
 
         var texturePath = bodyInfo.GetExtraData<string>(AlbeRixGameObjectTypeInfo.avatarbody_url);
         TextureCache.instance.LoadTexture(texturePath, delegate(Texture2D result) {
@@ -140,7 +140,7 @@ public class MannequinReferenceBehaviour : MonoBehaviour
                 var slot = complementInfo.GetExtraData<string>(AlbeRixGameObjectTypeInfo.avatarcomplement_slot);
                 SetComplement(complementInfo, true);
                 SetComplementInfo(slot, complementOnEnumerator.Current);
-                slotToBehaviourInitial.Add(complementInfo);
+                initialComplements.Add(complementInfo);
 
                 AvatarSlotBehaviour behaviour = null;
                 lock (slotToBehaviour)
