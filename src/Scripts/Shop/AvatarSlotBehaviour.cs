@@ -201,9 +201,9 @@ public class AvatarSlotBehaviour : MonoBehaviour
     }
     public Color GetColor() { return TextureComplement.color; }
 
-    public void Scale(float ratio)
+    public void Scale(float step)
     {
-        var scalePercentage = ScaledPercentage + ratio;
+        var scalePercentage = ScaledPercentage + step;
         var scaleMax = ScaleRange;
         var scaleMin = 1 / ScaleRange;
         var scaleAfterRestrict = scalePercentage - scaleMax;
