@@ -212,10 +212,9 @@ public class shopAvatarBehaviour : MonoBehaviour {
     }
 
     bool IsComplementOn(BackendEntityObject entityObject) {
-        bool result = null != entityObject
+        return null != entityObject
             && AlbeRixGameObjectType.avatarcomplement3.ToString() == entityObject.Type
             && 1 == EntityObjectAccessor.GetExtraData<long>(entityObject, AlbeRixEntityObjectTypeInfo.avatarcomplement_is_on, null);
-        return result;
     }
 
     void UploadNewAvatar(InProgressObjects inProgress, float steps, IEnumerable<AvatarSlotBehaviour> slots, System.Action<bool, string> onDone) {
@@ -309,8 +308,7 @@ public class shopAvatarBehaviour : MonoBehaviour {
         string fileName = string.Format("avatar_{0}_{1}x{2}.png",
                                 PerpetuousObjectBehaviour.Instance.Account.UserName, texture.width, texture.height);
         Web web = new Web();
-        WWW result = web.UploadFile(ImageFile.InstanceNew(png, fileName));
-        return result;
+        return web.UploadFile(ImageFile.InstanceNew(png, fileName));
     }
 
     public static IEnumerator UploadTexture(WWW wwwUpload, System.Action<string> onDone) {
