@@ -58,6 +58,6 @@ public class SettingLoggoutBehaviour : MonoBehaviour {
 
 	private void EnableLoggoutButton() 
 	{
-		SettingsBehaviour settings = GameObjectUtil.GetCompomentInFirstAncestor<SettingsBehaviour>(transform);
+		SettingsBehaviour settings = GameObjectUtil.GetComponentInFirstAncestor<SettingsBehaviour>(transform);
 	}
 }

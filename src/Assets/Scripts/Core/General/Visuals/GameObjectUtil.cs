@@ -18,7 +18,7 @@ public class GameObjectUtil
 		}
 	}
 	
-	public static T GetCompomentInFirstAncestor<T> ( Transform transform ) where T : Component {
+	public static T GetComponentInFirstAncestor<T> ( Transform transform ) where T : Component {
 		if ( transform == null ) {
 			// No ancestor
 			return null;
@@ -29,7 +29,7 @@ public class GameObjectUtil
 			return component;
 		}
 		
-		return GetCompomentInFirstAncestor<T>( transform.parent );
+		return GetComponentInFirstAncestor<T>( transform.parent );
 	}
 
 	public static Transform FindChildRecursively ( Transform parent, string name ) {
