@@ -1,4 +1,4 @@
-// The host's part for the social jobs: other players of the game, each a user of the backend's stand-in
+// The host's part for other players of the game: each a user of the backend's stand-in
 // and a SmartFox client logged in to the server's stand-in (as another device would be).
 // `user NAME` makes one and logs it in to the lobby, `say NAME TEXT` sends its public message,
 // `tell NAME TEXT` its private message to the player, `befriend NAME` its friend request to the player,

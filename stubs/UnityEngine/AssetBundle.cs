@@ -1,7 +1,7 @@
-// Stand-in for the Unity engine (UnityEngine): members the top bar, settings and media scripts call.
-// GameObject.FindGameObjectWithTag, and AssetBundle: a bundle here is a zip archive (what WWW downloads)
-// whose entries are assets in the formats of src/Resources (see Resources.cs), found by name without
-// extension; bytes that are not a zip give no bundle, as a broken download does in Unity.
+// Stand-in for the Unity engine (UnityEngine): GameObject.FindGameObjectWithTag, and AssetBundle: a bundle
+// here is a zip archive (what WWW downloads) whose entries are assets in the formats of src/Resources (see
+// Resources.cs), found by name without extension; bytes that are not a zip give no bundle, as a broken
+// download does in Unity.
 using System;
 using System.IO;
 using System.IO.Compression;
