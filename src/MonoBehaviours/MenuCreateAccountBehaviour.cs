@@ -506,11 +506,11 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	/// <summary>
 	/// Metodo que muestra el objeto grafico de error
 	/// </summary>
-	/// <param name="input">Objeto input de referencia</param>
+	/// <param name="button">Objeto boton de referencia</param>
 	/// <param name="message">Mensaje de Error</param>
-	private void ShowErrorButton(GameObject input, string message){
-		input.transform.FindChild ("fbError/Label").GetComponent<UILabel> ().text = CyteTec.Localization.Localization.Localize(message);
-		SetError(input.transform.Find("fbError").gameObject, true);
+	private void ShowErrorButton(GameObject button, string message){
+		button.transform.FindChild ("fbError/Label").GetComponent<UILabel> ().text = CyteTec.Localization.Localization.Localize(message);
+		SetError(button.transform.Find("fbError").gameObject, true);
 	}
 
 	/// <summary>
@@ -521,8 +521,8 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	{
 		SetError(input.transform.Find("dataIncorrect").gameObject, false);
 	}
-	private void HideErrorButton(GameObject input){
-		SetError (input.transform.Find ("fbError").gameObject, false);
+	private void HideErrorButton(GameObject button){
+		SetError (button.transform.Find ("fbError").gameObject, false);
 	}
 	/// <summary>
 	/// Metodo que cambia la visibilidad del objeto grafico de error

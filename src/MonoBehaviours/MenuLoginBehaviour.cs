@@ -252,10 +252,10 @@ public class MenuLoginBehaviour : MonoBehaviour
 	/// <returns>Devuelve true si es valido</returns>
 	private bool Validate()
 	{
-		bool isValidEmail = ValidateUserName();
+		bool isValidUserName = ValidateUserName();
 		bool isValidPassword = ValidatePassword();
 
-		return isValidEmail && isValidPassword;
+		return isValidUserName && isValidPassword;
 	}
 	
 	/// <summary>
@@ -323,18 +323,18 @@ public class MenuLoginBehaviour : MonoBehaviour
 	/// <summary>
 	/// Metodo que muestra el objeto grafico de error
 	/// </summary>
-	/// <param name="input">Objeto input de referencia</param>
+	/// <param name="button">Objeto boton de referencia</param>
 	/// <param name="message">Mensaje de error a mostrar</param>
-	private void ShowErrorButton(GameObject input, string message){		
-		input.transform.FindChild ("fbError/Label").GetComponent<UILabel> ().text = CyteTec.Localization.Localization.Localize(message);
-		SetError(input.transform.Find("fbError").gameObject, true);
+	private void ShowErrorButton(GameObject button, string message){		
+		button.transform.FindChild ("fbError/Label").GetComponent<UILabel> ().text = CyteTec.Localization.Localization.Localize(message);
+		SetError(button.transform.Find("fbError").gameObject, true);
 	}
 	/// <summary>
 	/// Metodo que oculta el objeto grafico de error
 	/// </summary>
-	/// <param name="input">Objeto input de referencia</param>
-	private void HideErrorButton(GameObject input) {
-		SetError(input.transform.Find("fbError").gameObject, false);
+	/// <param name="button">Objeto boton de referencia</param>
+	private void HideErrorButton(GameObject button) {
+		SetError(button.transform.Find("fbError").gameObject, false);
 	}
 	/// <summary>
 	/// Metodo que oculta el objeto grafico de error

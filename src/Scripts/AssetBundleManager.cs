@@ -45,15 +45,15 @@ public class AssetBundleManager : MonoBehaviour
 
     public void AddAssetBundle(string progId, string url, int version)
     {
-        AssetBundleRef assetBundle = new AssetBundleRef(progId, url, version);
+        AssetBundleRef abRef = new AssetBundleRef(progId, url, version);
 
         if (dictAssetBundleRefs.ContainsKey(progId))
         {
-            dictAssetBundleRefs[progId] = assetBundle;
+            dictAssetBundleRefs[progId] = abRef;
         }
         else
         {
-            dictAssetBundleRefs.Add(progId, assetBundle);
+            dictAssetBundleRefs.Add(progId, abRef);
         }
     }
 

@@ -61,7 +61,7 @@ public class UIAnchorRelativeOffsetInPixels : MonoBehaviour
 	public void Update ()
 	{
 		if (mAnim != null && mAnim.enabled && mAnim.isPlaying) return;
-		bool isWidget = false;
+		bool useCamera = false;
 
 		if (panelContainer != null)
 		{
@@ -99,7 +99,7 @@ public class UIAnchorRelativeOffsetInPixels : MonoBehaviour
 		}
 		else if (uiCamera != null)
 		{
-			isWidget = true;
+			useCamera = true;
 			mRect = uiCamera.pixelRect;
 		}
 		else return;
@@ -129,7 +129,7 @@ public class UIAnchorRelativeOffsetInPixels : MonoBehaviour
 		v.y -= (float)padding.top;
 		v.y += (float)padding.bottom;
 
-		if (isWidget)
+		if (useCamera)
 		{
 			if (uiCamera.orthographic)
 			{

@@ -69,21 +69,21 @@ public class ConfigMenus {
 	/// <summary>
 	/// Whether the specified menu should be kept alive or not.
 	/// </summary>
-	/// <param name="gameObject">Menu.</param>
-	public bool ShouldKeepAlive(MenuShown gameObject)
+	/// <param name="menu">Menu.</param>
+	public bool ShouldKeepAlive(MenuShown menu)
 	{
 		// Update data
 		UpdateSetAliveByGameObject();
 		
 		// Perform work
 		bool serviceResult = false;
-		switch (gameObject.From) {
+		switch (menu.From) {
 		case MenuShownFrom.GameObject:
-			serviceResult = keepAliveSetGameObjects.Contains (gameObject.GameObject);
+			serviceResult = keepAliveSetGameObjects.Contains (menu.GameObject);
 			break;
 			
 		case MenuShownFrom.Resources:
-			serviceResult = ShouldKeepAlive(gameObject.Name);
+			serviceResult = ShouldKeepAlive(menu.Name);
 			break;
 		}
 		return serviceResult;

@@ -50,10 +50,10 @@ public class WebUserLogin : MonoBehaviour
 
 
 	
-	private void GetWebUserData(string name)
+	private void GetWebUserData(string userIdText)
 	{
 		int _userId = 0;
-		int.TryParse(name, out _userId);
+		int.TryParse(userIdText, out _userId);
 				PerpetuousObjectBehaviour.Instance.Account.DoLoading(_userId);
 		
 		ICollection<InProgressObjects> tasks = new LinkedList<InProgressObjects>();

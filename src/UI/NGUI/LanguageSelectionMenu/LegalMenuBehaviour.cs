@@ -28,8 +28,8 @@ public class LegalMenuBehaviour : MonoBehaviour
             termsTXT = value as TextAsset;
         }));
         
-        UILabel nameLabel = transform.FindChild("PanelLegal/ClippingLegal/Label").GetComponent<UILabel>();
-        nameLabel.text = termsTXT.text;
+        UILabel termsLabel = transform.FindChild("PanelLegal/ClippingLegal/Label").GetComponent<UILabel>();
+        termsLabel.text = termsTXT.text;
         currentLanguage = loc.currentLanguage;
     }
 }

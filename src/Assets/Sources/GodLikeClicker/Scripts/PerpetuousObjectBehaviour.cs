@@ -161,14 +161,14 @@ public class PerpetuousObjectBehaviour : MonoBehaviour
 
         this.LanguageManager = LanguageManager.instance;
         string languageString = AlbeRixConfig.Languages;
-        List<string> tmp = new List<string>(AlbeRixConsts.Split(languageString, null));
-        for (int i = 0; i < tmp.Count; i++)
+        List<string> languages = new List<string>(AlbeRixConsts.Split(languageString, null));
+        for (int i = 0; i < languages.Count; i++)
         {
-            this.LanguageManager.AddLanguage(tmp[i]);
+            this.LanguageManager.AddLanguage(languages[i]);
         }
-        if(tmp.Count > 0)
+        if(languages.Count > 0)
         {
-            this.LanguageManager.SetLanguage(tmp[0]);
+            this.LanguageManager.SetLanguage(languages[0]);
         }
 		Logging.LogSeverity = AlbeRixConfig.LoggingSeverity;
 
@@ -241,11 +241,11 @@ public class PerpetuousObjectBehaviour : MonoBehaviour
     {
         BackendMethods.NotifyLogout(Account.UserId, AlbeRixConfig.GameName, SystemInfo.deviceUniqueIdentifier,
                                             SystemInfo.deviceModel, SystemInfo.deviceType.ToString(),
-                                            (bool loginResult, BackendResponse loginMessage) =>
+                                            (bool logoutResult, BackendResponse logoutMessage) =>
                                             {
-                                                if (!loginResult)
+                                                if (!logoutResult)
                                                 { 
-                                                    Logging.LogWarning(loginMessage.Error.ToString());
+                                                    Logging.LogWarning(logoutMessage.Error.ToString());
                                                 }
                                             }
                                         );
