@@ -95,9 +95,7 @@ public class AssetBundleManager : MonoBehaviour
     }
 
     public UnityEngine.Object GetAssetFromResources (string assetName) {
-        UnityEngine.Object o = null;
-        o = Resources.Load(assetName);
-        return o;
+        return Resources.Load(assetName);
     }
 
     public AssetBundle GetAssetBundle(string bundleProgId)

@@ -38,8 +38,7 @@ public class UISpriteSequence : MonoBehaviour
 			{
                 frameIndex = ( frameIndex + 1 ) % frames.Count;
 				frameTime = frames[frameIndex].seconds;
-                string spriteName = frames[frameIndex].spriteName;
-                sprite.spriteName = spriteName;
+                sprite.spriteName = frames[frameIndex].spriteName;
 				sprite.MakePixelPerfect();
 			}
 		}

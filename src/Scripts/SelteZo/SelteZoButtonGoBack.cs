@@ -38,8 +38,6 @@ public class SelteZoButtonGoBack : MonoBehaviour {
 
     private void GoBack()
     {
-        PerpetuousObjectBehaviour PB = PerpetuousObjectBehaviour.Instance;
-        MenuControllerBehaviour menuController = PB.MenuController;
         if (spriteLogout.gameObject.activeSelf)
         {
 			PerpetuousObjectBehaviour.Instance.LogOut();

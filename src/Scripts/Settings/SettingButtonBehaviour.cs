@@ -94,7 +94,6 @@ public class SettingButtonBehaviour : MonoBehaviour
 
 	void OnClick()
 	{
-		SettingsBehaviour SB = GameObject.Find("0_Settings").GetComponent<SettingsBehaviour>();
-		SB.ClickButton(Config.HideWhenClick);
+		GameObject.Find("0_Settings").GetComponent<SettingsBehaviour>().ClickButton(Config.HideWhenClick);
 	}
 }

@@ -96,8 +96,7 @@ public class SettingsBehaviour : MonoBehaviour
 
     private void RotateGear(float degrees, float wheelSpeed, float? position = null)
     {
-        UITweener.Method method = UITweener.Method.EaseInOut;
-        TweenRotation.Begin(engranaje, wheelSpeed, Quaternion.Euler(0, 0, degrees)).method = method;
+        TweenRotation.Begin(engranaje, wheelSpeed, Quaternion.Euler(0, 0, degrees)).method = UITweener.Method.EaseInOut;
     }
 
     private void AdjustButtons(float buttonsSpeed, float? position = null)

@@ -221,8 +221,7 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
         TaskAction onHide = null
     )
     {
-        var currentTaskqueue = PerpetuousObjectBehaviour.Instance.NotificationsQueue.taskQueue;
-        currentTaskqueue.EnqueueTask(new Task(this,
+        PerpetuousObjectBehaviour.Instance.NotificationsQueue.taskQueue.EnqueueTask(new Task(this,
             // Code block to execute
             new TaskAction(workToBeDone: (parameters) => {
                 // Retrieve parameters
@@ -309,7 +308,6 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
     public bool Show(MessagePopupConfig config,
         Action<MessagePopupActions> onHide = null)
     {
-        MessagePopupConfig _config = config;
         Action<MessagePopupActions, Dictionary<string, object>> _onHide = (action, parameters) => {
             Action<MessagePopupActions> localOnHide = parameters["onHide"] as Action<MessagePopupActions>;
             if (localOnHide != null && action != MessagePopupActions.Close)
@@ -317,7 +315,7 @@ public class MessagePopupBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
                 localOnHide(action);
             }
         };
-        return Show(_config, new MessagePopupTask(workToBeDone: _onHide,
+        return Show(config, new MessagePopupTask(workToBeDone: _onHide,
             parameters: new Dictionary<string, object>(){
                 {"onHide", onHide != null ? new Action<MessagePopupActions>(onHide) : null}
             }

@@ -104,7 +104,6 @@ public class CreditsBehaviour : UnityEngine.MonoBehaviour
             versionRevision.AppendFormat(" {0}", revision);
         }
         
-        string text = string.Format("v.{0}.{1}{2}", versionName, versionNumber, versionRevision.ToString());
-        return text;
+        return string.Format("v.{0}.{1}{2}", versionName, versionNumber, versionRevision.ToString());
     }
 }

@@ -95,8 +95,7 @@ public class PerpetuousObjectBehaviour : MonoBehaviour
             string rootName = AlbeRixConsts.GetObjectNameWithOrientation("Chat Root", 
                 Instance.ConfigMenus.ScreenOrientation);
             string path = "HUD/" + rootName + "/ChatController";
-            GameObject chatRoot = GameObject.Find(path).gameObject;
-            return chatRoot.GetComponent<ChatControllerBehaviour>();
+            return GameObject.Find(path).GetComponent<ChatControllerBehaviour>();
         }
     }
 
@@ -160,8 +159,7 @@ public class PerpetuousObjectBehaviour : MonoBehaviour
 		this.Localizator.startingCulture = AlbeRixConfig.StartingCulture;
 
         this.LanguageManager = LanguageManager.instance;
-        string languageString = AlbeRixConfig.Languages;
-        List<string> languages = new List<string>(AlbeRixConsts.Split(languageString, null));
+        List<string> languages = new List<string>(AlbeRixConsts.Split(AlbeRixConfig.Languages, null));
         for (int i = 0; i < languages.Count; i++)
         {
             this.LanguageManager.AddLanguage(languages[i]);
