@@ -170,7 +170,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	private void userNameGenerate(string name){
 		string defaultName = name;
 		int lastRandomChar = 3;
-		while (defaultName.Length > 12) {
+		while (defaultName.Length > AlbeRixConsts.MAX_USERNAME_LENGTH) {
 			defaultName = defaultName.Substring (0,defaultName.Length-1);
 		}
 		for (int num=1; num <= lastRandomChar; num++) {
@@ -198,7 +198,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	private string changeCharForRandom(string defaultName, int charNumber){
 		string randomChar = UnityEngine.Random.Range (0, 9).ToString ();
 		
-		if (defaultName.Length < 12) {
+		if (defaultName.Length < AlbeRixConsts.MAX_USERNAME_LENGTH) {
 			defaultName = string.Format ("{0}{1}", defaultName, randomChar);
 		} else {
 			defaultName = defaultName.Replace(defaultName.Substring(defaultName.Length - charNumber,1), randomChar);
@@ -277,7 +277,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	/// <param name="response">Respuesta con el error especificado</param>
 	private void CreateAccountResponseHandler(bool ok, BackendResponse response) {
 		if (! ok) {
-			if(response.Error.code == -3) {
+			if(response.Error.code == (int)BackendErrorsTypes.NO_CONNECTION) {
 				// Controlamos cuando tengamos backend de nuevo
 				Backend.onBackendStateChange += OnBackendStateChanged;
 			}
@@ -353,7 +353,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 		} else if (status == 3) {
 			ShowErrorButton(bFacebook, "fb_user_registered");
 		} else {
-			if(messageCreate.Error.code == -3) {
+			if(messageCreate.Error.code == (int)BackendErrorsTypes.NO_CONNECTION) {
 				// Controlamos cuando tengamos backend de nuevo
 				Backend.onBackendStateChange += OnBackendStateChanged;
 			}
