@@ -170,7 +170,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	private void userNameGenerate(string name){
 		string defaultName = name;
 		int lastRandomChar = 3;
-		while (defaultName.Length > 12) {
+		while (defaultName.Length > AlbeRixConsts.MAX_USERNAME_LENGTH) {
 			defaultName = defaultName.Substring (0,defaultName.Length-1);
 		}
 		for (int num=1; num <= lastRandomChar; num++) {
@@ -198,7 +198,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	private string changeCharForRandom(string defaultName, int charNumber){
 		string randomChar = UnityEngine.Random.Range (0, 9).ToString ();
 		
-		if (defaultName.Length < 12) {
+		if (defaultName.Length < AlbeRixConsts.MAX_USERNAME_LENGTH) {
 			defaultName = string.Format ("{0}{1}", defaultName, randomChar);
 		} else {
 			defaultName = defaultName.Replace(defaultName.Substring(defaultName.Length - charNumber,1), randomChar);
@@ -277,7 +277,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	/// <param name="response">Respuesta con el error especificado</param>
 	private void CreateAccountResponseHandler(bool ok, BackendResponse response) {
 		if (! ok) {
-			if(response.Error.code == -3) {
+			if(response.Error.code == (int)BackendErrorsTypes.NO_CONNECTION) {
 				// Controlamos cuando tengamos backend de nuevo
 				Backend.onBackendStateChange += OnBackendStateChanged;
 			}
@@ -353,7 +353,7 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 		} else if (status == 3) {
 			ShowErrorButton(bFacebook, "fb_user_registered");
 		} else {
-			if(messageCreate.Error.code == -3) {
+			if(messageCreate.Error.code == (int)BackendErrorsTypes.NO_CONNECTION) {
 				// Controlamos cuando tengamos backend de nuevo
 				Backend.onBackendStateChange += OnBackendStateChanged;
 			}
@@ -506,11 +506,11 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	/// <summary>
 	/// Metodo que muestra el objeto grafico de error
 	/// </summary>
-	/// <param name="input">Objeto input de referencia</param>
+	/// <param name="button">Objeto boton de referencia</param>
 	/// <param name="message">Mensaje de Error</param>
-	private void ShowErrorButton(GameObject input, string message){
-		input.transform.FindChild ("fbError/Label").GetComponent<UILabel> ().text = CyteTec.Localization.Localization.Localize(message);
-		SetError(input.transform.Find("fbError").gameObject, true);
+	private void ShowErrorButton(GameObject button, string message){
+		button.transform.FindChild ("fbError/Label").GetComponent<UILabel> ().text = CyteTec.Localization.Localization.Localize(message);
+		SetError(button.transform.Find("fbError").gameObject, true);
 	}
 
 	/// <summary>
@@ -521,8 +521,8 @@ public class MenuCreateAccountBehaviour : MonoBehaviour
 	{
 		SetError(input.transform.Find("dataIncorrect").gameObject, false);
 	}
-	private void HideErrorButton(GameObject input){
-		SetError (input.transform.Find ("fbError").gameObject, false);
+	private void HideErrorButton(GameObject button){
+		SetError (button.transform.Find ("fbError").gameObject, false);
 	}
 	/// <summary>
 	/// Metodo que cambia la visibilidad del objeto grafico de error
