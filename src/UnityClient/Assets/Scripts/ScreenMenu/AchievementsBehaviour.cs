@@ -1,5 +1,4 @@
 using UnityEngine;
-using SimpleJSONU;
 using System.Collections.Generic;
 
 public class AchievementsBehaviour : MonoBehaviour
