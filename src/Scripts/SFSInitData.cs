@@ -43,9 +43,9 @@ public class SFSInitData
                             var key = keysIterator.Current;
                             var type = typesIterator.Current;
                             var mandatory = mandatoriesIterator.MoveNext() ? mandatoriesIterator.Current : false;
-                            var squelchyDefault = defaultsIterator.MoveNext() ? defaultsIterator.Current : null;
+                            var defaultValue = defaultsIterator.MoveNext() ? defaultsIterator.Current : null;
 
-                            object value = SecureDictionaryAccesor.GetRaw( data, key, mandatory ? null : squelchyDefault );
+                            object value = SecureDictionaryAccesor.GetRaw( data, key, mandatory ? null : defaultValue );
 
                             if( mandatory && value == null )
                             {

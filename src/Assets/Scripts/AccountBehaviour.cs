@@ -32,8 +32,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
                 progidToObjectListener[progid] = new HashSet<OnUserObjectUpdated>();
             }
 
-            ICollection<OnUserObjectUpdated> otherCollection = progidToObjectListener[progid];
-            otherCollection.Add(onUpdated);
+            ICollection<OnUserObjectUpdated> listeners = progidToObjectListener[progid];
+            listeners.Add(onUpdated);
         }
     }
 
@@ -43,8 +43,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
         {
             if (progidToObjectListener.ContainsKey(progid))
             {
-                ICollection<OnUserObjectUpdated> otherCollection = progidToObjectListener[progid];
-                otherCollection.Remove(onUpdated);
+                ICollection<OnUserObjectUpdated> listeners = progidToObjectListener[progid];
+                listeners.Remove(onUpdated);
             }
         }
     }
@@ -58,8 +58,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
                 progidToProfileListener[progid] = new HashSet<OnUserProfileUpdated>();
             }
 
-            ICollection<OnUserProfileUpdated> otherCollection = progidToProfileListener[progid];
-            otherCollection.Add(onUpdated);
+            ICollection<OnUserProfileUpdated> listeners = progidToProfileListener[progid];
+            listeners.Add(onUpdated);
         }
     }
 
@@ -69,8 +69,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
         {
             if (progidToProfileListener.ContainsKey(progid))
             {
-                ICollection<OnUserProfileUpdated> otherCollection = progidToProfileListener[progid];
-                otherCollection.Remove(onUpdated);
+                ICollection<OnUserProfileUpdated> listeners = progidToProfileListener[progid];
+                listeners.Remove(onUpdated);
             }
         }
     }
@@ -653,8 +653,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
     {
         yield return null; // Wait for next frame
 
-        string prefsUserObjects = PlayerPrefs.GetString("userInfo", null);
-        Dictionary<string, object> data = MiniJSON.JsonDecode(prefsUserObjects) as Dictionary<string, object>;
+        string prefsUserInfo = PlayerPrefs.GetString("userInfo", null);
+        Dictionary<string, object> data = MiniJSON.JsonDecode(prefsUserInfo) as Dictionary<string, object>;
         account.FeedUserInfo(true, data, account.ProgressLocal, progressSteps);
     }
 

@@ -45,7 +45,7 @@ public class SFSCallExtension {
 		int idBoxWaiting = _params.GetInt("idBoxWaiting");
 		if (string.IsNullOrEmpty(bot) || opponents.Contains("," + bot + ",")) 
 		{
-			BackendMethods.GetOpponents(opponents, 1, (bool PopupSuccessBehaviour, BackendResponse response) => 
+			BackendMethods.GetOpponents(opponents, 1, (bool success, BackendResponse response) => 
 	        {
 				List<object> opponentsInfo = (List<object>)response.Response["opponents"];
 				int opponent = (int)opponentsInfo [0];
@@ -63,7 +63,7 @@ public class SFSCallExtension {
 	{
 		if (string.IsNullOrEmpty(bot) || opponents_.Contains("," + bot + ",")) 
 		{
-			BackendMethods.GetOpponents(opponents_, 1, (bool PopupSuccessBehaviour, BackendResponse response) => 
+			BackendMethods.GetOpponents(opponents_, 1, (bool success, BackendResponse response) => 
 			{
 				List<object> opponentsInfo = (List<object>)response.Response["opponents"];
 				int opponent = (int)opponentsInfo [0];

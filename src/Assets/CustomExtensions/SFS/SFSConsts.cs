@@ -1,7 +1,7 @@
 public class SFSConts {
 
 	public const string id = "id";
-	public const string id2 = "userId";
+	public const string userId = "userId";
 	public const string urlAvatar = "URLavatar";
 	public const string userName = "userName";
 	public const string mail = "mail";

@@ -28,10 +28,10 @@ public class UserInfo
 	}
 
 	public object GetProperties(string key) {
-		Dictionary<string, object> achiev = info.ContainsKey (key) ? info[key] as Dictionary<string, object> : null;
+		Dictionary<string, object> objectInfo = info.ContainsKey (key) ? info[key] as Dictionary<string, object> : null;
 		object properties = null;
-		if (achiev != null) {
-			properties = achiev ["properties"];
+		if (objectInfo != null) {
+			properties = objectInfo ["properties"];
 		}
 		return properties;
 	}
@@ -104,11 +104,11 @@ public class UserInfo
 					if(ok)
 					{
 						for (int i = 0; i < objects.Count; i++) {
-							BackendEntityObject obj2 = objects[i];
-							if (obj2 != null && obj2.Type == "achievement")
+							BackendEntityObject entityObject = objects[i];
+							if (entityObject != null && entityObject.Type == "achievement")
 							{
-								int id = obj2.Id;
-								int amount = obj2.Amount;
+								int id = entityObject.Id;
+								int amount = entityObject.Amount;
 								idToAmount.Add(id, amount);
 							}
 						}

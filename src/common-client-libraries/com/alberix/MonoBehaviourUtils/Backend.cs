@@ -246,8 +246,8 @@ public class Backend : MonoBehaviour, IRegistar {
 			
 			Logging.LogDebug("{0}=>{1}", url, MiniJSON.JsonEncode(result));
 
-			BackendError code = ResultIsError( result, context );
-			BackendResponse backendResult = new BackendResponse(result, code);
+			BackendError backendError = ResultIsError( result, context );
+			BackendResponse backendResult = new BackendResponse(result, backendError);
 			whenDone(backendResult);
 		});
 	}

@@ -45,9 +45,9 @@ namespace CyteTec.Collections
 			}
 		}
 
-		public void RegisterRedoAction( RedoAction undoAction )
+		public void RegisterRedoAction( RedoAction redoAction )
 		{
-			actions.Add(undoAction);
+			actions.Add(redoAction);
 			Updated();
 		}
 

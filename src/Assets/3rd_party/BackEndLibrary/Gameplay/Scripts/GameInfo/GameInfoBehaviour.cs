@@ -156,9 +156,9 @@ public class GameInfoBehaviour : MonoBehaviour
 	/// <summary>
 	/// Type of methods to be executed by <see cref="DoRefreshRemote"/>.
 	/// </summary>
-	/// <param name="account">Game info object to work with.</param>
+	/// <param name="instance">Game info object to work with.</param>
 	/// <param name="progress">Remaining progress ready to use and decrement its value.</param>
-	private delegate void RefreshFromRemotePrototype(GameInfoBehaviour account, float progress);
+	private delegate void RefreshFromRemotePrototype(GameInfoBehaviour instance, float progress);
 	
 	/// <summary>
 	/// Actions executed on a remote refresh.
