@@ -992,7 +992,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
             case RegisterType.inn:
                 object obj = this.GetValue("isIntern");
                 userObjectDataValue = null != obj ? obj.ToString() : "false";
-                flagLogin = (bool)SecurestringConverter.toBoolean(userObjectDataValue, false);
+                flagLogin = SecurestringConverter.toBoolean(userObjectDataValue, false);
             break;
 
             case RegisterType.fb:

@@ -93,7 +93,7 @@ public class SFS : UnityEngine.MonoBehaviour
 
     public void SFSInit(string dns)
     {
-        int port = (int)DEFAULT_PORT;
+        int port = DEFAULT_PORT;
         string url = null;
         try
         {
