@@ -68,8 +68,7 @@ public class AlbeRixConfig
 	/// </summary>
 	public static string SfsServer {
 		get {
-			string value = ConfigAsset.Instance.GetValue<string> ("SmartFoxServerURL");
-			return value;
+			return ConfigAsset.Instance.GetValue<string> ("SmartFoxServerURL");
 		}
 	}
 	
@@ -78,8 +77,7 @@ public class AlbeRixConfig
 	/// </summary>
 	public static int SfsPort {
 		get {
-			int value = ConfigAsset.Instance.Contains ("SmartFoxServerPort") ? ConfigAsset.Instance.GetValue<int> ("SmartFoxServerPort") : 9933;
-			return value;
+			return ConfigAsset.Instance.Contains ("SmartFoxServerPort") ? ConfigAsset.Instance.GetValue<int> ("SmartFoxServerPort") : 9933;
 		}
 	}
 	
@@ -88,8 +86,7 @@ public class AlbeRixConfig
 	/// </summary>
 	public static SFSProtocol SfsProtocol {
 		get {
-			SFSProtocol value = ConfigAsset.Instance.Contains ("SmartFoxServerProtocol") ? SecureEnum.Parse<SFSProtocol> (ConfigAsset.Instance.GetValue<string> ("SmartFoxServerProtocol"), SFSProtocol.direct) : SFSProtocol.direct;
-			return value;
+			return ConfigAsset.Instance.Contains ("SmartFoxServerProtocol") ? SecureEnum.Parse<SFSProtocol> (ConfigAsset.Instance.GetValue<string> ("SmartFoxServerProtocol"), SFSProtocol.direct) : SFSProtocol.direct;
 		}
 	}
 	

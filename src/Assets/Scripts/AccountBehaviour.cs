@@ -552,8 +552,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
 
     public int GetUserObjectAmount(int id, int defaultAmount = -1)
     {
-        int amount = userObjects.ContainsKey(id) ? userObjects[id].Amount : defaultAmount;
-        return amount;
+        return userObjects.ContainsKey(id) ? userObjects[id].Amount : defaultAmount;
     }
 
     public BackendEntityObject GetUserObject(int id)
@@ -600,8 +599,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
 
     public T GetValueAs<T>(string key, T defaultT =default(T))
     {
-        T outT = userProfile != null && userProfile.ContainsKey(key) ? (T)userProfile[key] : defaultT;
-        return outT;
+        return userProfile != null && userProfile.ContainsKey(key) ? (T)userProfile[key] : defaultT;
     }
 
     public void SetValue(string key, object value)

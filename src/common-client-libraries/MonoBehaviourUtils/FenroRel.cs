@@ -19,8 +19,7 @@ public class FenroRel : MonoBehaviour
 		if(flag == null) {
 			flag = PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects[GetFlagProgId(DEFAULT_COUNTRY)];	
 		}
-		string urlResult = flag != null && !string.IsNullOrEmpty(flag["url"] as string) ? flag["url"] as string : DEFAULT_FLAG;
-		return urlResult;
+		return flag != null && !string.IsNullOrEmpty(flag["url"] as string) ? flag["url"] as string : DEFAULT_FLAG;
 	}
 	
 	public static float GetLevel(int points) {
@@ -37,7 +36,6 @@ public class FenroRel : MonoBehaviour
 	}
 	
 	public static float GetProgress(int points) {
-		float progress = GetLevel(points) - (int)GetLevel(points);
-		return progress;
+		return GetLevel(points) - (int)GetLevel(points);
 	}
 }

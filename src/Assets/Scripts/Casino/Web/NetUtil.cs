@@ -18,11 +18,7 @@ public class NetUtil : MonoBehaviour {
 
     public IPAddress[] NSLookUpSync(string domain)
     {
-        IPAddress[] ips = null;
-
-        ips = Dns.GetHostAddresses(domain);
-
-        return ips;
+        return Dns.GetHostAddresses(domain);
     }
 
     /// <summary>

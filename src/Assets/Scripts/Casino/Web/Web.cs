@@ -52,9 +52,7 @@ public class Web
         WWWForm form    = new WWWForm();
         form.AddBinaryData("file", imageFile.Bytes, imageFile.Name, imageFile.Type);
 
-        WWW www = new WWW("https://www.gameserver.example/recovery/upload_file.php", form);
-
-        return www;
+        return new WWW("https://www.gameserver.example/recovery/upload_file.php", form);
     }
         
 

@@ -43,9 +43,7 @@ public class DictionaryPrefsInt : Dictionary<string,int> {
 	
 	private void Load() {
 		string value = PlayerPrefs.GetString( PrefsKey );
-		var tempData = MiniJSON.JsonDecode( value );
-		
-		data = tempData as Dictionary<string,object>;
+		data = MiniJSON.JsonDecode( value ) as Dictionary<string,object>;
 		
 		if (null == data)
 			data = new Dictionary<string, object>();

@@ -131,8 +131,7 @@ public class GameInfoBehaviour : MonoBehaviour
 	/// <param name="progId">Object requested.</param>
 	public static int GetId (string progId)
 	{
-		int value = null != Instance ? Instance.GameObjects.GetId (progId) : -1;
-		return value;
+		return null != Instance ? Instance.GameObjects.GetId (progId) : -1;
 	}
 	
 	#endregion
