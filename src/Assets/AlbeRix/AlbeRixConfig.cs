@@ -77,7 +77,7 @@ public class AlbeRixConfig
 	/// </summary>
 	public static int SfsPort {
 		get {
-			return ConfigAsset.Instance.Contains ("SmartFoxServerPort") ? ConfigAsset.Instance.GetValue<int> ("SmartFoxServerPort") : 9933;
+			return ConfigAsset.Instance.Contains ("SmartFoxServerPort") ? ConfigAsset.Instance.GetValue<int> ("SmartFoxServerPort") : AlbeRixConsts.DEFAULT_SFS_PORT;
 		}
 	}
 	
