@@ -32,8 +32,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
                 progidToObjectListener[progid] = new HashSet<OnUserObjectUpdated>();
             }
 
-            ICollection<OnUserObjectUpdated> otherCollection = progidToObjectListener[progid];
-            otherCollection.Add(onUpdated);
+            ICollection<OnUserObjectUpdated> listeners = progidToObjectListener[progid];
+            listeners.Add(onUpdated);
         }
     }
 
@@ -43,8 +43,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
         {
             if (progidToObjectListener.ContainsKey(progid))
             {
-                ICollection<OnUserObjectUpdated> otherCollection = progidToObjectListener[progid];
-                otherCollection.Remove(onUpdated);
+                ICollection<OnUserObjectUpdated> listeners = progidToObjectListener[progid];
+                listeners.Remove(onUpdated);
             }
         }
     }
@@ -58,8 +58,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
                 progidToProfileListener[progid] = new HashSet<OnUserProfileUpdated>();
             }
 
-            ICollection<OnUserProfileUpdated> otherCollection = progidToProfileListener[progid];
-            otherCollection.Add(onUpdated);
+            ICollection<OnUserProfileUpdated> listeners = progidToProfileListener[progid];
+            listeners.Add(onUpdated);
         }
     }
 
@@ -69,8 +69,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
         {
             if (progidToProfileListener.ContainsKey(progid))
             {
-                ICollection<OnUserProfileUpdated> otherCollection = progidToProfileListener[progid];
-                otherCollection.Remove(onUpdated);
+                ICollection<OnUserProfileUpdated> listeners = progidToProfileListener[progid];
+                listeners.Remove(onUpdated);
             }
         }
     }
@@ -552,8 +552,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
 
     public int GetUserObjectAmount(int id, int defaultAmount = -1)
     {
-        int amount = userObjects.ContainsKey(id) ? userObjects[id].Amount : defaultAmount;
-        return amount;
+        return userObjects.ContainsKey(id) ? userObjects[id].Amount : defaultAmount;
     }
 
     public BackendEntityObject GetUserObject(int id)
@@ -600,8 +599,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
 
     public T GetValueAs<T>(string key, T defaultT =default(T))
     {
-        T outT = userProfile != null && userProfile.ContainsKey(key) ? (T)userProfile[key] : defaultT;
-        return outT;
+        return userProfile != null && userProfile.ContainsKey(key) ? (T)userProfile[key] : defaultT;
     }
 
     public void SetValue(string key, object value)
@@ -653,8 +651,8 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
     {
         yield return null; // Wait for next frame
 
-        string prefsUserObjects = PlayerPrefs.GetString("userInfo", null);
-        Dictionary<string, object> data = MiniJSON.JsonDecode(prefsUserObjects) as Dictionary<string, object>;
+        string prefsUserInfo = PlayerPrefs.GetString("userInfo", null);
+        Dictionary<string, object> data = MiniJSON.JsonDecode(prefsUserInfo) as Dictionary<string, object>;
         account.FeedUserInfo(true, data, account.ProgressLocal, progressSteps);
     }
 
@@ -992,7 +990,7 @@ public class AccountBehaviour : MonoBehaviour, IRegistar
             case RegisterType.inn:
                 object obj = this.GetValue("isIntern");
                 userObjectDataValue = null != obj ? obj.ToString() : "false";
-                flagLogin = (bool)SecurestringConverter.toBoolean(userObjectDataValue, false);
+                flagLogin = SecurestringConverter.toBoolean(userObjectDataValue, false);
             break;
 
             case RegisterType.fb:

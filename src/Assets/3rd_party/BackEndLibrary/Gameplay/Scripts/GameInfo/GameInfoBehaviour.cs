@@ -131,8 +131,7 @@ public class GameInfoBehaviour : MonoBehaviour
 	/// <param name="progId">Object requested.</param>
 	public static int GetId (string progId)
 	{
-		int value = null != Instance ? Instance.GameObjects.GetId (progId) : -1;
-		return value;
+		return null != Instance ? Instance.GameObjects.GetId (progId) : -1;
 	}
 	
 	#endregion
@@ -156,9 +155,9 @@ public class GameInfoBehaviour : MonoBehaviour
 	/// <summary>
 	/// Type of methods to be executed by <see cref="DoRefreshRemote"/>.
 	/// </summary>
-	/// <param name="account">Game info object to work with.</param>
+	/// <param name="instance">Game info object to work with.</param>
 	/// <param name="progress">Remaining progress ready to use and decrement its value.</param>
-	private delegate void RefreshFromRemotePrototype(GameInfoBehaviour account, float progress);
+	private delegate void RefreshFromRemotePrototype(GameInfoBehaviour instance, float progress);
 	
 	/// <summary>
 	/// Actions executed on a remote refresh.
