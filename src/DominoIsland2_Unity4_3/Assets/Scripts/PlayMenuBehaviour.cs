@@ -33,7 +33,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 	
 	private int _turn_time;
 	
-	private string exit = string.Empty;
+	private string dealtPiecesLog = string.Empty;
 	
 	public PlayerUserController userPlayer;
 	
@@ -153,7 +153,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 	public string ContainerPiecesPlayers
 	{
 		get {
-			return this.exit;
+			return this.dealtPiecesLog;
 		}
 	}
 
@@ -245,13 +245,13 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 		if(gameState == PlayMenuBehaviour.state.PLAY && sfsClient.IsConnected){
 
 			bool CanIMove = userPlayer.CanIMove();
-			bool NecessaryToSteal = BoxDeckBehaviour.instance.NumPieces > 0;
+			bool BoxHasPieces = BoxDeckBehaviour.instance.NumPieces > 0;
 				
 			if(isMyTurn){
 				if(once){
 
 					
-					if(!CanIMove && NecessaryToSteal && !EndRound()){
+					if(!CanIMove && BoxHasPieces && !EndRound()){
 						StartCoroutine(BoxDeckBehaviour.instance.Uncover());
 					}else{
 						if(!CanIMove){
@@ -260,7 +260,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 					}
 				}
 			}	
-			if(CanIMove || !NecessaryToSteal || EndRound() || !isMyTurn){
+			if(CanIMove || !BoxHasPieces || EndRound() || !isMyTurn){
 				if(!changing && BoxDeckBehaviour.instance.Opened){
 					StartCoroutine(BoxDeckBehaviour.instance.Cover());
 				}
@@ -666,10 +666,10 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 		
 		foreach(PlayerController player in PlayersBehaviour.instance.PlayersList){
 			if(obj.ContainsKey(player.gamer.userid.ToString())){
-				int[] userToEnd = obj.GetIntArray(player.gamer.userid.ToString());		
-				player.Ranking = userToEnd[0];
-				player.Points = userToEnd[1];
-				player.RoundPoints = userToEnd[2];
+				int[] endResult = obj.GetIntArray(player.gamer.userid.ToString());		
+				player.Ranking = endResult[0];
+				player.Points = endResult[1];
+				player.RoundPoints = endResult[2];
 			}	
 		}
 
@@ -811,44 +811,44 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 			}
 		}
 
-		exit = string.Empty;
+		dealtPiecesLog = string.Empty;
 		foreach (KeyValuePair<string, List<string>> pair in piecesForPlayer) {
 
-			exit += " Player : " + pair.Key + "\n Pieces: ";
+			dealtPiecesLog += " Player : " + pair.Key + "\n Pieces: ";
 
 			List<string> pieces = pair.Value;
 			foreach(string piece in pieces){
-				exit += "  "+piece;
+				dealtPiecesLog += "  "+piece;
 			}
-			exit += "\n";
+			dealtPiecesLog += "\n";
 		}
 
-		Logging.LogDebug(exit);
+		Logging.LogDebug(dealtPiecesLog);
 			
 
-		int pieceValue1 = -1;
-		int pieceValue2 = -1;
-		int firstPiecePFC = -1;
-		int firstPlayerPFC = -1;
+		int firstPieceId = -1;
+		int value1 = -1;
+		int value2 = -1;
+		int firstPlayer = -1;
 		
 		if(obj.ContainsKey("firstPiece")) {
-			pieceValue1 = obj.GetInt("firstPiece");
+			firstPieceId = obj.GetInt("firstPiece");
 		}
 		if(obj.ContainsKey("value1")) {
-			pieceValue2 = obj.GetInt("value1");
+			value1 = obj.GetInt("value1");
 		}
 		if(obj.ContainsKey("value2")) {
-			firstPiecePFC = obj.GetInt("value2");
+			value2 = obj.GetInt("value2");
 		}
 		if(obj.ContainsKey("firstPlayer")) {
-			firstPlayerPFC = obj.GetInt("firstPlayer");
+			firstPlayer = obj.GetInt("firstPlayer");
 		}
 		
-		way.GetComponent<WayBehaviour>().Init(pieceValue1, pieceValue2, firstPiecePFC);
+		way.GetComponent<WayBehaviour>().Init(firstPieceId, value1, value2);
 		
-		if(firstPlayerPFC == userPlayer.gamer.userid){
+		if(firstPlayer == userPlayer.gamer.userid){
 			foreach(Piece piece in userPlayer.ListPieces){
-				if(piece.Id == pieceValue1){
+				if(piece.Id == firstPieceId){
 					firstPiece = piece;
 				}
 			}
