@@ -267,11 +267,8 @@ public class BoxDeckBehaviour : MonoBehaviour
 
 	public Piece GetRandomPiece()
 	{
-		Piece p = null;
 		int random = UnityEngine.Random.Range( 0, mPiecesList.Count );
-		p = mPiecesList [ random ];
-
-		return p;
+		return mPiecesList [ random ];
 	}
 
 	public void Reset()

@@ -172,8 +172,7 @@ public class WaitMenuUserBehaviour : MonoBehaviour
 		tex.TextureFromCacheUrl(url, delegate(Texture avatarTexture){
 			
 			if (null != avatarTexture) {
-				Texture sprite = Texture2DCached.ClipTexture((Texture2D)avatarTexture, 0, (int)(avatarTexture.height * 0.5f), avatarTexture.width, (int)(avatarTexture.height * 0.5f));
-				avatar.mainTexture = sprite;
+				avatar.mainTexture = Texture2DCached.ClipTexture((Texture2D)avatarTexture, 0, (int)(avatarTexture.height * 0.5f), avatarTexture.width, (int)(avatarTexture.height * 0.5f));
             }
 
         });

@@ -23,9 +23,7 @@ public class WaitPopupUserBehaviour: MonoBehaviour
     {
         GameObject go = (GameObject)Instantiate(Resources.Load("Gameplay/WaitPopupUser"));
 
-        WaitPopupUserBehaviour waitUser = go.GetComponent<WaitPopupUserBehaviour>();
-
-        return waitUser;
+        return go.GetComponent<WaitPopupUserBehaviour>();
     }
 
     public void Init( int id, bool state )

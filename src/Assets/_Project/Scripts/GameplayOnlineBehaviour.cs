@@ -709,8 +709,7 @@ public class GameplayOnlineBehaviour : MonoBehaviour {
 
     void ConnectionUpdated()
     {
-        var isConnected = Connected;
-        if (isConnected)
+        if (Connected)
         {
             connectedTimes++;
             WaitingPopUpBehaviour.instance.Hide(false);

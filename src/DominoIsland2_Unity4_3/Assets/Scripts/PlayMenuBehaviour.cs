@@ -453,8 +453,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 	
 	
 	public Piece ForceSteal(){
-		Piece forcedPiece = BoxDeckBehaviour.instance.GetRandomPiece();
-		return forcedPiece;
+		return BoxDeckBehaviour.instance.GetRandomPiece();
 	}
 	
 	
@@ -708,8 +707,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 		for(int i=0; i < labels.Length; i++){
 			labels[i].text = label;
 		}
-		Animation l = transform.FindChild("AnimationPanel/game_over").GetComponentInChildren<Animation>();
-		animationsList.Add(l);
+		animationsList.Add(transform.FindChild("AnimationPanel/game_over").GetComponentInChildren<Animation>());
 		
 		AnimationPlayer animationPlayer = AnimationPlayer.NewInstance();
 		animationPlayer.Init(animationsList, true);

@@ -146,9 +146,8 @@ public class MiniProfileGameController : MonoBehaviour {
     
     public void UpdateAvatar(GamerInfo gamer)
     {
-        string tmpUrl = gamer.avatar;
         Texture2DCached tex = Texture2DCached.NewInstance(null, true);
-        tex.TextureFromCacheUrl(tmpUrl, delegate(Texture texture) {
+        tex.TextureFromCacheUrl(gamer.avatar, delegate(Texture texture) {
             avatar.GetComponent<UITexture>().mainTexture = texture;
         });
     }

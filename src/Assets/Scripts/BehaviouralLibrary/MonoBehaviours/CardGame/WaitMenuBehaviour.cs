@@ -215,8 +215,7 @@ public class WaitMenuBehaviour : MonoBehaviour
 
             string roomname = room.Name;
 
-            bool bl = !room.Name.Equals(GameplayOnlineBehaviour.sfsClient.InitialRoomInspector);
-            if (bl)
+            if (!room.Name.Equals(GameplayOnlineBehaviour.sfsClient.InitialRoomInspector))
             {
                 RemoveUser(user.Id);
 					
@@ -331,7 +330,7 @@ public class WaitMenuBehaviour : MonoBehaviour
 	void CheckEnableStartButton()
 	{
         bool enable = totalGamersWaiting > 1;
-		((UIButtonMessage)startButton.GetComponent<UIButtonMessage>()).enabled = enable;
+		startButton.GetComponent<UIButtonMessage>().enabled = enable;
 	}
 
     void StartGame(SFSArgs a)
