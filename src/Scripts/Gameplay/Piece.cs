@@ -35,7 +35,7 @@ public class Piece : MonoBehaviour {
 	public enum pieceType_t
 	{
 		SIMPLE, 
-		DOUBLE, SPLIT = SIMPLE, NORMAL = SIMPLE
+		DOUBLE
 	}
 
 	// states variables

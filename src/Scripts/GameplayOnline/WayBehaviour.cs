@@ -201,7 +201,7 @@ public class WayBehaviour : MonoBehaviour
         piece.transform.localPosition = new Vector3(newPosition.transform.localPosition.x,newPosition.transform.localPosition.y,piece.transform.localPosition.z);
         piece.ParentHasChanged();
         piece.Flip();
-        if ( piece.Type == Piece.pieceType_t.SPLIT )
+        if ( piece.Type == Piece.pieceType_t.SIMPLE )
         {
             piece.RotateLeft();
         }
@@ -209,7 +209,7 @@ public class WayBehaviour : MonoBehaviour
         {
             piece.RotateLeft();
         }
-        if ( piece.Type == Piece.pieceType_t.SPLIT )
+        if ( piece.Type == Piece.pieceType_t.SIMPLE )
         {
             switch ( nextPosition.Direction )
             {

@@ -97,12 +97,12 @@ public abstract class PlayerController : MonoBehaviour
             if (biggerDoublePiece == null ||
                      (
                         (
-                            biggerDoublePiece.Type == Piece.pieceType_t.NORMAL
+                            biggerDoublePiece.Type == Piece.pieceType_t.SIMPLE
                             && piece.Type == Piece.pieceType_t.DOUBLE
                         )
                         ||
                         (
-                            biggerDoublePiece.Type == Piece.pieceType_t.NORMAL
+                            biggerDoublePiece.Type == Piece.pieceType_t.SIMPLE
                              && piece.Total > biggerDoublePiece.Total
                         )
                         ||
