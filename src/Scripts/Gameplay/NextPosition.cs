@@ -144,16 +144,16 @@ public class NextPosition : MonoBehaviour
 		switch ( this.Direction )
 		{
 			case direction_t.RIGHT:
-				this.transform.localPosition += new Vector3 ( positions * 18f, 0f, 0f );
+				this.transform.localPosition += new Vector3 ( positions * Piece.PIECE_HALF_WIDTH, 0f, 0f );
 				break;
 			case direction_t.UP:
-				this.transform.localPosition += new Vector3 ( 0f, positions * 18f, 0f );
+				this.transform.localPosition += new Vector3 ( 0f, positions * Piece.PIECE_HALF_WIDTH, 0f );
 				break;
 			case direction_t.LEFT:
-				this.transform.localPosition -= new Vector3 ( positions * 18f, 0f, 0f );
+				this.transform.localPosition -= new Vector3 ( positions * Piece.PIECE_HALF_WIDTH, 0f, 0f );
 				break;
 			case direction_t.DOWN:
-				this.transform.localPosition -= new Vector3 ( 0f, positions * 18f, 0f );
+				this.transform.localPosition -= new Vector3 ( 0f, positions * Piece.PIECE_HALF_WIDTH, 0f );
 				break;
 		}
 	}

@@ -281,11 +281,11 @@ public class WayBehaviour : MonoBehaviour
         {
             if ( nextPosition.Direction == NextPosition.direction_t.RIGHT )
             {
-                piece.transform.localPosition -= new Vector3(18,0,0);
+                piece.transform.localPosition -= new Vector3(Piece.PIECE_HALF_WIDTH,0,0);
             }
             else if ( nextPosition.Direction == NextPosition.direction_t.LEFT )
             {
-                piece.transform.localPosition += new Vector3(18,0,0);
+                piece.transform.localPosition += new Vector3(Piece.PIECE_HALF_WIDTH,0,0);
             }
         }
 
