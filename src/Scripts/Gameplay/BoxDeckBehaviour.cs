@@ -75,8 +75,8 @@ public class BoxDeckBehaviour : MonoBehaviour
 		deckYOpened = 315f;
 		coverYOpened = -620f;
 
-		deckYClosed = -30f;
-		coverYClosed = -418.2f;
+		deckYClosed = -418.2f;
+		coverYClosed = -30f;
 
 		if (_instance == null)
 			_instance = this;
@@ -133,14 +133,14 @@ public class BoxDeckBehaviour : MonoBehaviour
 			EnabledColliderPieces( false );
 
 			// move the cover down
-			LeanTween.moveLocalY ( coverGameObject, deckYClosed, 1f );
+			LeanTween.moveLocalY ( coverGameObject, coverYClosed, 1f );
 
 			NGUITools.PlaySound( sound.audioClip, sound.volume, sound.pitch );
 
 			yield return new WaitForSeconds( 1f );
 
 			// move the deck down
-			LeanTween.moveLocalY ( gameObject, coverYClosed, 1f );
+			LeanTween.moveLocalY ( gameObject, deckYClosed, 1f );
 
 		}
 	}
