@@ -40,7 +40,7 @@ public class Piece : MonoBehaviour {
 
 	// states variables
 	private state_t state;
-	private state_t mState;
+	private state_t mPreviousState;
 
 	// local variables
 	private int mId;
@@ -81,7 +81,7 @@ public class Piece : MonoBehaviour {
 				}
 				
 				// store previus state
-				mState = state;
+				mPreviousState = state;
 				
 				// assign new state
 				state = value;

@@ -22,7 +22,7 @@ public class ScoresBehaviour : MonoBehaviour
     #endregion ANIMATIONS
     private const int TIME_TO_HIDE = 3;
     private float mPositionY;
-    private bool mIsShow;
+    private bool mIsHidden;
     private Stopwatch mTimeToHide;
     public float offset;
 
@@ -96,7 +96,7 @@ public class ScoresBehaviour : MonoBehaviour
     }
     private void ShowOrHide()
     {
-        if( mIsShow )
+        if( mIsHidden )
         {
             Show();
         }
@@ -111,14 +111,14 @@ public class ScoresBehaviour : MonoBehaviour
 
         NGUITools.PlaySound(soundOpen);
         LeanTween.moveLocalY(this.gameObject, this.mPositionY - offset, 1, null );
-        mIsShow = false;
+        mIsHidden = false;
         mTimeToHide.Start();
     }
     private void Hide()
     {
         NGUITools.PlaySound(soundClose);
         LeanTween.moveLocalY(this.gameObject, this.mPositionY, 1, null );
-        mIsShow = true;
+        mIsHidden = true;
         mTimeToHide.Reset();
     }
 }
