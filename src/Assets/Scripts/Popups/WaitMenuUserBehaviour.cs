@@ -182,7 +182,7 @@ public class WaitMenuUserBehaviour : MonoBehaviour
     {
     }
 
-	internal void ToggleButtonCollider (bool p)
+	internal void ToggleButtonCollider (bool enable)
 	{
 
 	}

@@ -61,7 +61,7 @@ public class WaitPopupUserBehaviour: MonoBehaviour
     public void UpdateUser(int id, bool state)
     {
         transform.FindChild("State").GetComponent<UILabel>().text = GetState(state);
-        SetTextureAvatar(state);
+        SetAlpha(state);
         OnSoundAvatarPlay(state);
     }
     
@@ -82,12 +82,12 @@ public class WaitPopupUserBehaviour: MonoBehaviour
         FriendProfileBehaviour.Instance.Show(userInfo);
     }
 
-    string GetState(bool wait)
+    string GetState(bool ready)
     {
-        return wait ? Localization.Localize("Listo") : Localization.Localize("Espera");
+        return ready ? Localization.Localize("Listo") : Localization.Localize("Espera");
     }
 
-    void SetTextureAvatar(bool state)
+    void SetAlpha(bool state)
     {
         float alpha = state ? 1f : 0.5f;
         Color color = new Color(1f, 1f, 1f, alpha);

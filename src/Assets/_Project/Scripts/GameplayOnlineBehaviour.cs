@@ -606,13 +606,13 @@ public class GameplayOnlineBehaviour : MonoBehaviour {
 
         var userId = PerpetuousObjectBehaviour.Instance.Account.UserId;
 
-        BackendMethods3.GetRewards(AlbeRixConfig.GameName, rewardSituation, userId, ConsecutionMotiveV3.prize, AlbeRixConfig.BackendEngine, AlbeRixConfig.Community, AlbeRixConfig.GameName, data, (bool ok, BackendResponse message) =>
+        BackendMethods3.GetRewards(AlbeRixConfig.GameName, rewardSituation, userId, ConsecutionMotiveV3.prize, AlbeRixConfig.BackendEngine, AlbeRixConfig.Community, AlbeRixConfig.GameName, data, (bool ok, BackendResponse response) =>
         {
             if (isAlive)
             {
 				if (ok)
 				{
-					var rewards = (List<object>)message.Response["rewards"];
+					var rewards = (List<object>)response.Response["rewards"];
 
 					var acceptedObjs = new List<RewardDealed>();
 					foreach (object reward in rewards)

@@ -93,12 +93,12 @@ public class PlayerOpponentController : PlayerController {
         float positionPiece1 = Mathf.Abs(piece1.gameObject.transform.localPosition.y);
         float positionPiece2 = Mathf.Abs(piece2.gameObject.transform.localPosition.y);
 
-        float temp1 = Mathf.Max(positionPiece2, positionPiece1);
-        float temp2 = Mathf.Min(positionPiece2, positionPiece1);
+        float maxPosition = Mathf.Max(positionPiece2, positionPiece1);
+        float minPosition = Mathf.Min(positionPiece2, positionPiece1);
 
-        float value = Mathf.Clamp(temp1, temp2 - 0.2f, temp2 + 0.2f);
+        float value = Mathf.Clamp(maxPosition, minPosition - 0.2f, minPosition + 0.2f);
 
-        if (temp1 == value)
+        if (maxPosition == value)
         {
             return true;
         }
