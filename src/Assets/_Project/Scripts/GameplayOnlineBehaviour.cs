@@ -108,10 +108,10 @@ public class GameplayOnlineBehaviour : MonoBehaviour {
 			return isDealing;
 		}
 	}
-	public bool IsNumber(string i){
+	public bool IsNumber(string text){
 		try
 		{
-			int res = int.Parse(i);
+			int res = int.Parse(text);
 			return true;
 
 		}catch{

@@ -465,7 +465,7 @@ public class PlayMenuBehaviour : MonoBehaviour  {
 			this.isAnimTouchAndDragShown = true;
 			touchAndDragWatch = animTouchAndDrag.GetComponent<StopWatch>();
 			touchAndDragWatch.StartCoundown( TOUCH_AND_DRAG_ANIMATION_DURATION );
-			touchAndDragWatch.onCountDown = (StopWatch Stopwatch) => {
+			touchAndDragWatch.onCountDown = (StopWatch stopWatch) => {
 				animTouchAndDrag.SetActive(false);
 			};
 		}

@@ -141,7 +141,7 @@ public class PlayerUserController : PlayerController
         turnAnimation.Play();
         userTurnAnimWatch = gameObject.GetComponent<StopWatch>();
         userTurnAnimWatch.StartCoundown(duration);
-        userTurnAnimWatch.onCountDown = delegate(StopWatch Stopwatch)
+        userTurnAnimWatch.onCountDown = delegate(StopWatch stopWatch)
         {
             StopTurnAnimation();
         };

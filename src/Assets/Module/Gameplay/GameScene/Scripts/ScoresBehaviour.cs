@@ -33,7 +33,7 @@ public class ScoresBehaviour : MonoBehaviour
     {
         colorAnimWatch = gameObject.GetComponent<StopWatch>();
         colorAnimWatch.StartCoundown(TIME_TO_ACTIVATE);
-        colorAnimWatch.onCountDown = delegate(StopWatch Stopwatch)
+        colorAnimWatch.onCountDown = delegate(StopWatch stopWatch)
         {
             StartColorAnimation();
         };
@@ -43,7 +43,7 @@ public class ScoresBehaviour : MonoBehaviour
     {
         background.GetComponent<TweenColor>().enabled = true;
         colorAnimWatch.StartCoundown(DURATION);
-        colorAnimWatch.onCountDown = delegate(StopWatch Stopwatch)
+        colorAnimWatch.onCountDown = delegate(StopWatch stopWatch)
         {
             StopColorAnimation();
         };
