@@ -201,7 +201,7 @@ public class WayBehaviour : MonoBehaviour
         piece.transform.localPosition = new Vector3(newPosition.transform.localPosition.x,newPosition.transform.localPosition.y,piece.transform.localPosition.z);
         piece.ParentHasChanged();
         piece.Flip();
-        if ( piece.Type == Piece.pieceType_t.SPLIT )
+        if ( piece.Type == Piece.pieceType_t.SIMPLE )
         {
             piece.RotateLeft();
         }
@@ -209,7 +209,7 @@ public class WayBehaviour : MonoBehaviour
         {
             piece.RotateLeft();
         }
-        if ( piece.Type == Piece.pieceType_t.SPLIT )
+        if ( piece.Type == Piece.pieceType_t.SIMPLE )
         {
             switch ( nextPosition.Direction )
             {
@@ -281,11 +281,11 @@ public class WayBehaviour : MonoBehaviour
         {
             if ( nextPosition.Direction == NextPosition.direction_t.RIGHT )
             {
-                piece.transform.localPosition -= new Vector3(18,0,0);
+                piece.transform.localPosition -= new Vector3(Piece.PIECE_HALF_WIDTH,0,0);
             }
             else if ( nextPosition.Direction == NextPosition.direction_t.LEFT )
             {
-                piece.transform.localPosition += new Vector3(18,0,0);
+                piece.transform.localPosition += new Vector3(Piece.PIECE_HALF_WIDTH,0,0);
             }
         }
 
