@@ -47,7 +47,7 @@ public class NotificationChecker : UTaskActionLoop
 
     private void CheckForNotifications()
     {
-        const bool isFavorite = true;
+        const bool force = true;
         const int Start_page = 1;
         const int Page_size = 10;
 
@@ -60,7 +60,7 @@ public class NotificationChecker : UTaskActionLoop
 
             BackendMethods3.GetNotifications(userId, AlbeRixConfig.Community    //query
                                                     , sinceId                   //filters
-                                                    , isFavorite            //query
+                                                    , force            //query
                                                     , Start_page                //paginate
                                                     , Page_size       //paginate
                                                     , false                     //callDetails

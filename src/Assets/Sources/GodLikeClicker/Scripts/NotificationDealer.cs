@@ -101,19 +101,19 @@ public class NotificationDealer
     }
     private void DealWithFriendship(BackendNotification notification, BackendInteraction interaction)
     {
-        bool batch1 = true;
+        bool hasInteraction = true;
         bool dealt = false;
-        Action action1 = null;
-        Action action2 = null;
+        Action acceptAction = null;
+        Action declineAction = null;
         TaskAction onNotifyAction = null;
 
         AccountBehaviour account = PerpetuousObjectBehaviour.Instance.Account;
         GameInfoBehaviour gameInfo = PerpetuousObjectBehaviour.Instance.GameInfo;
 
-        batch1 = null != interaction;
+        hasInteraction = null != interaction;
 
         // INTERACTION.
-        if (batch1)
+        if (hasInteraction)
         {
             BackendInteractionState interactionState = SecureEnum.Parse<BackendInteractionState>(interaction["state"].ToString(),
                                                                                        BackendInteractionState.failed);
@@ -127,7 +127,7 @@ public class NotificationDealer
             Action<MessagePopupActions> gotoPopup = null;
 
             // User Id to display.
-            int notificationId = SecurestringConverter.toInt(interaction["user1Id"].ToString(), int.MinValue);
+            int userId = SecurestringConverter.toInt(interaction["user1Id"].ToString(), int.MinValue);
             string userName = interaction["user1Name"].ToString();
 
             switch (interactionState)
@@ -135,7 +135,7 @@ public class NotificationDealer
                 // FRIENDSHIP OK
                 case BackendInteractionState.accepted:
                     dealt = true;
-                    notificationId = SecurestringConverter.toInt(interaction["user2Id"].ToString(), int.MinValue);
+                    userId = SecurestringConverter.toInt(interaction["user2Id"].ToString(), int.MinValue);
                     userName = interaction["user2Name"].ToString();
                     texture = "success";
                     if (interaction.Type == BackendInteractionType.recommendation_email ||
@@ -149,7 +149,7 @@ public class NotificationDealer
                     }
 
                     acceptButton = "button_accept";
-                    action1 = () =>
+                    acceptAction = () =>
                     {
                         GameStats.Instance.Set("friends", PerpetuousObjectBehaviour.Instance.Account.CurrentFriendsCount);
                         int objectId = gameInfo.GameObjects.GetId("limited_friends");
@@ -173,12 +173,12 @@ public class NotificationDealer
                     dealt = true;
                     texture = "success";
                     message = CyteTec.Localization.Localization.Localize("accept_friend_request", interaction.User1Name);
-                    notificationId = SecurestringConverter.toInt(interaction["user1Id"].ToString(), int.MinValue);
+                    userId = SecurestringConverter.toInt(interaction["user1Id"].ToString(), int.MinValue);
                     userName = interaction["user1Name"].ToString();
                     acceptButton = "button_accept";
                     declineButton = "button_decline";
 
-                    action1 = () =>
+                    acceptAction = () =>
                     {
                         FriendshipoUpdateState updateState = FriendshipoUpdateState.accepted;
                         int friendsLimitId = gameInfo.GameObjects.GetId("limited_friends");
@@ -203,7 +203,7 @@ public class NotificationDealer
                                 AlbeRixConfig.Community);
 
                     };
-                    action2 = () =>
+                    declineAction = () =>
                     {
                         FriendshipoUpdateState updateState = FriendshipoUpdateState.rejected;
 
@@ -240,13 +240,13 @@ public class NotificationDealer
                 // No actions when already notified.
                 if (notification.Notified)
                 {
-                    action1 = null;
-                    action2 = null;
+                    acceptAction = null;
+                    declineAction = null;
                     onNotifyAction = null;
                 }
 
-                NotificationsPopupBehaviour.AddNotification(message, notificationId,
-                    action1, action2, onNotifyAction, (Notifications item) => {
+                NotificationsPopupBehaviour.AddNotification(message, userId,
+                    acceptAction, declineAction, onNotifyAction, (Notifications item) => {
                         this.mNotifications.Insert(0, item);
                         if (onNotifyAction != null) onNotifyAction.parameters.Add("item", item);
                         if (NotificationsPopupBehaviour.Instance != null)
@@ -257,13 +257,13 @@ public class NotificationDealer
             }
         }
 
-        if (batch1 && !dealt)
+        if (hasInteraction && !dealt)
         {
             Logging.LogWarning("no dealt: {0}", notification.Config);
             BackendMethods.NotificationNotified(notification.Id, "no_dealt");
         }
 
-        if (!batch1)
+        if (!hasInteraction)
         {
             Logging.LogWarning("wrong interaction: {0}", notification.Config);
             BackendMethods.NotificationNotified(notification.Id, "wrong");
