@@ -28,10 +28,8 @@ public class ItemTradedNotifications : Notifications
     {
 
 
-        GameObject go = NotificationItem.NewInstance(mMessage, receivedTexture, offeredTexture,
+        return NotificationItem.NewInstance(mMessage, receivedTexture, offeredTexture,
                 OnActionDone);
-
-        return go;
     }
 
 
@@ -77,10 +75,8 @@ public class AchievementNotifications : Notifications
     {
 
 
-        GameObject go = NotificationItem.NewInstance(mTexture, mMessage, mbShowLaurel, onNotify,
+        return NotificationItem.NewInstance(mTexture, mMessage, mbShowLaurel, onNotify,
                 OnActionDone);
-
-        return go;
     }
 
     protected override void OnActionDone()
@@ -132,14 +128,13 @@ public class FriendshipNotifications : Notifications
 
     public override GameObject CreateInstance()
     {
-        GameObject go = NotificationItem.NewInstance(mMessage, mUserId, mName, mUrlAvatar,
+        return NotificationItem.NewInstance(mMessage, mUserId, mName, mUrlAvatar,
                                                         mLevel,
                                                         true, (!isDone && onAccept != null),
                                                         onAccept,
                                                         onCancel,
                                                         onNotify,
                                                         OnActionDone);
-        return go;
     }
 
     protected override void OnActionDone()
