@@ -157,8 +157,8 @@ public class RankingUserBehaviour: MonoBehaviour {
 				}
 				ProcessControlRemove(1);
 			});
-			Dictionary<string, object> game = (Dictionary<string, object>)userInfo.GetValue(PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString());
-			int points	= (int) game["amount"];
+			Dictionary<string, object> pointsInfo = (Dictionary<string, object>)userInfo.GetValue(PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString());
+			int points	= (int) pointsInfo["amount"];
 			transform.FindChild("Nick").GetComponent<UILabel>().text						= userInfo.GetValue("username").ToString();
 			string puntos															= Localization.Localize("PUNTOS");
 			transform.FindChild("Points").GetComponent<UILabel>().text 			= Points.ToString("N0",Localization.instance.CurrentCultureInfo) + " "+puntos;

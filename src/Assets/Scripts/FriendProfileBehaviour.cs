@@ -120,19 +120,19 @@ public class FriendProfileBehaviour : MonoBehaviour{
         profileUserId = userInfo.userId;
 		string pName = userInfo.GetValue("username").ToString();
         profileUserName = pName;
-        Dictionary<string, object> achievements = (Dictionary<string, object>)userInfo.GetValue(gi.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString());
+        Dictionary<string, object> pointsInfo = (Dictionary<string, object>)userInfo.GetValue(gi.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString());
 
-        Dictionary<string, object> achievement_global = achievements.ContainsKey(BackendRankingPeriodType.global.ToString()) ? (Dictionary<string, object>)achievements[BackendRankingPeriodType.global.ToString()] : null;
+        Dictionary<string, object> pointsGlobal = pointsInfo.ContainsKey(BackendRankingPeriodType.global.ToString()) ? (Dictionary<string, object>)pointsInfo[BackendRankingPeriodType.global.ToString()] : null;
 
         Dictionary<string, object> count = (Dictionary<string, object>)userInfo.GetValue("count");
         string avatarURL = userInfo.GetValue("avatar").ToString();
 
-		string ranking = achievement_global != null && achievement_global.ContainsKey("position") ? achievement_global["position"].ToString() : null;
-		int coins = achievements.ContainsKey("amount") ? System.Convert.ToInt32(achievements["amount"]) : 0;
+		string ranking = pointsGlobal != null && pointsGlobal.ContainsKey("position") ? pointsGlobal["position"].ToString() : null;
+		int points = pointsInfo.ContainsKey("amount") ? System.Convert.ToInt32(pointsInfo["amount"]) : 0;
         string logros = (count.ContainsKey("achievement")) ? count["achievement"].ToString() : (null);
 		int coinsCount = (int)userInfo.GetValue("credits");
 		string flagUrl = FenroRel.GetFlagUrl(userInfo.GetValue("country").ToString());
-        int nivel = (int)FenroRel.GetLevel(coins);
+        int nivel = (int)FenroRel.GetLevel(points);
         var str = new StringBuilder();
         str.Append(coinsCount.ToString("N0",Localization.instance.CurrentCultureInfo));
         str.Append(" ").Append("≠");

@@ -138,9 +138,9 @@ public class PublicChatBehaviour : ChatBehaviour
 					(result, response) =>
 					{
 						Dictionary<string, object> userObjects = response.Response;
-						Dictionary<string, object> points1 = userObjects[PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString()] as Dictionary<string, object>;
+						Dictionary<string, object> pointsInfo = userObjects[PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString()] as Dictionary<string, object>;
 						
-						points = (int) points1["amount"];
+						points = (int) pointsInfo["amount"];
 						level  = (int) FenroRel.GetLevel(points);
 						AddMessage(sender, userId, userName, level, message, sender.IsItMe, avatarURL, country);
 					}

@@ -96,9 +96,9 @@ public class UserItem : MonoBehaviour
 						if (result == true)
 						{
 							Dictionary<string, object> userObjects = response.Response;
-							Dictionary<string, object> points1 = userObjects[PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString()] as Dictionary<string, object>;
+							Dictionary<string, object> pointsInfo = userObjects[PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString()] as Dictionary<string, object>;
 							
-							int points = (int) points1["amount"];
+							int points = (int) pointsInfo["amount"];
 							userComponent.Level = FenroRel.GetLevel(points).ToString("0");
 						}
 					}

@@ -229,10 +229,10 @@ public class RankingBehaviour : MonoBehaviour
 														userValue = user2.GetValue(progId) as Dictionary<string, object>;
 														if(userValue != null) //Si el usuario tiene puntos
 														{
-															Dictionary<string, object> userInfo = userValue[period.ToString()] as Dictionary<string, object>;
+															Dictionary<string, object> periodInfo = userValue[period.ToString()] as Dictionary<string, object>;
 										
-															int.TryParse(userInfo["position"].ToString(), out pos);
-															int.TryParse(userInfo["amount"].ToString(), out points);
+															int.TryParse(periodInfo["position"].ToString(), out pos);
+															int.TryParse(periodInfo["amount"].ToString(), out points);
 															Dictionary<string, object> newEntry = new Dictionary<string, object>();
 															newEntry.Add("user", user2);
 															newEntry.Add("position", pos);
