@@ -9,7 +9,7 @@ public class MoreInfoBehaviour : MonoBehaviour
 	private GameObject addFriendButton;
 	public BuddiesBehaviour buddiesBehaviour;
 
-	private UILabel name;
+	private UILabel nameLabel;
 
 	private bool isFriend;
 	
@@ -33,7 +33,7 @@ public class MoreInfoBehaviour : MonoBehaviour
 			blocker = transform.Find ("Root/Blocker").gameObject;
 		}
 		
-		name = moreInfoGO.transform.FindChild("Name").GetComponent<UILabel>();
+		nameLabel = moreInfoGO.transform.FindChild("Name").GetComponent<UILabel>();
 		addFriendButton = moreInfoGO.transform.FindChild("AddFriendButton").gameObject;
 	}
 	
@@ -78,7 +78,7 @@ public class MoreInfoBehaviour : MonoBehaviour
 		set
 		{
 			mName = value;
-			name.text =  value;
+			nameLabel.text =  value;
 		}
 	}
 	
