@@ -129,11 +129,11 @@ public class AchievementsBehaviour : MonoBehaviour
 		SetActiveAchievementsGrid(friendsAchievementGrid, false);
 	}
 	
-	private void SetActiveAchievementsGrid(Transform typeAchievement, bool active)
+	private void SetActiveAchievementsGrid(Transform grid, bool active)
 	{
-		for (int i = 0; i < typeAchievement.childCount; i++)
+		for (int i = 0; i < grid.childCount; i++)
 		{
-			typeAchievement.GetChild(i).gameObject.SetActive(active);
+			grid.GetChild(i).gameObject.SetActive(active);
 		}
 	}
 	

@@ -43,7 +43,7 @@ public class GetPointsRanking : GetRanking {
 	public override void Move (int pos, bool toMyPosition = false)
 	{
 		float cellHeight = mGrid.cellHeight;
-		bool foundMyPosBoolean = false;
+		bool myPosNotFound = false;
 		for(int i = 0; i < transform.GetChildCount(); ++i)
 		{
 			int currentPos = int.Parse(transform.GetChild(i).Find("Position/Label").GetComponent<UILabel>().text);
@@ -71,18 +71,18 @@ public class GetPointsRanking : GetRanking {
 				Vector3 newMove = new Vector3(0.0f, newPosY, 0.0f);
 				
 				transform.parent.GetComponent<UIDraggablePanel>().MoveRelative(newMove);
-				foundMyPosBoolean = false;
+				myPosNotFound = false;
 				break;
 			}
 			else
 			{
 				if(toMyPosition)
 				{
-					foundMyPosBoolean = true;
+					myPosNotFound = true;
 				}
 			}			
 		}
-		if(foundMyPosBoolean)
+		if(myPosNotFound)
 		{
 			if(Loading == false)
 			{

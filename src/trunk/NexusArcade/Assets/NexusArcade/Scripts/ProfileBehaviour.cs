@@ -56,8 +56,8 @@ public class ProfileMenuBehaviour : MonoBehaviour
 	{
 		username.GetComponent<UILabel>().text = PerpetuousObjectBehaviour.Instance.Account.GetValue("username") as string;
 		
-		int creditsObjId = PerpetuousObjectBehaviour.Instance.Account.GetUserObjectAmount(PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId("credits"));
-		SetCredits(creditsObjId);
+		int credits = PerpetuousObjectBehaviour.Instance.Account.GetUserObjectAmount(PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId("credits"));
+		SetCredits(credits);
 		
 		float levelf = FenroRel.GetLevel(PerpetuousObjectBehaviour.Instance.Account.Points);
 		SetLevel((int)levelf);
