@@ -199,13 +199,13 @@ public class BuddiesBehaviour : MonoBehaviour
 
         if (buddyId >= 0 && mBuddies.ContainsKey(buddyId))
         {
-            GameObject newObj = mBuddies[buddyId];
+            GameObject buddyGO = mBuddies[buddyId];
         
-            if(newObj != null) 
+            if(buddyGO != null) 
             {
                 // the references won't be destroyed immediately so the item continues in the
                 // project hierachy window. DestroyImmediate() should fix that
-                DestroyImmediate (newObj);
+                DestroyImmediate (buddyGO);
                 mBuddies.Remove(buddyId);
 
                 StartCoroutine("RepositionAtEndOfFrame");
@@ -226,8 +226,7 @@ public class BuddiesBehaviour : MonoBehaviour
                 BuddyBehaviour buddy = go.GetComponent<BuddyBehaviour>();
                 if(buddy != null)
                 {
-                    PrivateMessage message2 = new PrivateMessage(sender, senderId, name, message, isItMe, level, avatar, country);
-                    buddy.AddMessage(message2, isChatActive);
+                    buddy.AddMessage(new PrivateMessage(sender, senderId, name, message, isItMe, level, avatar, country), isChatActive);
                 }
             }
         }
@@ -240,9 +239,9 @@ public class BuddiesBehaviour : MonoBehaviour
     }
     
     //**************** USERS POPUP GUI ********************
-    void SearchUsers(string user) 
+    void SearchUsers(string userName) 
     {
-        MatchExpression exp = new MatchExpression("username", StringMatch.CONTAINS, user);
+        MatchExpression exp = new MatchExpression("username", StringMatch.CONTAINS, userName);
         SfsClient.FindUsers(exp, null, 0, (List<User> users) => 
         {
             if (users.Count > 0) 
@@ -253,11 +252,11 @@ public class BuddiesBehaviour : MonoBehaviour
                 
                 for (int i = 0; i < users.Count; ++i) 
                 {
-                    User user2 = users[i];
+                    User user = users[i];
 
-                    if(!user2.IsItMe) 
+                    if(!user.IsItMe) 
                     {
-                        AddUserGameObject(user2);
+                        AddUserGameObject(user);
                         shouldGoToUsers = true;
                     }
                 }
