@@ -35,14 +35,14 @@ public class FriendStatusItem : MonoBehaviour {
 		var objectName = baseName + AlbeRixConsts.
 			GetObjectNameWithOrientation(behaviourName, 
 			                                     PerpetuousObjectBehaviour.Instance.ConfigMenus.ScreenOrientation);
-		var actionItemGO = Instantiate (Resources.Load (objectName)) as GameObject;
+		var itemGO = Instantiate (Resources.Load (objectName)) as GameObject;
 		
-		var actionItem = actionItemGO.GetComponent<FriendStatusItem>();
-		actionItem.mUserId = userId;
-		actionItem.mUserInfo = userInfo;
-		actionItem.mParent = parent;
+		var item = itemGO.GetComponent<FriendStatusItem>();
+		item.mUserId = userId;
+		item.mUserInfo = userInfo;
+		item.mParent = parent;
 		
-		return actionItemGO;
+		return itemGO;
 	}
 	
 	void Awake(){

@@ -71,12 +71,12 @@ public class FriendsManagerPopup : MonoBehaviour {
 	}
 	
 	void AddFriend (UserInfo userInfo) {
-		var actionItemGO = FriendStatusItem.NewInstance
+		var itemGO = FriendStatusItem.NewInstance
 			(userInfo.userId, userInfo, this);
-		actionItemGO.transform.parent = mGrid.transform;
-		actionItemGO.transform.localPosition = Vector3.zero;
-		actionItemGO.transform.localRotation = Quaternion.identity;
-		actionItemGO.transform.localScale = Vector3.one;
+		itemGO.transform.parent = mGrid.transform;
+		itemGO.transform.localPosition = Vector3.zero;
+		itemGO.transform.localRotation = Quaternion.identity;
+		itemGO.transform.localScale = Vector3.one;
 		StartCoroutine( WaitForReposition(() => {
 			mGrid.repositionNow = true;
 			mGrid.Reposition();
