@@ -192,8 +192,7 @@ public abstract class GetRanking : MonoBehaviour
 			//con el foreach no accedemos a la posición del array
 			for(int i=0; i<entries.Count; i++)
 			{
-				object entryObject		= entries[i];
-				Dictionary<string, object> element	= (Dictionary<string, object>)entryObject;		
+				Dictionary<string, object> element	= (Dictionary<string, object>)entries[i];		
 				AddUser((int)element[AppendIndexValues.entityId.ToString()], (int)element[AppendIndexValues.position.ToString()], (int)element[AppendIndexValues.amount.ToString()]);
 			}
 			StartCoroutine(WaitForReposition());
@@ -216,8 +215,7 @@ public abstract class GetRanking : MonoBehaviour
 			//con el foreach no accedemos a la posición del array
 			for(int i=0; i<entries.Count; i++)
 			{
-				object entryObject		= entries[i];
-				Dictionary<string, object> element	= (Dictionary<string, object>)entryObject;		
+				Dictionary<string, object> element	= (Dictionary<string, object>)entries[i];		
 				AddUser((UserInfo)element[AppendSearchIndexValues.user.ToString()], (int)element[AppendSearchIndexValues.position.ToString()], (int)element[AppendSearchIndexValues.amount.ToString()]);
 			}
 			StartCoroutine(WaitForReposition());

@@ -256,8 +256,7 @@ public class RewardsBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 
 			
 
-			var rewardDealed = new RewardDealed(type, id, progId, amount, total);
-			rewardsDealt.Add(rewardDealed);
+			rewardsDealt.Add(new RewardDealed(type, id, progId, amount, total));
 		}
 		return rewardsDealt;
 	}
@@ -414,8 +413,7 @@ public class RewardsBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 						}
 						else
 						{
-							var message = Backend.instance.lastError;
-							MessagePopupPredefined.ShowError(message);
+							MessagePopupPredefined.ShowError(Backend.instance.lastError);
 						}
 					});
 			}
