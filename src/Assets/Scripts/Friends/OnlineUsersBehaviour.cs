@@ -304,19 +304,19 @@ public class OnlineUsersBehaviour : MonoBehaviour
 				dict.Add("avatar", avatar);
 				dict.Add("username", username);
 				dict.Add("country", country);
-				this.AddFriend(userOnline, dict);
+				this.AddOnlineUser(userOnline, dict);
 				this.mOnlineUsers.Add(userId, userOnline);
 			}
 		});
 	}
 
-	private void AddFriend(User sfsUser, Dictionary<string, string> userInfo)
+	private void AddOnlineUser(User sfsUser, Dictionary<string, string> userInfo)
 	{
-		GameObject newItemFriend = OnlineUserItem.NewInstance(sfsUser, userInfo, this);
-		newItemFriend.transform.parent = this.mGrid.transform;
-		newItemFriend.transform.localPosition = Vector3.zero;
-		newItemFriend.transform.localRotation = Quaternion.identity;
-		newItemFriend.transform.localScale = Vector3.one;
+		GameObject newItem = OnlineUserItem.NewInstance(sfsUser, userInfo, this);
+		newItem.transform.parent = this.mGrid.transform;
+		newItem.transform.localPosition = Vector3.zero;
+		newItem.transform.localRotation = Quaternion.identity;
+		newItem.transform.localScale = Vector3.one;
 
         StartCoroutine(WaitForReposition(() => {
             this.mGrid.repositionNow = true;
@@ -325,13 +325,13 @@ public class OnlineUsersBehaviour : MonoBehaviour
 		
 	}
 	
-	private void AddFriend(User sfsUser, UserInfo userInfo)
+	private void AddOnlineUser(User sfsUser, UserInfo userInfo)
 	{
-		GameObject newItemFriend = OnlineUserItem.NewInstance(sfsUser, userInfo.userId, userInfo, this);
-		newItemFriend.transform.parent = this.mGrid.transform;
-		newItemFriend.transform.localPosition = Vector3.zero;
-		newItemFriend.transform.localRotation = Quaternion.identity;
-		newItemFriend.transform.localScale = Vector3.one;
+		GameObject newItem = OnlineUserItem.NewInstance(sfsUser, userInfo.userId, userInfo, this);
+		newItem.transform.parent = this.mGrid.transform;
+		newItem.transform.localPosition = Vector3.zero;
+		newItem.transform.localRotation = Quaternion.identity;
+		newItem.transform.localScale = Vector3.one;
 
         StartCoroutine(WaitForReposition(() => {
             this.mGrid.repositionNow = true;

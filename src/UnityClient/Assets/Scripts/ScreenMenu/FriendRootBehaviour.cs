@@ -17,10 +17,10 @@ public class FriendRootBehaviour : MonoBehaviour
 		
 		if (item != null)
 		{
-			FriendRootBehaviour userItem = item.GetComponent<FriendRootBehaviour>();
-			if (userItem != null)
+			FriendRootBehaviour friendRoot = item.GetComponent<FriendRootBehaviour>();
+			if (friendRoot != null)
 			{
-				userItem.userInfo = userInfo;
+				friendRoot.userInfo = userInfo;
 			}
 			else
 			{
@@ -34,12 +34,12 @@ public class FriendRootBehaviour : MonoBehaviour
 
 	void Start()
 	{
-		Dictionary<string, object> userObjects = (Dictionary<string, object>) userInfo.GetValue(PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString());
+		Dictionary<string, object> pointsInfo = (Dictionary<string, object>) userInfo.GetValue(PerpetuousObjectBehaviour.Instance.GameInfo.GameObjects.GetId(AlbeRixConfig.ProgIdPoints).ToString());
 
 		// Data for the level
 		string userName = null;
 		userName = (userInfo.GetValue("username") != null)? (string) userInfo.GetValue("username") : null;
-		int points     = (int) userObjects["amount"];
+		int points     = (int) pointsInfo["amount"];
 		
 		// Get the level
 		int level    = (int) FenroRel.GetLevel(points);
