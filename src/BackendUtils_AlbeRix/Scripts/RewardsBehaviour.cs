@@ -316,7 +316,7 @@ public class RewardsBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 					}
 					
 					int amount = bool.Parse(backendObject["showamount_in_reward"] as string) ? reward.Amount : 0;
-					string typeText = backendObject["text_in_reward"] as string;
+					string text = backendObject["text_in_reward"] as string;
 					string sprite =  backendObject["sprite"] as string;
 					string name = backendObject["name"] as string;
 					string progId = reward.ProgId;
@@ -332,7 +332,7 @@ public class RewardsBehaviour : MonoBehaviour, ILaunchObserver, ILaunchable
 					{
 						GameStats.Instance.Add("roomsUnlocked", 1f);
 					}
-					var rewardBehaviour = RewardBehaviour.NewInstance(amount, typeText, sprite);
+					var rewardBehaviour = RewardBehaviour.NewInstance(amount, text, sprite);
 					rewardBehaviour.transform.parent = this.grid.transform;
 					rewardBehaviour.transform.localScale = Vector3.one;
 					rewardBehaviour.transform.localPosition = Vector3.zero;
