@@ -8,9 +8,9 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class FoundationTests
+public class UtilityTests
 {
-    public FoundationTests() { FrameLoop.Reset(); }
+    public UtilityTests() { FrameLoop.Reset(); }
 
     [Fact]
     public void RepliesGiveResultMessageAndError()

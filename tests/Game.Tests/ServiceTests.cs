@@ -5,11 +5,11 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The core services as the start scene joins them: backend client, game info, account, SmartFox client.</summary>
-public class CoreTests : GameTest
+public class ServiceTests : GameTest
 {
     private readonly List<Backend.BackendState> states = new List<Backend.BackendState>();
 
-    public CoreTests() { Backend.onBackendStateChange += (backend, before) => states.Add(backend.State); }
+    public ServiceTests() { Backend.onBackendStateChange += (backend, before) => states.Add(backend.State); }
 
     public override void Dispose()
     {
