@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The ranking area's jobs from the start: a kept login, the HUD's profile button, then the screens.</summary>
+/// <summary>The ranking jobs from the start: a kept login, the HUD's profile button, then the screens.</summary>
 public class RankingTests : GameTest
 {
     private const string SCREENS = "PerpetuousObject/Screens/";
